@@ -1,0 +1,50 @@
+// Stand-in for Unity's Resources: text assets come from the Resources/ folder copied to the build
+// output (name.tsv, .txt, .json); any other asset that is not shipped is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        public TextAsset() { }
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
+        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text ?? "");
+    }
+
+    public static class Resources
+    {
+        static readonly string[] textExtensions = { ".tsv", ".txt", ".json", ".csv", ".bytes" };
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        public static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+
+        public static Object Load(string path, Type type)
+        {
+            if (type.IsAssignableFrom(typeof(TextAsset)))
+            {
+                var file = textExtensions.Select(e => Path.Combine(Folder, path + e)).FirstOrDefault(File.Exists);
+                if (file != null) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+                if (type == typeof(TextAsset)) return null;
+            }
+            if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                if (!prefabs.TryGetValue(path, out var prefab))
+                    prefabs[path] = prefab = new GameObject(Path.GetFileName(path), asset: true) { placeholder = true };
+                return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
+            }
+            var blank = (Object)Activator.CreateInstance(type, true);
+            blank.name = Path.GetFileName(path);
+            return blank;
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
+    }
+}
