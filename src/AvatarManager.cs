@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PublicData;
 using Spine;
 using Spine.Unity;
 using UniRx;

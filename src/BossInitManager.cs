@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using PublicData;
 
 
 public class BossInitManager : MonoBehaviour

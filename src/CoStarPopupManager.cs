@@ -1,5 +1,4 @@
 using System;
-using OnePF;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System;
-using OnePF;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

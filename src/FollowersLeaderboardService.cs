@@ -1,6 +1,3 @@
-using HedgehogTeam.EasyTouch;
-using PlayFab.Json;
-using PlayFab.Public;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Big;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using System.Runtime.InteropServices;
 using Player = PlayerData;
 

@@ -1,4 +1,3 @@
-using Db;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

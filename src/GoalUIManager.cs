@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Assertions;
 using Spine.Unity;
 using UniRx;
 using UniRx.Triggers;

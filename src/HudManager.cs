@@ -2,7 +2,6 @@ using Big;
 using DG.Tweening;
 using Facebook.Unity;
 using Firebase.Analytics;
-using SpriteExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,6 @@ using Zenject;
 using UnityEngine.EventSystems;
 using UniRx;
 
-using TMPro;
 
 
 // Updates UI items based on game state

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 using Zenject;
 
 [Serializable]

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LormeTix.Bingo;
 using UniRx;
 using Zenject;
-using TSVSerializer;
 using Area730;
 using Area730.Notifications;
 using UnityEngine;

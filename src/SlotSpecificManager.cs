@@ -2,19 +2,8 @@ using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using DG.Tweening;
-using UI.Actions.Services;
-using UI.Complex;
-using UI.Units.Complex;
-using UI.Units.Constant;
-using UI.Services;
-using UI.Complex.Unity;
-using UI.Units.Simple.Button;
-using UI.Units.Simple.TextMeshPro;
-using UI.Units.Simple.Unity;
-using UI.Units.Complex.Reactive;
 using UnityEngine.UI;
 using Zenject;
-using UnityEngine.UI.Extensions;
 using UniRx;
 
 public abstract class SlotSpecificManager : MonoBehaviour  {

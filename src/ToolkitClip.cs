@@ -1,5 +1,4 @@
 using UnityEngine;
-using TimelineToolkit;
 
 public class ToolkitClip : MonoBehaviour, Playable {
 	public string name;

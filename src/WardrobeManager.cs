@@ -10,7 +10,6 @@ using UniRx;
 using UniRx.Triggers;
 using DG.Tweening;
 using Zenject;
-using UniRx.Operators;
 using Big;
 using Spine.Unity;
 using Spine;

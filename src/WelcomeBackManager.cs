@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using Zenject;
 
 using Big;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Credits coins and likes earned while away, shows a popup with the totals rolling up, and offers
