@@ -1,3 +1,4 @@
+using System;
 using Zenject;
 using UniRx;
 using UnityEngine;

@@ -16,7 +16,7 @@ public class AvatarRenderService
     private GameObject maleAgentPrefab;
     private GameObject femaleAgentPrefab;
     private AvatarAssetManager avatarAssetManager;
-    private List<UniRx.Tuple<Avatar, string, Action<Texture>>> jobs = new List<UniRx.Tuple<Avatar, string, Action<Texture>>>();
+    private List<Tuple<Avatar, string, Action<Texture>>> jobs = new List<Tuple<Avatar, string, Action<Texture>>>();
     private int sortingOrder;
 	
 	[Inject]
@@ -57,7 +57,7 @@ public class AvatarRenderService
 
     public void GetTextureForAvatarAsync(Avatar avatar, string poseAnimation, Action<Texture> textureConsumer)
     {
-        this.jobs.Add(UniRx.Tuple.Create(avatar, poseAnimation, textureConsumer));
+        this.jobs.Add(Tuple.Create(avatar, poseAnimation, textureConsumer));
     }
 
     /// <summary>

@@ -17,7 +17,7 @@ public class CommentItem : MonoBehaviour {
   [SerializeField] private GameObject SkipTouchLayer;
   [SerializeField] private GameObject ContinueIndicator;
 
-  private UniRx.IObservable<PointerEventData> Taps;
+  private IObservable<PointerEventData> Taps;
   
   private StorySequence storySequence;
   private StoryComment storyComment;

@@ -58,8 +58,8 @@ public class GoalUIManager : MonoBehaviour
 	[SerializeField] Text CooldownText = null;
 
 	[SerializeField] SkeletonGraphic RewardBoxAnimator = null;
-    UniRx.Tuple<string, bool> m_boxEntryAnimation = new UniRx.Tuple<string, bool>("GB_Bounce", false);
-    UniRx.Tuple<string, bool> m_boxAvailAnimation = new UniRx.Tuple<string, bool>("GB_DoubleBounce", true);
+    Tuple<string, bool> m_boxEntryAnimation = new Tuple<string, bool>("GB_Bounce", false);
+    Tuple<string, bool> m_boxAvailAnimation = new Tuple<string, bool>("GB_DoubleBounce", true);
 
 	ReactiveProperty<bool> ShowGoalsCompletedIcon;
 	ReactiveProperty<bool> ShowNewGoalsIcon = new ReactiveProperty<bool>();

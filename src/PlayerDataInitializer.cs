@@ -1,3 +1,4 @@
+using System;
 using Big;
 using UniRx;
 using UnityEngine;

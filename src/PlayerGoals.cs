@@ -34,13 +34,13 @@ public class PlayerGoals : IInitializable
 	public Subject<int> MiniRewardClaimed = new Subject<int>();
 	public ReactiveProperty<int> UnClaimedGoals = new ReactiveProperty<int>();
 	public ReactiveProperty<bool> UnClaimedMegaReward = new ReactiveProperty<bool>();
-	public UniRx.IObservable<PlayerGoalItem> CurrentBannerGoalItem;
+	public IObservable<PlayerGoalItem> CurrentBannerGoalItem;
 	public const int MEGAREWARDSTEPS = 9;
 	public int AvatarSortingOrder;
 	public static System.Random rnd = new System.Random();
 
 	private Dictionary<int, PlayerGoalData> Items;
-	private List<UniRx.Tuple<Range<int>, int>> m_goalRandomizer = new List<UniRx.Tuple<Range<int>, int>>();
+	private List<Tuple<Range<int>, int>> m_goalRandomizer = new List<Tuple<Range<int>, int>>();
 	private Subject<bool> bannerTrigger = new Subject<bool>();
 
 	public PlayerGoals()
@@ -532,7 +532,7 @@ public class PlayerGoals : IInitializable
 				newRange.Minimum = newMin;
 				newRange.Maximum = newMax;
 				Range<int> e = newRange;
-				m_goalRandomizer.Add(new UniRx.Tuple<Range<int>, int>(e, playerGoalData.id));
+				m_goalRandomizer.Add(new Tuple<Range<int>, int>(e, playerGoalData.id));
 			}
 			int totalWeight = m_goalRandomizer.Last().Item1.Maximum + 1;
 			int randomWeightedNumber = rnd.Next(1, totalWeight);

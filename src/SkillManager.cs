@@ -104,13 +104,13 @@ public class SkillManager : MonoBehaviour
         // Skip(1) drops the current value each source replays on subscribe, so only a change to
         // true after binding counts as an unlock. Slot one is left out in the tutorial, where
         // bindTutorialSkillUnlock shows its popup.
-        UniRx.IObservable<int> s1Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_ONE).Skip(1).Where(u => u && !inTutorial).Select(_ => 0);
-        UniRx.IObservable<int> s2Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_TWO).Skip(1).Where(u => u).Select(_ => 1);
-        UniRx.IObservable<int> s3Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_THREE).Skip(1).Where(u => u).Select(_ => 2);
-        UniRx.IObservable<int> s4Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_FOUR).Skip(1).Where(u => u).Select(_ => 3);
+        IObservable<int> s1Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_ONE).Skip(1).Where(u => u && !inTutorial).Select(_ => 0);
+        IObservable<int> s2Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_TWO).Skip(1).Where(u => u).Select(_ => 1);
+        IObservable<int> s3Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_THREE).Skip(1).Where(u => u).Select(_ => 2);
+        IObservable<int> s4Unlock = skillRunner.SkillUnlocked(SkillSlot.SKILL_SLOT_FOUR).Skip(1).Where(u => u).Select(_ => 3);
         // Skip(1) ignores the current prestige count, so only a later prestige ends this binding.
         // Start then binds a fresh one on that prestige, which stops two bindings from stacking.
-        UniRx.IObservable<int> prestige = player.PrestigesDone.Skip(1).Where(pd => pd > 0);
+        IObservable<int> prestige = player.PrestigesDone.Skip(1).Where(pd => pd > 0);
 
         Observable.Merge(s1Unlock, s2Unlock, s3Unlock, s4Unlock)
             .TakeUntil(prestige)
@@ -259,8 +259,8 @@ public class SkillManager : MonoBehaviour
 
 
 // expose and bind skill active states (button colour trigger)
-    private void SetupSkillButton(SkillState skill, SkillButton skillButton, UniRx.IObservable<bool> unlocked, 
-        UniRx.IObservable<bool> available, ReactiveProperty<bool> active, UniRx.IObservable<bool> disabled, float activeSeconds, int unlockLevel, int rechargeTime)
+    private void SetupSkillButton(SkillState skill, SkillButton skillButton, IObservable<bool> unlocked, 
+        IObservable<bool> available, ReactiveProperty<bool> active, IObservable<bool> disabled, float activeSeconds, int unlockLevel, int rechargeTime)
     {
 
         skillButton.unlockImfoText.text = "L" + unlockLevel;

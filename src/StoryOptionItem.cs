@@ -56,7 +56,7 @@ public class StoryOptionItem : MonoBehaviour
     {
         // Fires as soon as any option is picked, or the sequence moves on in some other way.
         // Subscribing here does not fire immediately, because the step is OPTIONS at this point.
-        UniRx.IObservable<bool> nextOptionsAvailable = storySequence.Step.Where(s => s.State != StorySequenceState.OPTIONS).Select(_ => false);
+        IObservable<bool> nextOptionsAvailable = storySequence.Step.Where(s => s.State != StorySequenceState.OPTIONS).Select(_ => false);
         // Accepts a single click, and only while the options are open. Clicking one button closes
         // the others through nextOptionsAvailable.
         button.OnClickAsObservable().Where(_ => storySequence.Step.Value.State == StorySequenceState.OPTIONS)

@@ -11,6 +11,9 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
+        /// <summary>The PNG the texture was loaded from (ImageConversion).</summary>
+        internal byte[] png;
+
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }

@@ -58,7 +58,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var required in r.Types)
-                    if (required != type && !components.Any(x => required.IsInstanceOfType(x))) AddComponent(required);
+                    // A listed type that derives from another (SkeletonAnimation is a SkeletonRenderer) meets both.
+                    if (!required.IsAssignableFrom(type) && !r.Types.Any(t => t != required && required.IsAssignableFrom(t))
+                        && !components.Any(x => required.IsInstanceOfType(x))) AddComponent(required);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             PlayerLoop.Created(c);
@@ -92,7 +94,13 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        /// <summary>A placeholder that has none in its tree answers as GetComponent does: a new one on itself.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            if (found == null && placeholder && (includeInactive || activeInHierarchy)) found = GetComponent<T>();
+            return found;
+        }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 

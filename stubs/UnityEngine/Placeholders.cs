@@ -18,11 +18,32 @@ namespace UnityEngine
             {
                 var value = f.GetValue(c);
                 if (value is Object o ? o != null : value != null) continue;
-                if (f.IsDefined(typeof(HideInInspector))) continue;
+                // A hidden field cannot be set in a scene, so no placeholder object; but it is still
+                // serialized, so a hidden list, array or string gets its empty value as any other.
+                if (f.IsDefined(typeof(HideInInspector)) && typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                 var made = Make(f.FieldType, f.Name, c);
                 if (made != null) f.SetValue(c, made);
             }
         }
+
+        /// <summary>A data asset's serialized fields: empty values and blank assets; no scene objects.</summary>
+        public static void FillAsset(ScriptableObject asset)
+        {
+            if (assetDepth >= MaxDepth) return;
+            assetDepth++;
+            try
+            {
+                foreach (var f in Serialization.Fields(asset.GetType()))
+                {
+                    if (f.GetValue(asset) != null || f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) continue;
+                    var made = Make(f.FieldType, f.Name, null);
+                    if (made != null) f.SetValue(asset, made);
+                }
+            }
+            finally { assetDepth--; }
+        }
+
+        [ThreadStatic] static int assetDepth;
 
         static object Make(Type t, string name, Component owner)
         {
@@ -37,6 +58,12 @@ namespace UnityEngine
                 go.transform.SetParent(owner.transform, false);
                 if (t == typeof(GameObject)) return go;
                 return typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponent(t);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(t))
+            {
+                var made = ScriptableObject.CreateInstance(t);
+                made.name = name;
+                return made;
             }
             if (typeof(Object).IsAssignableFrom(t))
             {

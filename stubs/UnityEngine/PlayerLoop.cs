@@ -150,9 +150,8 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject go, bool nowActive)
         {
-            foreach (var t in go.transform.SelfAndDescendants().ToList())
+            foreach (var t in ActiveSubtree(go.transform).ToList())
             {
-                if (t.gameObject != go && !t.gameObject.activeSelf) continue;
                 foreach (var mb in t.gameObject.components.OfType<MonoBehaviour>().ToList())
                 {
                     if (!behaviours.Contains(mb) || mb.destroyed) continue;
@@ -164,6 +163,16 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>The object and the descendants reached through active children only: those whose
+        /// activeInHierarchy follows the object's.</summary>
+        static IEnumerable<Transform> ActiveSubtree(Transform root)
+        {
+            yield return root;
+            foreach (Transform child in root)
+                if (child.gameObject.activeSelf)
+                    foreach (var t in ActiveSubtree(child)) yield return t;
         }
 
         internal static void EnabledChanged(Behaviour b, bool enabled)

@@ -40,7 +40,8 @@ namespace UnityEngine
                     prefabs[path] = prefab = new GameObject(Path.GetFileName(path), asset: true) { placeholder = true };
                 return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
             }
-            var blank = (Object)Activator.CreateInstance(type, true);
+            var blank = typeof(ScriptableObject).IsAssignableFrom(type)
+                ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
             blank.name = Path.GetFileName(path);
             return blank;
         }

@@ -11,7 +11,12 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
+        Material assigned;
+
+        /// <summary>As in Unity, never null: the shared default UI material until one is set.</summary>
+        static readonly Material defaultGraphicMaterial = new Material { name = "Default UI Material" };
+
+        public virtual Material material { get => assigned ?? defaultGraphicMaterial; set => assigned = value; }
         public bool raycastTarget { get; set; } = true;
     }
 
