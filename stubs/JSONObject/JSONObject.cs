@@ -1,5 +1,4 @@
-// Stand-in for the "JSONObject" Unity library: a JSON tree that the game builds and reads field by
-// field; text is parsed and printed with System.Text.Json. Strings hold their decoded text.
+// Stand-in for the "JSONObject" Unity library (here in namespace JSON), parsed and printed with System.Text.Json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +9,8 @@ using System.Text.Json;
 
 namespace JSON
 {
+    /// <summary>A JSON value the game builds and reads field by field. Strings hold their decoded text;
+    /// whole numbers keep every digit (i), as DateTime ticks need.</summary>
     public class JSONObject
     {
         public enum Type { NULL, STRING, NUMBER, OBJECT, ARRAY, BOOL }
