@@ -15,6 +15,16 @@ public abstract class AbstractDependencyInstaller : MonoInstaller {
             .NonLazy();
     }
 
+    /// <summary>
+    /// One instance of S, bound under I, created when the container is built.
+    /// </summary>
+    protected void bindSingle<I, S>()
+    where S : class, I {
+        Container.Bind<I>().To<S>()
+            .AsSingle()
+            .NonLazy();
+    }
+
     protected void bindAudio() {
         // Every AudioLoader request gets the inspector-assigned Loader.
         Container.Bind<AudioLoader>().FromInstance(this.Loader);

@@ -50,7 +50,7 @@ public class AccountLinkService
         string currentSocialAccount = deviceAccounts.FacebookId;
 
         // Abort conditions
-        if (account.id == currentSocialAccount || account.platform == SocialPlatform.None) // Do we even need to link?
+        if (account.id == currentSocialAccount || account.platform == SocialPlatform.NONE) // Do we even need to link?
             return Observable.Return(false); // "We don't need to link, so no conflicts" response.
         if (currentSocialAccount != null && currentSocialAccount.Length > 0) // Can we link? (Device already has a Social ID linked)
             return Observable.Return(true); // "Conflict exists" response.

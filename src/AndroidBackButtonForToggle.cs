@@ -15,7 +15,7 @@ public class AndroidBackButtonForToggle : MonoBehaviour {
 			if (parentMenu) {
 				// A parent menu closes only once no child menu is open, so back closes the
 				// innermost menu first.
-				if (uiState.MenuOpen.Value == Menu.Nil)
+				if (uiState.MenuOpen.Value == Menu.None)
 					uiState.CloseParentMenu ("android_back_button");
 			} else {
 				uiState.CloseMenus ("android_back_button");

@@ -10,7 +10,7 @@ public class AndroidQuitButton : MonoBehaviour {
 	void Update(){
 		// The quit popup opens only when neither a menu nor a parent menu is open, so back closes
 		// menus before asking to quit.
-		if (!inputBlocked () && Input.GetKeyUp (KeyCode.Escape) && uiState.MenuOpen.Value == Menu.Nil && uiState.ParentMenuOpen.Value == Menu.Nil)
+		if (!inputBlocked () && Input.GetKeyUp (KeyCode.Escape) && uiState.MenuOpen.Value == Menu.None && uiState.ParentMenuOpen.Value == Menu.None)
 			uiState.MenuOpen.Value = Menu.AndroidQuitPopup;
 	}
 

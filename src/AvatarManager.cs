@@ -173,7 +173,7 @@ public class AvatarManager : MonoBehaviour
 	 * This is similar to other avatar creation, but:
 	 * - Does not add to the npc avatar repository.
 	 */
-	public OtherAvatarController CreateSuperstarAvatar(bool useStencil, Color? tint = null, int bgLayerNumber = 1)
+	public OtherAvatarController CreateSuperstarAvatar(bool useStencil = false, Color? tint = null, int bgLayerNumber = 1)
 	{
 		var character = socialPlatformService.GetSuperstarAvatar();
 		return CreateOtherAvatar(true, useStencil, character, tint, bgLayerNumber);

@@ -59,7 +59,7 @@ public class BossAvatarController : AbstractAvatarController
         this.animationController.PlayClip("Boss_Entry");
         Observable.Timer(TimeSpan.FromSeconds(2)).Subscribe((_) =>
         {
-            var entry = animationController.PlayClip("VS_2", track: 1, mixDuration: 0);
+            var entry = animationController.PlayClip("VS_2");
             entry.MixDuration = 0;
         }).AddTo(this);
     }

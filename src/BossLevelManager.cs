@@ -165,7 +165,7 @@ public class BossLevelManager : MonoBehaviour
 			})
 			.AddTo(this);
 
-		string genderPrefix = player.Avatar.gender == Gender.female ? "Female" : "Male";
+		string genderPrefix = player.Avatar.gender == Avatar.Gender.FEMALE ? "Female" : "Male";
 
 		bossRunner.PassedBoss
 			.Where(p => p)

@@ -159,6 +159,6 @@ public class CoStarPopupManager : MonoBehaviour
         // First display uses an intro animation; switching with the arrows uses a plain idle.
         var idleAnimInName = animateIn ? "Tutorial_Avatar00" : "NPC_Idle5";
 
-        coStarAvatarController = avatarAssetManager.GetNpcAvatar(avatar: avatar, background: true, sortingLayerName: "ScreenOverlay", sortingOrder: 1, parent: CoStarParent, idleAnimInName: idleAnimInName);
+        coStarAvatarController = avatarAssetManager.GetNpcAvatar(avatar: avatar, ui: true, sortingLayerName: "ScreenOverlay", sortingOrder: 1, parent: CoStarParent, introAnimation: idleAnimInName, loopAnimation: "NPC_Idle5");
     }
 }

@@ -22,6 +22,6 @@ public class CoinUpgradeManager : UpgradeManager
     {
         // Raising the level resets the progress slider and drives the next and previous item
         // streams.
-        playerData.CoinUpgrades.Value += 1;
+        gameService.BuyWithGold(playerUpgrades.NextCoinItem.Value.price, upgradeType, () => playerData.CoinUpgrades.Value += 1);
     }
 }

@@ -105,7 +105,7 @@ public class CommentItem : MonoBehaviour {
   }
 
   public void TriggerCommentAudio(Avatar avatar, string commentSound) {
-    var gender = avatar.gender == Gender.Male ? "Male" : "Female";
+    var gender = avatar.gender == Avatar.Gender.MALE ? "Male" : "Female";
     AudioController.Instance.QueueEvent(new AudioEvent(commentSound + gender + "Style" + (int)avatar.voiceStyle, AUDIOEVENTACTION.Play));
   }
   

@@ -386,7 +386,7 @@ public class FametubeManager : MonoBehaviour {
 	}
 
 	LeaderboardAvatarController CreateProfileAvatar() {
-		GameObject defaultPic = player.Avatar.gender == Gender.Male ? MaleItemAvatarPrefab : FemaleItemAvatarPrefab;
+		GameObject defaultPic = player.Avatar.gender == Avatar.Gender.MALE ? MaleItemAvatarPrefab : FemaleItemAvatarPrefab;
 		LeaderboardAvatarController avatar = leaderboardService.CreateAvatar(defaultPic, player.Avatar, -1, null);
 		avatar.transform.SetParent(ProfileAvatar.transform, false);
 		avatar.MaxRenderY = float.MaxValue;

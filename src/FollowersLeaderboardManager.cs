@@ -277,7 +277,7 @@ public class FollowersLeaderboardManager : MonoBehaviour
 		// Own row is always the current-player style; on the friends board every other row is
 		// ordinary; on the global board positions 0 to 2 cast straight to the matching item type
 		// and the rest are ordinary.
-		LeaderboardItemType lbType = (le.PlayerId == player.playerId) ? LeaderboardItemType.CURRENT_PLAYER_ITEM : friendLeaderboard ? LeaderboardItemType.ORDINARY_ITEM : (le.Position >= LEADERBOARD_ENTRIES_WITH_AVATARS) ? LeaderboardItemType.ORDINARY_ITEM : (LeaderboardItemType)le.Position;
+		LeaderboardItemType lbType = (le.PlayerId == player.playerId) ? LeaderboardItemType.YOU : friendLeaderboard ? LeaderboardItemType.DEFAULT : (le.Position >= LEADERBOARD_ENTRIES_WITH_AVATARS) ? LeaderboardItemType.DEFAULT : (LeaderboardItemType)le.Position;
 				
 		LeaderboardItem liInstance = GetLeaderboardItemInstance();
 		liInstance.transform.SetParent(container);
@@ -343,7 +343,7 @@ public class FollowersLeaderboardManager : MonoBehaviour
 	
 	private void SetupAvatar(LeaderboardItem item, PublicPlayerData lbPlayer)
 	{
-		GameObject avatarPrefab = lbPlayer.avatar.gender == Gender.Female ? FemaleItemAvatarPrefab : MaleItemAvatarPrefab;
+		GameObject avatarPrefab = lbPlayer.avatar.gender == Avatar.Gender.FEMALE ? FemaleItemAvatarPrefab : MaleItemAvatarPrefab;
 		LeaderboardAvatarController avatar = leaderboardService.CreateAvatar (avatarPrefab, lbPlayer.avatar, item.Position, null);
 		
 		// avatar button

@@ -258,7 +258,7 @@ public class GoalMenuItem : MonoBehaviour {
     var newSortingOrder = goals.AvatarSortingOrder += 1;
     var randomChoice = GameService.RandomNumber(0, socialPlatformService.AvailablePlayers.Count);
     var av = top == null ? socialPlatformService.AvailablePlayers.Values.ToList()[randomChoice].avatar : top;
-    var purchasable = (av.gender != PLAYER_GENDER.Female)
+    var purchasable = (av.gender != Avatar.Gender.FEMALE)
         ? malePrefab
         : femalePrefab;
     string uniqueName = null;

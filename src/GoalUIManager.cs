@@ -361,7 +361,7 @@ public class GoalUIManager : MonoBehaviour
         }
 
 
-		string wowoSoundName = player.Avatar.gender == Gender.male ? "MaleWohoo" : "FemaleWohoo";
+		string wowoSoundName = player.Avatar.gender == Avatar.Gender.MALE ? "MaleWohoo" : "FemaleWohoo";
         AudioController.Instance.QueueEvent(new AudioEvent (wowoSoundName, AUDIOEVENTACTION.Play));
 
         switch (rg.Reward.Type)

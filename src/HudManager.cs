@@ -233,7 +233,7 @@ public class HudManager : MonoBehaviour
 
         // An ad that was not ready gets its own error menu, and every other failure uses the
         // generic ad error menu.
-        Menu menu = result == AdService.V2PShowResult.NotReady ? Menu.BlockingAdLoadingError : Menu.BlockingAdError;
+        Menu menu = result == AdService.V2PShowResult.NotReady ? Menu.AdNotAvailable : Menu.AdFailed;
         uiState.MenuOpen.Value = menu;
     }
 

@@ -135,7 +135,7 @@ public class UnityIAPs : IStoreListener
 
         foreach (var iap in itms)
         {
-            builder.AddProduct(iap.Key, iap.Value.IAPType != IAPType.Consumable ? ProductType.NonConsumable : ProductType.Consumable);
+            builder.AddProduct(iap.Key, iap.Value.IAPType != IAPType.consumable ? ProductType.NonConsumable : ProductType.Consumable);
         }
 
         builder.Configure<IGooglePlayConfiguration>().SetPublicKey(GooglePlayPublicKey);

@@ -44,7 +44,7 @@ public class LeaderboardContainer : MonoBehaviour
         avatar = platformService.AvailablePlayers[playerID].avatar;
         playerNameText.text = avatar.DisplayName.Value;
         // Any gender other than Female falls back to the male prefab.
-        var prefab = avatar.gender == Gender.Female 
+        var prefab = avatar.gender == Avatar.Gender.FEMALE 
             ? femaleNpcPrefab 
             : maleNpcPrefab;
         var npc = instantiator.Instantiate(prefab);
@@ -55,7 +55,7 @@ public class LeaderboardContainer : MonoBehaviour
         npc.transform.localPosition = position;
         
         var controller = npc.GetComponent<OtherAvatarController>();
-        controller.SetAvatar(avatar: avatar, showPersonalAvatar: true, blockBlink: false, colorOverlay: tint);
+        controller.SetAvatar(avatar, true, false, tint);
         controller.SetIntroAndLoopAnimations(introAnimation, loopAnimation);
 
         var skeletonRenderer = npc.GetComponent<MeshRenderer>();

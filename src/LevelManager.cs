@@ -7,6 +7,7 @@ using UniRx;
 using DG.Tweening;
 
 using Big;
+using TimelineProgression;
 
 public class LevelManager : MonoBehaviour {
 

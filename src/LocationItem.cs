@@ -170,7 +170,7 @@ public class LocationItem : MonoBehaviour
             if (st != null)
             {
                 // Texture arrives asynchronously; Story is set before it loads.
-                agentRenderService.GetTextureForNPCAgentAsync(st.Agent.id, onCompleted: (tex) => 
+                agentRenderService.GetTextureForNPCAgentAsync(st.Agent.id, null, (tex) => 
                 {
                     var img = AgentImg.GetComponent<Image>();
                     // A copy of the material is made so the texture change does not affect other

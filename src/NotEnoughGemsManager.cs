@@ -80,7 +80,7 @@ public class NotEnoughGemsManager : MonoBehaviour
         QuickBuyItem = null;
         foreach (var item in IAPService.Items)
         { 
-            if (item.Value.IAPType != IAPType.Gems)
+            if (item.Value.Reward.Type != RewardType.addToGems)
             {
                 continue;
             }

@@ -290,7 +290,7 @@ public class OfferManager : MonoBehaviour
             for (int i = 1; i <= item.ExtraRewards.Count; i++)
             {
                 var extraResource = item.ExtraRewards[i - 1];
-                if (extraResource.Type == RewardType.noReward) continue;
+                if (extraResource.Type == RewardType.none) continue;
                 createExtraOfferUIElements(extraResource, i);
             }
         }

@@ -143,7 +143,7 @@ public class PlayerAvatarController : AbstractAvatarController
 					  .Where(_ => InCoreState())
 					  .Subscribe(_ => SetCorePlayerState()).AddTo(this);
 
-		levelService.CompletedStage.Where(cs => cs.Type == LevelType.boss && !InWardrobe()).Subscribe(_ => playerState.Value = PlayerAnimationState.BOSS_WIN).AddTo(this);
+		levelRunner.CompletedStage.Where(cs => cs.Type == LevelType.boss && !InWardrobe()).Subscribe(_ => playerState.Value = PlayerAnimationState.BOSS_WIN).AddTo(this);
 		uiState.LevelState.Where(l => l == UILevelState.BOSS_LEVEL_FAILED).Subscribe(_ =>
 		{
 			playerState.Value = PlayerAnimationState.BOSS_LOSE;
@@ -157,7 +157,7 @@ public class PlayerAvatarController : AbstractAvatarController
 			SetCorePlayerState();
 			tappingService.TappingIntensity.Value = 0;
 		}).AddTo(this);
-		uiState.LevelState.Where(l => l == UILevelState.COMPLETED &&
+		uiState.LevelState.Where(l => l == UILevelState.CORE_STAGE_COMPLETED &&
 									 (playerState.Value == PlayerAnimationState.BOSS_LOSE || playerState.Value == PlayerAnimationState.BOSS_WIN))
 				.Subscribe(_ => SetCorePlayerState()).AddTo(this);
 		// Story mode lasts until the parent menu returns to None; Take(1) ends each inner wait
@@ -363,12 +363,12 @@ public class PlayerAvatarController : AbstractAvatarController
 
 	private void PlayVsAnimation()
 	{
-		animationController.PlayClip("Boss_AvatarPause", loops: 1, transitionDelay: 0, forceReplay: false);
+		animationController.PlayClip("Boss_AvatarPause", 1);
 		// VS_1 starts two seconds after the pause clip. The timer is tied to this component's
 		// lifetime, so it does not fire after destruction.
 		Observable.Timer(TimeSpan.FromSeconds(2)).Subscribe(_ =>
 		{
-			CurrentTrackEntry = animationController.PlayClip("VS_1", loops: 1, transitionDelay: 0, forceReplay: false);
+			CurrentTrackEntry = animationController.PlayClip("VS_1", 1);
 			// A mix duration of zero makes the switch to VS_1 immediate instead of blending.
 			CurrentTrackEntry.mixDuration = 0;
 		}).AddTo(this);

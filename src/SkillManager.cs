@@ -147,8 +147,8 @@ public class SkillManager : MonoBehaviour
             m_avatar = null;
         }
 
-        m_avatar = avatarAssetManager.GetNpcAvatar(player.Avatar, isPlayer:true, renderLayer:"ui", sortingOrder:0, avatarContainerTransform:SkillUnlockPopUpAvatarNode, 
-                                                   customIdleAnim:skillString, customWinAnim:skillString, uiTint:Color.clear);
+        m_avatar = avatarAssetManager.GetNpcAvatar(player.Avatar, ui:true, sortingLayerName:"ui", sortingOrder:0, parent:SkillUnlockPopUpAvatarNode, 
+                                                   introAnimation:skillString, loopAnimation:skillString, tint:Color.clear);
       
         var skeletonAnimation = m_avatar.gameObject.GetComponent<Spine.Unity.SkeletonAnimation>();
 

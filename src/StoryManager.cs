@@ -394,7 +394,7 @@ public class StoryManager : MonoBehaviour
 
     private void setupStoryAvatar(StorySequence ss)
     {
-        m_npc = avatarAssetManager.GetNpcAvatar(avatarAssetManager.GetAvatarForNpc(ss.Npc), parent: this.NpcContainer);
+        m_npc = avatarAssetManager.GetNpcAvatar(avatarAssetManager.GetAvatarForNpc(ss.Npc), false, null, 0, this.NpcContainer);
 
         SceneAnimator.SetBool("WardrobeExit", false);
         SceneAnimator.SetTrigger("NPCEnter");
@@ -445,8 +445,8 @@ public class StoryManager : MonoBehaviour
 
             GameObject dialogueReplyOption = instantiator.Instantiate(StoryItemNPCPrefab);
             dialogueReplyOption.GetComponent<CommentItem>().SetupStoryComment(ss, ss.DialogueOptions[i - 1].Item2,
-                autoSelectInSeconds: 1f,
-                moveTarget: 1.5f);
+                1f,
+                1.5f);
             dialogueReplyOption.transform.SetParent(StoryItemNPCNode, false);
             m_currentStoryItems.Add(dialogueReplyOption);
         }

@@ -23,6 +23,11 @@ public class TutorialService : IInitializable
 	public const int INSIDECLUB = 6;
     public const int TUTORIALSTEPS = 23;
     public const int TUTORIALPLAYERGOALS = 18;
+    // Step ids, in the order of TutorialData below.
+    public const int createCharacter = 0, goLive = 1, firstInteractionWithSuperstar = 2, enterWardrobe = 3, buyClothes = 4, exitWardrobe = 5,
+        megaStarIntro = 6, enterFametube = 7, createFametubeAccount = 8, startStream1 = 9, firstLikesComment = 10, enoughLikes = 11,
+        enoughCoins = 12, tapInvestCommentPrompt = 13, enterAgentsMenu = 14, investInTap = 15, empty = 16, afterTapInvest = 17,
+        timeLineIntro = 18, lunaDiscovered = 19, agentUnlocked = 20, skillActive = 21, end = 22;
     public ReadOnlyReactiveProperty<TutorialItem> TutorialItem;
 
     //These are all the tutorial steps the player goes through

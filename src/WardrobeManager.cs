@@ -461,11 +461,11 @@ public class WardrobeManager : MonoBehaviour {
 	}
 
 	GameObject GetEquippableItemIconPrefab(){
-		return (player.Avatar.gender == Gender.Female) ? femaleEquippableItemIconPrefab : maleEquippableItemIconPrefab;
+		return (player.Avatar.gender == Avatar.Gender.FEMALE) ? femaleEquippableItemIconPrefab : maleEquippableItemIconPrefab;
 	}
 
 	GameObject GetEquippableOutfitItemIconPrefab(){
-		return (player.Avatar.gender == Gender.Female) ? femaleEquippableOutfitIconPrefab : maleEquippableOutfitIconPrefab;
+		return (player.Avatar.gender == Avatar.Gender.FEMALE) ? femaleEquippableOutfitIconPrefab : maleEquippableOutfitIconPrefab;
 	}
 
 	IObservable<bool> SetupItemButtons(EquippableItemType type, Transform buttonParent, GameObject iconPrefab) {
@@ -506,7 +506,7 @@ public class WardrobeManager : MonoBehaviour {
 		SkeletonRenderer skeletonRenderer = Icon.GetComponentInChildren<SkeletonRenderer>();
 		avatarAssetManager.ClearAllSlotItems(skeletonRenderer);
 		avatarAssetManager.SetupStencilMaterialOverrides(skeletonRenderer);
-		avatarAssetManager.Equip(skeletonRenderer, Item.id, player.Avatar, true);
+		avatarAssetManager.Equip(skeletonRenderer, Item.id, player.Avatar, true, Color.clear);
 		SkeletonAnimation skeletonAnimation = Icon.GetComponentInChildren<SkeletonAnimation>();
 		TrackEntry trackEntry = skeletonAnimation.AnimationState.SetAnimation(0, item.iconAnimation, false);
 		// With no mix, a pose from the prefab's default animation cannot blend in. Update(0) and
@@ -583,7 +583,7 @@ public class WardrobeManager : MonoBehaviour {
 
 		AudioController.Instance.QueueEvent(new AudioEvent("PurchaseWearable", AUDIOEVENTACTION.Play));
 
-		String gender = (player.Avatar.gender == Gender.Female) ? "Female" : "Male";
+		String gender = (player.Avatar.gender == Avatar.Gender.FEMALE) ? "Female" : "Male";
 		// The cheer sound is picked by gender: "FemaleWohoo" or "MaleWohoo".
 		AudioController.Instance.QueueEvent(new AudioEvent(gender + "Wohoo", AUDIOEVENTACTION.Play));
 	}

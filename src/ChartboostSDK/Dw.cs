@@ -168,7 +168,8 @@ public enum IAPType
 
 public enum PlayerGoalType
 {
-	none,prestige,currency,unlockAgent,reachAgents,watchAd,invest,upgrade,objectClick,bossfight,reachBossfights,appointment,unlockTier,visit,cloth,uistate,skip
+	none,prestige,currency,unlockAgent,reachAgents,watchAd,invest,upgrade,objectClick,bossfight,reachBossfights,appointment,unlockTier,visit,cloth,uistate,skip,
+	muscle,profitFromAgents
 }
 
 public enum RewardType

@@ -88,6 +88,7 @@ namespace UniRx
         readonly Dictionary<TKey, TValue> inner = new Dictionary<TKey, TValue>();
         readonly System.Reactive.Subjects.Subject<DictionaryAddEvent<TKey, TValue>> added = new System.Reactive.Subjects.Subject<DictionaryAddEvent<TKey, TValue>>();
         readonly System.Reactive.Subjects.Subject<DictionaryReplaceEvent<TKey, TValue>> replaced = new System.Reactive.Subjects.Subject<DictionaryReplaceEvent<TKey, TValue>>();
+        readonly System.Reactive.Subjects.Subject<int> countChanged = new System.Reactive.Subjects.Subject<int>();
 
         /// <summary>Setting a key that is there tells ObserveReplace; a new key tells ObserveAdd.</summary>
         public TValue this[TKey key]
@@ -104,6 +105,7 @@ namespace UniRx
                 {
                     inner[key] = value;
                     added.OnNext(new DictionaryAddEvent<TKey, TValue>(key, value));
+                    countChanged.OnNext(Count);
                 }
             }
         }
@@ -115,17 +117,31 @@ namespace UniRx
         {
             inner.Add(key, value);
             added.OnNext(new DictionaryAddEvent<TKey, TValue>(key, value));
+            countChanged.OnNext(Count);
         }
 
         public bool ContainsKey(TKey key) => inner.ContainsKey(key);
 
-        public bool Remove(TKey key) => inner.Remove(key);
+        public bool Remove(TKey key)
+        {
+            if (!inner.Remove(key)) return false;
+            countChanged.OnNext(Count);
+            return true;
+        }
 
-        public void Clear() => inner.Clear();
+        public void Clear()
+        {
+            if (Count == 0) return;
+            inner.Clear();
+            countChanged.OnNext(0);
+        }
 
         public IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd() => added.AsObservable();
 
         public IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace() => replaced.AsObservable();
+
+        public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false) =>
+            notifyCurrentCount ? Rx.Defer(() => countChanged.StartWith(Count)) : countChanged.AsObservable();
 
         public Dictionary<TKey, TValue>.Enumerator GetEnumerator() => inner.GetEnumerator();
 

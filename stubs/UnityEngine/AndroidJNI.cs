@@ -22,6 +22,11 @@ namespace UnityEngine
         {
             if (className == "com.unity3d.player.UnityPlayerActivity" && methodName == "getContentResolver")
                 return Answer<T>(new AndroidJavaObject("android.content.ContentResolver"));
+            if (className == "com.unity3d.player.UnityPlayerActivity" && methodName == "getIntent")
+                return Answer<T>(new AndroidJavaObject("android.content.Intent"));
+            // Started from the launcher: the intent carries no link.
+            if (className == "android.content.Intent" && methodName == "getDataString")
+                return default;
             throw Missing(methodName);
         }
 

@@ -97,6 +97,21 @@ namespace UnityEngine
             HasQuit = true;
         }
 
+        /// <summary>A fresh start in the same process (tests): every object is destroyed, nothing is pending,
+        /// the app runs again. The clock goes on.</summary>
+        public static void Reset()
+        {
+            foreach (var go in GameObject.Live.Where(g => g.transform.parent == null).ToList()) go.DestroyNow();
+            behaviours.Clear();
+            pendingStart.Clear();
+            routines.Clear();
+            pendingDestroy.Clear();
+            endOfFrameActions.Clear();
+            HasQuit = false;
+            IsPaused = false;
+            Time.timeScale = 1f;
+        }
+
         internal static void AtEndOfFrame(Action action)
         {
             if (InFrame) endOfFrameActions.Add(action);

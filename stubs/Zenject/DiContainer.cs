@@ -54,7 +54,7 @@ namespace Zenject
 
         /// <summary>Copies the prefab and injects every component of the copy before its Awake; components
         /// added to the copy later (placeholders' on-demand components) are injected too.</summary>
-        public GameObject InstantiatePrefab(Object prefab)
+        public GameObject InstantiatePrefab(Object prefab, Action<GameObject> beforeActivate = null)
         {
             if (prefab == null) throw new ArgumentException("The prefab to instantiate is null.");
             var source = prefab as GameObject ?? ((Component)prefab).gameObject;
@@ -73,6 +73,7 @@ namespace Zenject
             copy.componentAdded = Inject;
             foreach (var c in components)
                 if (!(c is Transform)) Inject(c);
+            beforeActivate?.Invoke(copy);
             if (wasActive) copy.SetActive(true);
             return copy;
         }
@@ -107,11 +108,15 @@ namespace Zenject
                         if (b.Single) singletons[key] = made;
                         return made;
                     default:
-                        var copy = InstantiatePrefab((Object)b.Source);
-                        var component = copy.GetComponentsInChildren<Component>(true).FirstOrDefault(b.Concrete.IsInstanceOfType)
-                            ?? copy.GetComponent(b.Concrete);
-                        if (component == null) throw new InvalidOperationException("Zenject: the prefab has no " + b.Concrete.Name);
-                        if (b.Single) singletons[key] = component;
+                        Component component = null;
+                        // The component is known before the copy wakes, so what its Awake makes can be injected with it.
+                        InstantiatePrefab((Object)b.Source, copy =>
+                        {
+                            component = copy.GetComponentsInChildren<Component>(true).FirstOrDefault(b.Concrete.IsInstanceOfType)
+                                ?? copy.GetComponent(b.Concrete);
+                            if (component == null) throw new InvalidOperationException("Zenject: the prefab has no " + b.Concrete.Name);
+                            if (b.Single) singletons[key] = component;
+                        });
                         return component;
                 }
             }

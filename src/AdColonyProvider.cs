@@ -1,0 +1,8 @@
+// The game's AdColony ad provider.
+
+public class AdColonyProvider : AdProvider
+{
+    public AdColonyProvider(GameSettings settings) : base("AdColony", settings.AdColonyAppId)
+    {
+    }
+}
