@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Zenject;
 
 public static class Commands
 {
@@ -39,7 +40,14 @@ public static class Commands
                     return tapped;
                 case "show":
                     return parts[1] + " = " + Show(Resolve(parts[1]).value);
+                case "popup":
+                    if (MNPopup.Showing == null) return "no popup on screen";
+                    MNPopup.Press(string.Join(" ", parts.Skip(1)));
+                    PlayerLoop.RunFrame();
+                    return "pressed " + string.Join(" ", parts.Skip(1));
                 case "quit":
+                    // As on a phone: the app goes to the background, then it is closed.
+                    PlayerLoop.Pause(true);
                     Application.Quit();
                     return "quit";
                 default:
@@ -52,14 +60,15 @@ public static class Commands
         }
     }
 
-    /// <summary>Type.member[.member|.index...]: the first active component of that type, then its members.</summary>
+    /// <summary>Type.member[.member|.index...]: the first active component of that type (or the service of that
+    /// type), then its members.</summary>
     static (object owner, MemberInfo member, object value) Resolve(string path)
     {
         var names = path.Split('.');
-        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
-            .FirstOrDefault(t => t.Name == names[0] && typeof(Component).IsAssignableFrom(t))
-            ?? throw new ArgumentException("no component type " + names[0]);
-        object current = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + names[0]);
+        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).FirstOrDefault(t => t.Name == names[0])
+            ?? throw new ArgumentException("no type " + names[0]);
+        object current = typeof(Component).IsAssignableFrom(type) ? UnityEngine.Object.FindObjectOfType(type) : Service(type);
+        if (current == null) throw new ArgumentException("no active " + names[0]);
         object owner = null;
         MemberInfo member = null;
         foreach (var name in names.Skip(1))
@@ -71,6 +80,13 @@ public static class Commands
             current = member is FieldInfo f ? f.GetValue(current) : member is PropertyInfo p ? p.GetValue(current) : null;
         }
         return (owner, member, current);
+    }
+
+    /// <summary>A service of the running scene's container (or the project's).</summary>
+    static object Service(Type type)
+    {
+        var context = (Context)UnityEngine.Object.FindObjectOfType<SceneContext>() ?? ProjectContext.Instance;
+        return typeof(DiContainer).GetMethod("TryResolve").MakeGenericMethod(type).Invoke(context.Container, null);
     }
 
     static MemberInfo FindPrivateInBase(Type t, string name)
@@ -94,7 +110,8 @@ public static class Commands
         if (member is MethodInfo method)
         {
             var ps = method.GetParameters();
-            var converted = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+            var converted = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType)
+                : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
             var result = method.Invoke(owner, converted);
             return "called " + path + (method.ReturnType == typeof(void) ? "" : " -> " + Show(result));
         }

@@ -10,13 +10,23 @@ namespace Spine.Unity
         Skeleton Skeleton { get; }
     }
 
-    /// <summary>A skeleton exported from Spine. None is shipped here: its data starts blank.</summary>
+    /// <summary>A skeleton exported from Spine. None is shipped here: its data starts blank, with blank
+    /// animations (0 s) of the names in BlankAnimationNames.</summary>
     public class SkeletonDataAsset : Object
     {
+        /// <summary>The stand-in's own: the animation names of the missing art, which the host gives.</summary>
+        public static readonly List<string> BlankAnimationNames = new List<string>();
+
         public float defaultMix = 0.2f;
         SkeletonData data;
 
-        public SkeletonData GetSkeletonData(bool quiet) => data ?? (data = new SkeletonData());
+        public SkeletonData GetSkeletonData(bool quiet)
+        {
+            if (data != null) return data;
+            data = new SkeletonData();
+            foreach (var animationName in BlankAnimationNames) data.FindAnimation(animationName);
+            return data;
+        }
     }
 
     public class AtlasAsset : Object

@@ -21,6 +21,7 @@ namespace UnityEngine
                 // A hidden field cannot be set in a scene, so no placeholder object; but it is still
                 // serialized, so a hidden list, array or string gets its empty value as any other.
                 if (f.IsDefined(typeof(HideInInspector)) && typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                if (SceneData.IsLeftEmpty(c, f.Name)) continue;
                 var made = Make(f.FieldType, f.Name, c);
                 if (made != null) f.SetValue(c, made);
             }
