@@ -42,9 +42,10 @@ public static class Commands
                     return parts[1] + " = " + Show(Resolve(parts[1]).value);
                 case "popup":
                     if (MNPopup.Showing == null) return "no popup on screen";
-                    MNPopup.Press(string.Join(" ", parts.Skip(1)));
+                    var button = string.Join(" ", parts.Skip(1));
+                    if (!MNPopup.Press(button)) return "the popup has no button " + button;
                     PlayerLoop.RunFrame();
-                    return "pressed " + string.Join(" ", parts.Skip(1));
+                    return "pressed " + button;
                 case "quit":
                     // As on a phone: the app goes to the background, then it is closed.
                     PlayerLoop.Pause(true);
