@@ -145,7 +145,7 @@ public class NotificationService : IInitializable
 			}
 		}
 
-		if (game.Player.OfferTimer.Value > 600 && game.Player.CurrentOfferID.Value == "com.selnevan.life.bundle1") {
+		if (game.Player.OfferTimer.Value > 600 && game.Player.CurrentOfferID.Value == OfferService.STARTER_PACK_OFFER_BUNDLE) {
 			// Fires 10 minutes before the offer ends, and only for that one offer ID; a timer of
 			// 3600 gives a delay of 3000 seconds.
 			var message = createMessage (MessageType.bundle1, 

@@ -63,6 +63,8 @@ public class UnlockManager : SlotSpecificManager
                       {
                           // Setting the level to 1 is what unlocks the agent.
                           economyRunner.myState.InvestmentLevel.Value = 1; // unlocking gives the first investment level
+                          economyRunner.myState.UnlockedTimes.Value++;
+                          player.LifetimeAgentsUnlocked.Value++;
                       });
                   })
                   .AddTo(this);
