@@ -40,6 +40,10 @@ public static class Commands
                     return tapped;
                 case "show":
                     return parts[1] + " = " + Show(Resolve(parts[1]).value);
+                case "back":
+                    Input.Release(KeyCode.Escape);
+                    PlayerLoop.RunFrame();
+                    return "pressed back";
                 case "popup":
                     if (MNPopup.Showing == null) return "no popup on screen";
                     var button = string.Join(" ", parts.Skip(1));
@@ -119,6 +123,8 @@ public static class Commands
         switch (value)
         {
             case InputField input:
+                Touch(input.gameObject);
+                if (!input.IsInteractable()) return path + " is not interactable";
                 input.text = string.Join(" ", args);
                 input.onEndEdit.Invoke(input.text);
                 return "typed '" + input.text + "' into " + path;

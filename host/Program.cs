@@ -8,7 +8,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Scenes.Register();
-        Console.Error.WriteLine("[Host] starting; type 'wait 5', 'tap Type.member', 'show Type.member', 'away 600', 'popup Button', 'quit'");
+        Console.Error.WriteLine("[Host] starting; type 'wait 5', 'tap Type.member', 'show Type.member', 'away 600', 'popup Button', 'back', 'quit'");
         Commands.Boot();
         string line;
         while (!PlayerLoop.HasQuit && (line = Console.ReadLine()) != null)

@@ -194,13 +194,15 @@ namespace Big
         }
 
         /// <summary>
-        /// Rounds to the nearest whole number when the amount is below limit (small counts such as
-        /// "tap 5 times" must be exact); larger amounts are left as they are.
+        /// Keeps at most this many leading (significant) digits, so a long calculation carries no
+        /// more precision than it needs (the game passes 200: "enough precision for display"). A
+        /// double holds fewer than Digits, so only a smaller count changes the value.
         /// </summary>
-        public BigDouble RoundSmall(int limit = 1000)
+        public BigDouble RoundSmall(int digits = 1000)
         {
-            if (outside || double.IsNaN(value) || Math.Abs(value) >= limit) return this;
-            return new BigDouble(Math.Round(value, MidpointRounding.AwayFromZero));
+            if (digits >= Digits || numerator == 0 || double.IsNaN(numerator) || double.IsInfinity(numerator)) return this;
+            long step = exponent - Math.Max(1, digits) + 1;
+            return Make(Math.Round(Scale(numerator, exponent - step), MidpointRounding.AwayFromZero), step);
         }
 
         // ---- comparison ----

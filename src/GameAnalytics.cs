@@ -54,10 +54,10 @@ public class GameAnalytics : IInitializable
     public void SubscribeToEvents()
     {
         // The achievement name is the last entry in the list when the count changes, so this
-        // relies on unlocks being appended at the end. A count of 1 or less is never reported.
+        // relies on unlocks being appended at the end. The count > 0 check keeps the index valid.
         game.Player.UnlockedAchievementIDs
             .ObserveCountChanged()
-            .Where(count => count > 1)
+            .Where(count => count > 0)
             .Select(count => game.Player.UnlockedAchievementIDs[count - 1])
             .Subscribe(id => analytics.trackEvent("Achievement_Unlocked", new Dictionary<string, string>
             {

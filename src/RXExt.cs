@@ -208,9 +208,9 @@ public static class RXExt
                 Phases.OnNext(new KeyValuePair<ButtonHoldType, float>(ButtonHoldType.Hold, Time.unscaledTime - pressedAt));
         }
 
+        // Phases never completes: the game Repeat()s streams over it, which would resubscribe forever
+        // to a completed subject once the button is destroyed; subscribers end with their owners.
         void OnDisable() => Release();
-
-        void OnDestroy() => Phases.OnCompleted();
 
         void Release()
         {

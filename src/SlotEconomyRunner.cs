@@ -102,6 +102,8 @@ public class SlotEconomyRunner : IInitializable {
 			.ToReactiveProperty();
         currentRoundProfit = myState.InvestmentLevel
 			.CombineLatest(MilestoneProfitMultiplier, (a, b) => Economy.initialProfit * a * b)
+			.CombineLatest(ProfitMultiplier, (a, b) => a * b)
+			.CombineLatest(CutTimeProfitMultiplier, (a, b) => a * b)
 			.CombineLatest(upgrades.CurrentFollowersMultiplier, (a, b) => a * b)
 			.CombineLatest(cloths.TotalLikeboostMultiplier, (a, b) => a * b)
 			.CombineLatest(skillRunner.SkillLPSMultiplier, (a, b) => a * b)
@@ -119,6 +121,8 @@ public class SlotEconomyRunner : IInitializable {
 		var nextRoundProfit = myState.InvestmentLevel
 			.Select(lvl => lvl + 1)
 			.CombineLatest(nextRoundMilestoneMultiplier, (a, b) => Economy.initialProfit * a * b)
+			.CombineLatest(ProfitMultiplier, (a, b) => a * b)
+			.CombineLatest(CutTimeProfitMultiplier, (a, b) => a * b)
 			.CombineLatest(upgrades.CurrentFollowersMultiplier, (a, b) => a * b)
 			.CombineLatest(cloths.TotalLikeboostMultiplier, (a, b) => a * b)
 			.CombineLatest(skillRunner.SkillLPSMultiplier, (a, b) => a * b)

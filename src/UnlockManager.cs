@@ -59,7 +59,7 @@ public class UnlockManager : SlotSpecificManager
                   {
                       // The investment level is set only in the success callback, after the gold
                       // purchase goes through.
-                      gameService.BuyWithGold(economy.unlockCost, "Unlock", () =>
+                      gameService.BuyWithGold(economyRunner.UnlockPrice.Value, "Unlock", () =>
                       {
                           // Setting the level to 1 is what unlocks the agent.
                           economyRunner.myState.InvestmentLevel.Value = 1; // unlocking gives the first investment level

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input: this device has no keyboard and no touch screen, so no key is ever
-// released and no finger is down (the host reaches the game through its UI instead).
+// Stand-in for Unity's Input: the device's keys are its back button (Escape), which the host presses
+// (Release: up during the next frame); no finger is down (the host reaches the game through its UI).
 using System;
 
 namespace UnityEngine
@@ -21,7 +21,17 @@ namespace UnityEngine
         public static int touchCount => 0;
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
-        public static bool GetKeyUp(KeyCode key) => false;
+        static KeyCode released;
+        static int releasedFrame = -1;
+
+        /// <summary>The stand-in's own: the user lets go of that key; GetKeyUp answers true during the next frame.</summary>
+        public static void Release(KeyCode key)
+        {
+            released = key;
+            releasedFrame = Time.frameCount + 1;
+        }
+
+        public static bool GetKeyUp(KeyCode key) => key == released && Time.frameCount == releasedFrame;
 
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
     }

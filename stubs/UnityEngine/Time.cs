@@ -9,27 +9,30 @@ namespace UnityEngine
         /// <summary>The wall-clock moment the simulated clock started at (UTC).</summary>
         public static readonly DateTime StartUtc = DateTime.UtcNow;
 
-        public static float time { get; private set; }
+        // Kept in double (as Unity keeps its clocks), so that frames still add up a day into a run.
+        static double clock, unscaledClock;
+
+        public static float time => (float)clock;
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
+        public static float unscaledTime => (float)unscaledClock;
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         /// <summary>Now on the simulated clock.</summary>
-        public static DateTime UtcNow => StartUtc.AddSeconds(unscaledTime);
+        public static DateTime UtcNow => StartUtc.AddSeconds(unscaledClock);
 
         internal static void Advance(float seconds)
         {
             frameCount++;
             unscaledDeltaTime = seconds;
-            unscaledTime += seconds;
+            unscaledClock += seconds;
             deltaTime = seconds * timeScale;
-            time += deltaTime;
+            clock += deltaTime;
         }
 
         /// <summary>Time passing while the app is in the background: no frames run and game time stands.</summary>
-        internal static void Skip(float seconds) => unscaledTime += seconds;
+        internal static void Skip(float seconds) => unscaledClock += seconds;
     }
 }

@@ -41,9 +41,11 @@ namespace Zenject
         {
             var behaviours = objects.SelectMany(go => go.GetComponents<MonoBehaviour>())
                 .Where(mb => !(mb is MonoInstaller) && !(mb is Context)).ToList();
+            // The scene's own components, still waking when this runs, are injected here once, not again by the hook.
+            var injected = new HashSet<Component>(behaviours);
             foreach (var go in objects)
                 if (go.transform.parent == null && go.componentAdded == null)
-                    go.componentAdded = c => { if (c.gameObject.placeholder && c is MonoBehaviour) Container.Inject(c); };
+                    go.componentAdded = c => { if (c.gameObject.placeholder && c is MonoBehaviour && !injected.Contains(c)) Container.Inject(c); };
             foreach (var mb in behaviours) Container.Inject(mb);
         }
     }

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Music and sound: the game's audio events (MusicService, GameAudioEvents, the triggers) through
+/// AudioController to the music it plays.</summary>
+public class AudioTests
+{
+    /// <summary>What the audio mixer would hear: every event of the given names that AudioController hands on.</summary>
+    sealed class Mixer : IEventListener
+    {
+        public readonly List<IEvent> Heard = new List<IEvent>();
+
+        public Mixer(params string[] names)
+        {
+            foreach (var name in names) AudioController.Instance.RegisterListener(this, name);
+        }
+
+        public bool HandleEvent(IEvent evt)
+        {
+            Heard.Add(evt);
+            return true;
+        }
+
+        public float[] Values(string name) => Heard.Where(e => e.GetName() == name).Select(e => ((AudioEvent)e).GetAudioFloatParameter()).ToArray();
+    }
+
+    /// <summary>A music track of the music controller (scene data), with one layer of a blank clip.</summary>
+    static MusicTrack Track(MusicController controller, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(controller.transform, false);
+        var track = go.AddComponent<MusicTrack>();
+        track.bpm = 120;
+        track.bars = 4;
+        track.trackLayers = new[] { new MusicObject { name = name + "Beat", audioClip = new AudioClip() } };
+        return track;
+    }
+
+    static bool Playing(MusicTrack track) => track.trackLayers[0].audioSource != null && track.trackLayers[0].audioSource.isPlaying;
+
+    [Fact]
+    public void TheLocationsMusicStartsWhenMusicIsSwitchedBackOn()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        var controller = TestGame.Find<MusicController>();
+        var nightclub = Track(controller, "Nightclub");
+        var prestige = Track(controller, "Prestige");
+        controller.enabled = false; // the inspector's transitions, registered as the controller is enabled
+        controller.musicTransitions = new[]
+        {
+            new MusicTransition { name = "Nightclub_1_Enter", transitionTo = nightclub, transitionFadeTime = 1 },
+            new MusicTransition { name = "Prestige_Enter", transitionFrom = nightclub, transitionTo = prestige, transitionFadeTime = 1 },
+        };
+        controller.enabled = true;
+        TestGame.Wait(0.5f);
+        Assert.False(Playing(nightclub));
+
+        TestGame.Do("tap SettingsManager.MusicToggle"); // off
+        TestGame.Do("tap SettingsManager.ToggleMusic");
+        TestGame.Wait(0.5f);
+        Assert.False(Playing(nightclub));
+        TestGame.Do("tap SettingsManager.MusicToggle"); // on again
+        TestGame.Do("tap SettingsManager.ToggleMusic");
+        TestGame.Wait(0.5f);
+
+        Assert.True(Playing(nightclub));
+        Assert.Same(nightclub, controller.currentMusicTrack);
+
+        // The prestige screen changes the music over at the next bar line.
+        TestGame.Do("tap HudManager.OpenMenu PrestigeEntry");
+        TestGame.Wait(2f + 2f + 0.5f); // to the bar line, then a bar of fading
+        Assert.False(Playing(nightclub));
+        Assert.True(Playing(prestige));
+    }
+
+    [Fact]
+    public void AmbienceFollowsTheMenusAndTheSoundSwitchesAndTapsReachTheMixer()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.SkipTutorial();
+        var mixer = new Mixer("Ambience", "Sounds", "PlayerActivity");
+
+        TestGame.Do("tap HudManager.OpenMenu Agents");
+        TestGame.Do("tap HudManager.OpenMenu Shop");
+        TestGame.Do("tap HudManager.CloseParentMenu back");
+        TestGame.Do("tap SettingsManager.SoundToggle");
+        TestGame.Do("tap SettingsManager.ToggleSounds");
+        TestGame.Wait(0.1f);
+        Assert.Equal(new[] { 0.5f, 0f, 1f }, mixer.Values("Ambience"));
+        Assert.Equal(new[] { 0f }, mixer.Values("Sounds"));
+
+        TestGame.Do("tap TappingProfitManager.gameObject");
+        TestGame.Wait(1f);
+        Assert.Equal(1f, mixer.Values("PlayerActivity").Last()); // the activity climbs after a tap...
+        TestGame.Wait(3f);
+        Assert.Equal(0f, mixer.Values("PlayerActivity").Last()); // ...and falls back once the taps stop
+    }
+
+    [Fact]
+    public void SoundTriggersQueueTheirEventAtTheirMomentAndMusicTriggersPlayStingers()
+    {
+        TestGame.Boot();
+        var mixer = new Mixer("DoorClose", "Whoosh");
+        var controller = TestGame.Find<MusicController>();
+        var stingerGo = new GameObject("Fanfare");
+        stingerGo.transform.SetParent(controller.transform, false);
+        var stinger = stingerGo.AddComponent<MusicStinger>();
+        stinger.stinger = new MusicObject { name = "Fanfare", audioClip = new AudioClip() };
+        controller.enabled = false;
+        controller.musicStingers = new[] { stinger };
+        controller.enabled = true;
+        TestGame.Wait(0.1f);
+
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var prefab = new GameObject("Popup");
+        prefab.transform.SetParent(holder.transform, false);
+        var onDisable = prefab.AddComponent<AudioEventTrigger>();
+        onDisable.audioEventName = "DoorClose";
+        onDisable.eventTrigger = AUDIOEVENTTRIGGER.OnDisable;
+        var onEnable = prefab.AddComponent<AudioEventTriggerOnEnable>();
+        onEnable.audioEventName = "Whoosh";
+        onEnable.ignoreGameObject = true;
+        var music = prefab.AddComponent<MusicEventTrigger>();
+        music.musicEventName = "Fanfare";
+        music.eventTrigger = AUDIOEVENTTRIGGER.OnStart;
+
+        var popup = TestGame.Get<GameInstantiator>().Instantiate(prefab);
+        TestGame.Wait(0.1f);
+        popup.SetActive(false);
+        popup.SetActive(true);
+        TestGame.Wait(0.1f);
+
+        Assert.Equal(new[] { "Whoosh", "DoorClose", "Whoosh" }, mixer.Heard.Select(e => e.GetName()));
+        Assert.All(mixer.Heard.Where(e => e.GetName() == "Whoosh"), e => Assert.Null(e.GetParentGameObject()));
+        var closed = mixer.Heard.Single(e => e.GetName() == "DoorClose");
+        Assert.Same(popup, closed.GetParentGameObject());
+        Assert.Equal(AUDIOEVENTACTION.Play, (AUDIOEVENTACTION)closed.GetAudioEventAction());
+        Assert.True(stinger.stinger.audioSource.isPlaying); // the start of the popup played its stinger once
+    }
+}

@@ -1,0 +1,209 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The player's avatar: character creation, the wardrobe, and the co-star who joins the stream.</summary>
+public class AvatarTests
+{
+    static string Show(string path) => TestGame.Do("show " + path).Substring(path.Length + 3);
+
+    static string[] Banners() => TestGame.Find<HudManager>().NotificationBannerPoolTransform
+        .GetComponentsInChildren<NotificationItem>().Select(n => n.NotificationText.text).ToArray();
+
+    static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+
+    static void BootPastTutorial()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.SkipTutorial();
+    }
+
+    /// <summary>A finger on a wardrobe item icon.</summary>
+    static void Touch(WardrobeItem item)
+    {
+        var go = Field<Toggle>(item, "toggle").gameObject;
+        var data = new PointerEventData(EventSystem.current) { pointerEnter = go, pointerPress = go };
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    static WardrobeItem ItemPriced(string price) =>
+        Object.FindObjectsOfType<WardrobeItem>().First(i => Field<Text>(i, "priceText").text == price);
+
+    /// <summary>Touches the icons of a panel in turn until the wardrobe shows that item picked.</summary>
+    static void Pick(string panel, string id)
+    {
+        var icons = Field<GameObject>(TestGame.Find<WardrobeManager>(), panel).GetComponentsInChildren<WardrobeItem>();
+        foreach (var icon in icons)
+        {
+            Touch(icon);
+            if (TestGame.Player.Avatar.SelectedItemData.Value.id == id) return;
+        }
+        Assert.Fail("no icon of " + id + " in " + panel);
+    }
+
+    [Fact]
+    public void TheCharacterMadeAtTheStartIsWornAndOwned()
+    {
+        TestGame.Boot();
+        var player = TestGame.Player;
+        var avatar = player.Avatar;
+        Assert.Equal(Menu.CharacterCreation, TestGame.Get<UIState>().MenuOpen.Value);
+        var other = avatar.gender == Avatar.Gender.FEMALE ? Avatar.Gender.MALE : Avatar.Gender.FEMALE;
+        var toggle = other == Avatar.Gender.MALE ? "AvatarManager.MaleToggle" : "AvatarManager.FemaleToggle";
+
+        TestGame.Do("tap " + toggle);
+
+        Assert.Equal(other, avatar.gender);
+        Assert.Equal(Avatar.DefaultEyeColor(other), avatar.eyeColor.Value);
+        var prefix = other == Avatar.Gender.MALE ? "m_" : "f_";
+        Assert.All(avatar.EquippedItems.Values.Where(id => id != ""), id => Assert.StartsWith(prefix, id));
+        var worn = avatar.EquippedItems.ToDictionary(e => e.Key, e => e.Value);
+        TestGame.Do("tap " + toggle); // touching the chosen gender again (its toggle goes off) changes nothing
+        Assert.Equal(other, avatar.gender);
+        Assert.Equal(worn, avatar.EquippedItems.ToDictionary(e => e.Key, e => e.Value));
+
+        var hair = avatar.EquippedItems[EquippableItemType.Hair];
+        TestGame.Do("tap AvatarManager.BrowseHairStylesUI true");
+        Assert.NotEqual(hair, avatar.EquippedItems[EquippableItemType.Hair]);
+        Assert.StartsWith(prefix + "hair_0", avatar.EquippedItems[EquippableItemType.Hair]); // a starting style, not an NPC's
+        TestGame.Do("tap AvatarManager.BrowseHairStylesUI false");
+        Assert.Equal(hair, avatar.EquippedItems[EquippableItemType.Hair]);
+        var skin = avatar.skinColor.Value;
+        var eyes = avatar.eyeColor.Value;
+        TestGame.Do("tap AvatarManager.BrowseSkinColorsUI true");
+        TestGame.Do("tap AvatarManager.BrowseEyeColorsUI true");
+        Assert.NotEqual(skin, avatar.skinColor.Value);
+        Assert.NotEqual(eyes, avatar.eyeColor.Value);
+        TestGame.Do("tap AvatarManager.RandomizePlayerAvatar");
+        Assert.Equal(other, avatar.gender);
+        Assert.All(avatar.EquippedItems.Values.Where(id => id != ""), id => Assert.StartsWith(prefix, id));
+        Assert.Empty(player.OwnedItems);
+
+        var final = avatar.EquippedItems.Values.ToList();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.Wait(0.5f);
+
+        Assert.Equal(final.OrderBy(id => id), player.OwnedItems.OrderBy(id => id));
+        Assert.Equal(1, player.TutorialStep.Value);
+    }
+
+    [Fact]
+    public void AnItemBoughtInTheWardrobeCostsItsGemsAndIsWornAtOnce()
+    {
+        BootPastTutorial();
+        var player = TestGame.Player;
+        var avatar = player.Avatar;
+        TestGame.Do("tap HudManager.OpenMenu Wardrobe");
+        TestGame.Wait(3.5f); // the wardrobe fills its lists
+        player.Gems.Value = 100;
+        var hair = avatar.EquippedItems[EquippableItemType.Hair];
+
+        var icon = ItemPriced("80");
+        Touch(icon);
+        var item = avatar.SelectedItemData.Value;
+        Assert.EndsWith("_hair_05", item.id);
+        Assert.Equal("\"Blue Bun\"", Show("WardrobeManager.ItemDescText"));
+        Assert.Equal("active", Show("WardrobeManager.BuyButton"));
+        Assert.Equal(hair, avatar.EquippedItems[EquippableItemType.Hair]); // an item not owned is not worn
+
+        TestGame.Do("tap WardrobeManager.BuySelectedItem");
+
+        Assert.Equal(20, player.Gems.Value);
+        Assert.Contains(item.id, player.OwnedItems);
+        Assert.Equal(item.id, avatar.EquippedItems[EquippableItemType.Hair]);
+        Assert.Equal("inactive", Show("WardrobeManager.BuyButton"));
+        Assert.False(Field<GameObject>(icon, "priceNode").activeSelf);
+        Assert.Contains("Thanks for your purchase!", Banners());
+        TestGame.Do("tap WardrobeManager.BuySelectedItem"); // owned: nothing more to pay
+        Assert.Equal(20, player.Gems.Value);
+
+        Pick("hairIconPanel", hair); // an item owned is worn as it is picked
+        Assert.Equal(hair, avatar.EquippedItems[EquippableItemType.Hair]);
+        Assert.Equal("inactive", Show("WardrobeManager.BuyButton"));
+        Assert.Equal(20, player.Gems.Value);
+    }
+
+    [Fact]
+    public void AHiddenOutfitShowsInTheWardrobeOnlyOnceGivenAndThenAsNew()
+    {
+        BootPastTutorial();
+        var player = TestGame.Player;
+        var outfit = player.Avatar.gender == Avatar.Gender.FEMALE ? "F_CLOTH_starterPack" : "M_CLOTH_starterPack";
+        var wardrobe = TestGame.Find<WardrobeManager>();
+        TestGame.Do("tap HudManager.OpenMenu Wardrobe");
+        TestGame.Wait(3.5f);
+        var outfits = Field<GameObject>(wardrobe, "outfitIconPanel");
+        var shown = outfits.GetComponentsInChildren<WardrobeItem>().Length;
+        Assert.DoesNotContain(outfit, Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
+        Assert.Equal("inactive", Show("WardrobeManager.NewOutfitsIndicator"));
+
+        TestGame.Get<GameService>().AddCloth(outfit); // as a bundle or a goal gives it
+        TestGame.Wait(0.1f);
+
+        Assert.Equal(shown + 1, outfits.GetComponentsInChildren<WardrobeItem>().Length);
+        Assert.Contains(outfit, Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
+        Assert.Equal("active", Show("WardrobeManager.NewOutfitsIndicator"));
+        Assert.Equal("active", Show("WardrobeManager.NewClothesIndicator"));
+    }
+
+    [Fact]
+    public void AChosenCoStarDoublesTheLikesWhileTheirTimeRuns()
+    {
+        BootPastTutorial();
+        var player = TestGame.Player;
+        var tapping = TestGame.Get<TappingService>();
+        var perTap = tapping.CurrentLikesPerTap.Value;
+        TestGame.Do("tap HudManager.OpenMenu InfluencerSelectPopup");
+        Assert.Equal("active", Show("CoStarPopupManager.CoStarInActive"));
+        var first = Show("CoStarPopupManager.CoStarName");
+        TestGame.Do("tap CoStarPopupManager.NextInfluencer");
+        var shown = Show("CoStarPopupManager.CoStarName");
+        Assert.NotEqual(first, shown);
+
+        TestGame.Do("tap CoStarPopupManager.ChooseCoStar");
+
+        var chosen = TestGame.Get<CoStarRunner>().CoStars.Single(c => "\"" + c.DisplayName + "\"" == shown);
+        Assert.Equal(chosen.Id, player.CurrentCoStar.Value);
+        Assert.InRange(player.CoStarTimer.Value, 4 * 3600 - 1, 4 * 3600);
+        Assert.Equal(Menu.None, TestGame.Get<UIState>().MenuOpen.Value);
+        Assert.Equal("active", Show("CoStarPopupManager.CoStarActive"));
+        Assert.Equal(perTap * 2, tapping.CurrentLikesPerTap.Value);
+        TestGame.Wait(3f);
+        Assert.InRange(player.CoStarTimer.Value, 4 * 3600 - 4, 4 * 3600 - 2);
+        Assert.Equal("\"3h 59m \"", Show("CoStarPopupManager.CoStarTimerText"));
+    }
+
+    [Fact]
+    public void NoOtherCoStarCanBeChosenUntilTheTimeOfTheFirstHasRunOutAlsoWhileAway()
+    {
+        BootPastTutorial();
+        var player = TestGame.Player;
+        TestGame.Do("tap HudManager.OpenMenu InfluencerSelectPopup");
+        TestGame.Do("tap CoStarPopupManager.ChooseCoStar");
+        var first = player.CurrentCoStar.Value;
+
+        TestGame.Do("tap HudManager.OpenMenu InfluencerSelectPopup");
+        TestGame.Do("tap CoStarPopupManager.NextInfluencer");
+        TestGame.Do("tap CoStarPopupManager.ChooseCoStar");
+        Assert.Equal(first, player.CurrentCoStar.Value);
+        Assert.InRange(player.CoStarTimer.Value, 4 * 3600 - 1, 4 * 3600);
+
+        TestGame.Do("away 10000");
+        TestGame.Wait(2f);
+        Assert.InRange(player.CoStarTimer.Value, 4 * 3600 - 10000 - 3, 4 * 3600 - 10000);
+        TestGame.Do("away 5000");
+        TestGame.Wait(2f);
+        Assert.Equal(0f, player.CoStarTimer.Value);
+        Assert.Equal("active", Show("CoStarPopupManager.CoStarInActive"));
+
+        TestGame.Do("tap HudManager.OpenMenu InfluencerSelectPopup"); // the other co-star is still on show
+        TestGame.Do("tap CoStarPopupManager.ChooseCoStar");
+        Assert.NotEqual(first, player.CurrentCoStar.Value);
+        Assert.InRange(player.CoStarTimer.Value, 4 * 3600 - 1, 4 * 3600);
+    }
+}

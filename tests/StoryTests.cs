@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Story sequences: the intro stories of the first run, and the NPC stories of each tier that start,
+/// continue and end around prestiges, and the agents they bring.</summary>
+public class StoryTests
+{
+    static string Shown(string path)
+    {
+        var line = TestGame.Do("show " + path);
+        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
+    }
+
+    static PlayerData PlayerPastTheTutorial()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.SkipTutorial();
+        return TestGame.Player;
+    }
+
+    /// <summary>The run's bosses beaten and likes earned, then the prestige's reset as ContinueFromButton ends
+    /// it, and the map with the go-live menu.</summary>
+    static void Prestiged(PlayerData p, double likes)
+    {
+        for (int i = 0; i < 6; i++) p.PrestigeBosses.Add(new Avatar());
+        p.PrestigeLikes.Value = likes;
+        TestGame.Get<FametubeService>().Prestige(new List<string>(), 0);
+        TestGame.Do("tap HudManager.OpenMenu Map");
+        TestGame.Do("tap HudManager.OpenMenu PrestigeGoLive");
+        TestGame.Wait(0.5f);
+    }
+
+    static void GoTo(int location)
+    {
+        TestGame.Do("tap MapManager.Locations." + location);
+        TestGame.Wait(0.2f);
+        TestGame.Do("tap MapManager.GoToLocationButton");
+        TestGame.Wait(0.5f);
+    }
+
+    /// <summary>The story's lines as the user reads them, tapping each line and picking the first option,
+    /// until the story sequence closes.</summary>
+    static List<string> TalkThroughStory(float seconds = 15f)
+    {
+        var lines = new List<string>();
+        for (float t = 0; t < seconds && TestGame.Get<UIState>().ParentMenuOpen.Value == Menu.StorySequence; t += 0.5f)
+        {
+            var comment = TestGame.Find<CommentItem>();
+            if (comment != null)
+            {
+                var text = Shown("CommentItem.Comment");
+                if (lines.LastOrDefault() != text) lines.Add(text);
+            }
+            var option = TestGame.Find<StoryOptionItem>();
+            if (option != null)
+            {
+                var text = "> " + Shown("StoryOptionItem.optionText");
+                if (!lines.Contains(text)) lines.Add(text);
+            }
+            TestGame.Do("tap CommentItem.SkipTouchLayer");
+            TestGame.Do("tap StoryOptionItem.button");
+            TestGame.Wait(0.5f);
+        }
+        return lines;
+    }
+
+    [Fact]
+    public void BeatingTheFirstBossBringsLunasStoryWhichHiresHer()
+    {
+        var p = PlayerPastTheTutorial();
+        var ui = TestGame.Get<UIState>();
+        var luna = p.AgentStates.First(a => a.Agent.id == "Luna");
+        Assert.False(luna.Discovered.Value);
+
+        p.LifeTimeBossesBeat.Value = 1; // as BossRunner counts a won fight
+        TestGame.Wait(0.5f);
+        Assert.Equal(Menu.StorySequence, ui.ParentMenuOpen.Value);
+        var lines = TalkThroughStory();
+
+        // Story.hireluna.1, then its sequel Story.hireluna.2 with the hire option
+        Assert.Equal(new[] { "Hey girl, I loved your stream!", "Thanks! Who are you?",
+            "I'm Luna. I could help you get more likes!", "> You're hired, Luna!", "Yay! Let's get you famous!" }, lines);
+        Assert.Contains(StoryService.FIRST_AGENT_UNLOCK, p.StoriesSeen);
+        Assert.DoesNotContain(StoryService.FIRST_AGENT_HIRESTEP, p.StoriesSeen);
+        Assert.True(luna.Discovered.Value);
+        Assert.Equal(Menu.AgentUnlockedPopup, ui.MenuOpen.Value);
+        Assert.Equal("Luna", Shown("StoryManager.NPCUnlockedNameText"));
+        TestGame.Do("tap StoryManager.NPCUnlockedButton");
+        Assert.Equal(Menu.Agents, ui.ParentMenuOpen.Value);
+        Assert.Equal(Menu.None, ui.MenuOpen.Value);
+    }
+
+    [Fact]
+    public void AfterAPrestigeEmilyTellsHerStoryAtTheBeachGymAndJoinsAsAnAgent()
+    {
+        var p = PlayerPastTheTutorial();
+        var ui = TestGame.Get<UIState>();
+        var story = TestGame.Get<StoryService>();
+        Prestiged(p, 1e8);
+        Assert.Equal(1, p.StoryTier.Value);
+
+        GoTo(3); // Gym_1
+        Assert.Equal(Menu.StorySequence, ui.ParentMenuOpen.Value);
+        Assert.Equal("Emily", story.CurrentNPCStory.Value.Npc);
+        var start = TalkThroughStory();
+        // Emily.Story_1.S.1 with its options, then its sequel S.2
+        Assert.Equal(new[] { "Hi! I'm Emily. New to the gym?", "> Yes, first time here!", "Then let's train together!", "Deal!",
+            "Level up your stream and I'll be back.", "See you soon!" }, start);
+        Assert.Contains("Emily.Story_1.S.1", p.StoriesSeen);
+        Assert.DoesNotContain("Emily.Story_1.S.2", p.StoriesSeen);
+        TestGame.Wait(1.5f);
+        Assert.Equal(Menu.TutorialFirstPrestigeComplete, ui.MenuOpen.Value);
+        TestGame.Do("tap HudManager.CloseMenus done");
+        Assert.Equal("Reach level 80", Shown("StoryManager.MainQuestText"));
+        var emily = p.AgentStates.First(a => a.Agent.id == "Emily");
+        Assert.False(emily.Discovered.Value);
+
+        p.Level.LevelNumber.Value = 81; // as the run reaches level 81
+        for (int i = 0; i < 10 && ui.ParentMenuOpen.Value != Menu.StorySequence; i++)
+        {
+            TestGame.Wait(1f);
+            TestGame.Do("tap HudManager.CloseMenus done"); // the skills that unlocked on the way announce themselves
+        }
+        var middle = TalkThroughStory();
+        Assert.Equal(new[] { "You got strong! Want me on your team?", "> Join me, Emily!", "Yes! Let's do this!", "I'll bring you new fans." }, middle);
+        Assert.Contains("Emily.Story_1.M.1", p.StoriesSeen);
+        Assert.True(emily.Discovered.Value);
+        Assert.Equal(Menu.AgentUnlockedPopup, ui.MenuOpen.Value);
+        Assert.Equal("Emily", Shown("StoryManager.NPCUnlockedNameText"));
+        Assert.Equal("Do a big show with Emily", Shown("StoryManager.MainQuestText"));
+        TestGame.Do("tap StoryManager.NPCUnlockedButton");
+        Assert.Equal(Menu.Agents, ui.ParentMenuOpen.Value);
+    }
+
+    [Fact]
+    public void ThePrestigeAtAnNpcsLocationPlaysItsLastStoriesAndTheFinishedTierOpensTheNextAfterItsCooldown()
+    {
+        var p = PlayerPastTheTutorial();
+        var ui = TestGame.Get<UIState>();
+        var story = TestGame.Get<StoryService>();
+        var settings = TestGame.Get<GameSettings>();
+        Prestiged(p, 1e8);
+        GoTo(3); // Gym_1
+        TalkThroughStory();
+        TestGame.Wait(1.5f);
+        TestGame.Do("tap HudManager.CloseMenus done");
+        // Seen before: Emily's middle story and all of Jordan's at Nightclub_1
+        foreach (var id in new[] { "Emily.Story_1.M.1", "Jordan.Story_1.S.1", "Jordan.Story_1.M.1", "Jordan.Story_1.P.1", "Jordan.Story_1.E.1" })
+            p.StoriesSeen.Add(id);
+        TestGame.Wait(0.5f);
+        Assert.Equal(0f, p.StoryCooldown.Value);
+        Assert.Equal("Do a big show with Emily", Shown("StoryManager.MainQuestText"));
+
+        for (int i = 0; i < 6; i++) p.PrestigeBosses.Add(new Avatar());
+        p.PrestigeLikes.Value = 1e5;
+        TestGame.Do("tap HudManager.OpenMenu Fametube");
+        TestGame.Do("tap HudManager.OpenMenu PrestigeEntry");
+        Assert.Equal(Menu.StorySequence, ui.ParentMenuOpen.Value);
+        Assert.Equal(new[] { "Big show time! Good luck!", "Thanks, coach!" }, TalkThroughStory());
+        Assert.Contains("Emily.Story_1.P.1", p.StoriesSeen);
+        Assert.Equal(Menu.PrestigeBreakdown, ui.MenuOpen.Value);
+        Assert.Equal(1, p.PrestigesDone.Value);
+        TestGame.Wait(11f);
+        TestGame.Do("tap FametubeBreakdownManager.ContinueFromButton");
+        TestGame.Wait(0.5f);
+        Assert.Equal(Menu.StorySequence, ui.ParentMenuOpen.Value);
+        Assert.Equal(new[] { "What a show! I'm so proud of you." }, TalkThroughStory());
+        Assert.Contains("Emily.Story_1.E.1", p.StoriesSeen);
+        Assert.Equal(2, p.PrestigesDone.Value);
+
+        // Tier 1 is done: the next tier waits for its cooldown, also while the player is away
+        Assert.Equal(1, p.StoryTier.Value);
+        Assert.InRange(p.StoryCooldown.Value, settings.StoryTierCooldown - 5, settings.StoryTierCooldown);
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.Do("tap HudManager.CloseParentMenu done");
+        TestGame.Wait(1.5f);
+        Assert.StartsWith("Next story in 19h", Shown("StoryManager.MainQuestCooldownText"));
+        TestGame.Do("away " + (settings.StoryTierCooldown - 60));
+        TestGame.Wait(2f);
+        Assert.Equal(1, p.StoryTier.Value);
+        TestGame.Wait(61f);
+        Assert.Equal(2, p.StoryTier.Value);
+        Assert.Equal(new[] { "Gym_2", "Nightclub_2" }, story.CurrentAvailableStories.Value.Select(s => s.Location).OrderBy(l => l));
+    }
+}
