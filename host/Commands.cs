@@ -61,7 +61,9 @@ public static class Commands
         }
         catch (Exception e) when (!(e is OutOfMemoryException))
         {
-            return "error: " + (e is TargetInvocationException t ? t.InnerException : e).Message;
+            var error = e is TargetInvocationException t ? t.InnerException : e;
+            Console.Error.WriteLine("[Host] " + error);
+            return "error: " + error.Message;
         }
     }
 

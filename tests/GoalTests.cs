@@ -136,11 +136,26 @@ public class GoalTests
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Hire 1 agent", ["Slot_2"] = "Win 1 boss fight", ["Slot_3"] = "Get 1 new clothing item" }, Cards());
     }
 
+    /// <summary>Boots a player with these title-data settings (the server's "Settings" JSON), as a tuned
+    /// game reads them at login.</summary>
+    static string BootWithSettings(string settings, string dir = null)
+    {
+        var file = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(file, new System.Text.Json.Nodes.JsonObject { ["Settings"] = settings }.ToJsonString());
+        System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA_FILE", file);
+        try { return TestGame.Boot(dir); }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA_FILE", null);
+            System.IO.File.Delete(file);
+        }
+    }
+
     /// <summary>A returning player whose goals stand at the given claims, with no goal drawn yet (as the
     /// game leaves them when it moves on to the next set).</summary>
-    static PlayerData ReturningPlayerWithGoalsClaimed(int claimed, int megaRewardsClaimed)
+    static PlayerData ReturningPlayerWithGoalsClaimed(int claimed, int megaRewardsClaimed, string settings = "{}")
     {
-        var dir = TestGame.Boot();
+        var dir = BootWithSettings(settings);
         TestGame.Do("tap HudManager.CloseMenus done");
         TestGame.SkipTutorial();
         var p = TestGame.Player;
@@ -150,7 +165,7 @@ public class GoalTests
         p.PlayerGoalStates.Clear();
         TestGame.Wait(2f);
         TestGame.Quit();
-        TestGame.Boot(dir);
+        BootWithSettings(settings, dir);
         return TestGame.Player;
     }
 
@@ -190,7 +205,7 @@ public class GoalTests
     [Fact]
     public void ARandomGoalSkippedOrClaimedRestsForItsCooldownWhileAnotherTakesItsPlace()
     {
-        var p = ReturningPlayerWithGoalsClaimed(18, 2);
+        var p = ReturningPlayerWithGoalsClaimed(18, 2, "{\"GoalCooldown\":600}");
         var goals = TestGame.Get<PlayerGoals>();
         var cooldown = TestGame.Get<GameSettings>().GoalCooldown;
         TestGame.Do("tap HudManager.OpenMenu Goals");

@@ -13,9 +13,24 @@ public class StoryTests
         return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
     }
 
-    static PlayerData PlayerPastTheTutorial()
+    /// <summary>Boots a new player with these title-data settings (the server's "Settings" JSON), as a tuned
+    /// game reads them at login.</summary>
+    static string BootWithSettings(string settings)
     {
-        TestGame.Boot();
+        var file = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(file, new System.Text.Json.Nodes.JsonObject { ["Settings"] = settings }.ToJsonString());
+        System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA_FILE", file);
+        try { return TestGame.Boot(); }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA_FILE", null);
+            System.IO.File.Delete(file);
+        }
+    }
+
+    static PlayerData PlayerPastTheTutorial(string settings = null)
+    {
+        if (settings == null) TestGame.Boot(); else BootWithSettings(settings);
         TestGame.Do("tap HudManager.CloseMenus done");
         TestGame.SkipTutorial();
         return TestGame.Player;
@@ -138,7 +153,7 @@ public class StoryTests
     [Fact]
     public void ThePrestigeAtAnNpcsLocationPlaysItsLastStoriesAndTheFinishedTierOpensTheNextAfterItsCooldown()
     {
-        var p = PlayerPastTheTutorial();
+        var p = PlayerPastTheTutorial("{\"StoryTierCooldown\":600}");
         var ui = TestGame.Get<UIState>();
         var story = TestGame.Get<StoryService>();
         var settings = TestGame.Get<GameSettings>();
@@ -177,12 +192,48 @@ public class StoryTests
         TestGame.Do("tap HudManager.CloseMenus done");
         TestGame.Do("tap HudManager.CloseParentMenu done");
         TestGame.Wait(1.5f);
-        Assert.StartsWith("Next story in 19h", Shown("StoryManager.MainQuestCooldownText"));
+        Assert.StartsWith("Next story in 9m", Shown("StoryManager.MainQuestCooldownText"));
         TestGame.Do("away " + (settings.StoryTierCooldown - 60));
         TestGame.Wait(2f);
         Assert.Equal(1, p.StoryTier.Value);
         TestGame.Wait(61f);
         Assert.Equal(2, p.StoryTier.Value);
         Assert.Equal(new[] { "Gym_2", "Nightclub_2" }, story.CurrentAvailableStories.Value.Select(s => s.Location).OrderBy(l => l));
+    }
+
+    /// <summary>The player's last save stamped that many seconds later than the server's clock now stands, as
+    /// a session whose clock ran ahead of the wall clock leaves it.</summary>
+    static void LastSaveStampedAhead(string dir, int seconds)
+    {
+        var file = System.IO.Path.Combine(dir, "playfab_store.json");
+        var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file));
+        foreach (var account in store["Accounts"].AsObject())
+        {
+            var data = account.Value["UserData"]["Base"];
+            var stamp = System.DateTime.Parse((string)data["LastUpdated"], System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
+            data["LastUpdated"] = stamp.AddSeconds(seconds).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
+        }
+        System.IO.File.WriteAllText(file, store.ToJsonString());
+    }
+
+    [Fact]
+    public void ARestartSoonAfterALongSessionKeepsTheStoriesLeftInTheTier()
+    {
+        var p = PlayerPastTheTutorial();
+        Prestiged(p, 1e8);
+        var dir = System.Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.Do("tap HudManager.CloseParentMenu done");
+        TestGame.Wait(3f);
+        TestGame.Quit();
+        LastSaveStampedAhead(dir, 120);
+
+        TestGame.Boot(dir);
+        p = TestGame.Player;
+        Assert.Equal(1, p.StoryTier.Value);
+        TestGame.Wait(150f);
+        Assert.Equal(1, p.StoryTier.Value);
+        Assert.Equal(0f, p.StoryCooldown.Value);
+        Assert.Equal(new[] { "Emily", "Jordan" }, TestGame.Get<StoryService>().CurrentAvailableStories.Value.Select(s => s.Npc).OrderBy(n => n));
     }
 }

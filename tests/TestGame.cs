@@ -44,9 +44,10 @@ public static class TestGame
 
     public static PlayerData Player => Get<PlayerData>();
 
-    /// <summary>Past the tutorial, as its skip does.</summary>
+    /// <summary>Past the tutorial, as its skip does once the character is made.</summary>
     public static void SkipTutorial()
     {
+        if (Get<UIState>().MenuOpen.Value == Menu.CharacterCreation) Do("tap HudManager.CloseMenus done");
         Get<TutorialService>().SkipAllTutorials();
         Wait(1f);
     }

@@ -3,7 +3,8 @@
 // ({"code":200,"status":"OK","data":{…}} or {"code":400,…,"error":…,"errorCode":…,"errorMessage":…}).
 // Accounts, sessions, user data, statistics, display names and avatar URLs are kept in
 // playfab_store.json under Application.persistentDataPath; leaderboards are computed from every stored
-// account's statistics; server time is the simulated clock (Time.UtcNow). Title data is the JSON object in
+// account's statistics; server time is the simulated clock (Time.UtcNow), never earlier than a time already
+// stamped in the store (a session that ran its clock ahead leaves later stamps). Title data is the JSON object in
 // the file named by environment variable PLAYFAB_TITLE_DATA_FILE ({} when unset). With Fail set (or
 // PLAYFAB_FAIL=1) every call fails as a connection error. Facebook logins and links are checked against
 // the Facebook stand-in's current access token.
@@ -97,7 +98,7 @@ namespace PlayFab
             switch (method)
             {
                 case "GetTime":
-                    return new JsonObject { ["Time"] = Format(Time.UtcNow) };
+                    return new JsonObject { ["Time"] = Format(Now(store)) };
                 case "GetPlayerCombinedInfo":
                     {
                         var target = Account(store, Str(request, "PlayFabId") ?? Str(player, "PlayFabId"));
@@ -176,7 +177,7 @@ namespace PlayFab
                 account = new JsonObject
                 {
                     ["PlayFabId"] = playFabId,
-                    ["Created"] = Format(Time.UtcNow),
+                    ["Created"] = Format(Now(store)),
                     ["DataVersion"] = 0,
                     ["UserData"] = new JsonObject(),
                     ["Statistics"] = new JsonObject(),
@@ -190,7 +191,7 @@ namespace PlayFab
             string ticket = Str(account, "PlayFabId") + "-" + RandomHex(16) + "-" + RandomHex(32);
             Sessions(store)[ticket] = Str(account, "PlayFabId");
             string lastLogin = Str(account, "LastLogin");
-            account["LastLogin"] = Format(Time.UtcNow);
+            account["LastLogin"] = Format(Now(store));
             Save(store);
 
             var result = new JsonObject
@@ -278,7 +279,7 @@ namespace PlayFab
             string permission = Str(request, "Permission") ?? "Private";
             if (permission != "Private" && permission != "Public")
                 throw new ApiError(400, "BadRequest", 1000, "InvalidParams", "Invalid Permission: " + permission);
-            string now = Format(Time.UtcNow);
+            string now = Format(Now(store));
             if (request["Data"] is JsonObject data)
             {
                 foreach (var kv in data)
@@ -510,6 +511,20 @@ namespace PlayFab
                 ["errorCode"] = errorCode,
                 ["errorMessage"] = message
             }.ToJsonString();
+        }
+
+        static TimeSpan ahead;
+
+        /// <summary>The server's time: the simulated clock, moved on (for good) past the latest login or user data
+        /// stamp in the store, as a real server's clock never runs back behind its own stamps.</summary>
+        static DateTime Now(JsonObject store)
+        {
+            var latest = Accounts(store).Select(a => (JsonObject)a.Value)
+                .SelectMany(a => ((JsonObject)a["UserData"]).Select(d => Str((JsonObject)d.Value, "LastUpdated")).Append(Str(a, "LastLogin")))
+                .Where(t => t != null).Select(t => DateTime.Parse(t, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal))
+                .DefaultIfEmpty(DateTime.MinValue).Max();
+            if (Time.UtcNow + ahead < latest) ahead = latest - Time.UtcNow;
+            return Time.UtcNow + ahead;
         }
 
         static string Format(DateTime utc) => utc.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);

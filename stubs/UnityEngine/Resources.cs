@@ -20,6 +20,10 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".tsv", ".txt", ".json", ".csv", ".bytes" };
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
+        /// <summary>The stand-in's own: what the host knows of a prefab that is not shipped (its data, as a
+        /// scene holds it), put on the blank prefab the first time its path is loaded.</summary>
+        public static Action<string, GameObject> PrefabBuilder;
+
         public static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static Object Load(string path) => Load(path, typeof(Object));
@@ -37,7 +41,10 @@ namespace UnityEngine
             if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (!prefabs.TryGetValue(path, out var prefab))
+                {
                     prefabs[path] = prefab = new GameObject(Path.GetFileName(path), asset: true) { placeholder = true };
+                    PrefabBuilder?.Invoke(path, prefab);
+                }
                 return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
             }
             var blank = typeof(ScriptableObject).IsAssignableFrom(type)
