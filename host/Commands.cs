@@ -72,9 +72,13 @@ public static class Commands
     static (object owner, MemberInfo member, object value) Resolve(string path)
     {
         var names = path.Split('.');
-        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).FirstOrDefault(t => t.Name == names[0])
-            ?? throw new ArgumentException("no type " + names[0]);
-        object current = typeof(Component).IsAssignableFrom(type) ? UnityEngine.Object.FindObjectOfType(type) : Service(type);
+        // Type[N]: the Nth active component of that type (from 0), for a list of like items.
+        var typeName = names[0].Split('[')[0];
+        int nth = names[0].Contains('[') ? int.Parse(names[0].Split('[', ']')[1]) : 0;
+        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).FirstOrDefault(t => t.Name == typeName)
+            ?? throw new ArgumentException("no type " + typeName);
+        object current = typeof(Component).IsAssignableFrom(type)
+            ? UnityEngine.Object.FindObjectsOfType<Component>().Where(type.IsInstanceOfType).ElementAtOrDefault(nth) : Service(type);
         if (current == null) throw new ArgumentException("no active " + names[0]);
         object owner = null;
         MemberInfo member = null;
