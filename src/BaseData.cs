@@ -30,7 +30,7 @@ public abstract class BaseData
     public long TicksPlayed;
 
     public BoolReactiveProperty HasReviewed = new BoolReactiveProperty(false);
-    public ReactiveProperty<string> ReviewState = new ReactiveProperty<string>("none");
+    public ReactiveProperty<string> ReviewState = new ReactiveProperty<string>(ReviewAppService.NOT_ASKED);
 
     public IntReactiveProperty PurchasesMade = new IntReactiveProperty(0);
     public IntReactiveProperty AdsInSession = new IntReactiveProperty(0);

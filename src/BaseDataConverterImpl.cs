@@ -3,13 +3,10 @@
 /// fields; this class reads and writes BaseData's saved fields in the JSON object it is given (the
 /// "Base" group). A field missing from the JSON keeps the value the data already holds, so the
 /// first timestamps set before a new player's empty save is read stay; only dataVersion reads as
-/// 0 when missing. fillJson always writes the current DATA_VERSION.
+/// 0 when missing. fillJson always writes the current GameSettings.DATA_VERSION.
 /// </summary>
 public abstract class BaseDataConverterImpl
 {
-    /// <summary>The save layout written now. Data saved before versioning reads as 0.</summary>
-    public const int DATA_VERSION = 1;
-
     public abstract BaseData Create();
 
     public virtual void fillBaseData(JSONObject json, BaseData data)
@@ -44,7 +41,7 @@ public abstract class BaseDataConverterImpl
         json.AddField("playerId", data.playerId);
         json.AddField("LastSaved", data.LastSaved);
         json.AddField("LastSavedBy", data.LastSavedBy);
-        json.AddField("dataVersion", DATA_VERSION);
+        json.AddField("dataVersion", GameSettings.DATA_VERSION);
 
         json.AddField("SoundsOn", data.SoundsOn.Value);
         json.AddField("MusicOn", data.MusicOn.Value);

@@ -33,7 +33,7 @@ namespace Big
         {
             this.value = value;
             outside = false;
-            if (value == 0 || double.IsNaN(value) || double.IsInfinity(value))
+            if (Special(value))
             {
                 numerator = value;
                 exponent = 0;
@@ -58,7 +58,7 @@ namespace Big
         /// <summary>numerator × 10^exponent for any numerator: normalized, and kept as a double when it fits one.</summary>
         static BigDouble Make(double numerator, long exponent)
         {
-            if (numerator == 0 || double.IsNaN(numerator) || double.IsInfinity(numerator)) return new BigDouble(numerator);
+            if (Special(numerator)) return new BigDouble(numerator);
             long shift = (long)Math.Floor(Math.Log10(Math.Abs(numerator)));
             long e = exponent + shift;
             if (e > -300 && e <= 308)
@@ -71,6 +71,9 @@ namespace Big
             else if (Math.Abs(n) < 1) { n *= 10; e--; }
             return new BigDouble(n, e, true);
         }
+
+        /// <summary>0, NaN or an infinity: a number with no power of ten to take out.</summary>
+        internal static bool Special(double n) => n == 0 || !double.IsFinite(n);
 
         /// <summary>v × 10^e, in steps so the power of ten itself never overflows.</summary>
         static double Scale(double v, long e)
@@ -183,7 +186,7 @@ namespace Big
         /// </summary>
         public BigDouble Floor(int decimals)
         {
-            if (numerator == 0 || double.IsNaN(numerator) || double.IsInfinity(numerator)) return this;
+            if (Special(numerator)) return this;
             long unit = exponent >= 3 ? exponent / 3 * 3 : 0;
             long step = unit - decimals;
             if (exponent - step >= Digits - 1) return this;
@@ -200,7 +203,7 @@ namespace Big
         /// </summary>
         public BigDouble RoundSmall(int digits = 1000)
         {
-            if (digits >= Digits || numerator == 0 || double.IsNaN(numerator) || double.IsInfinity(numerator)) return this;
+            if (digits >= Digits || Special(numerator)) return this;
             long step = exponent - Math.Max(1, digits) + 1;
             return Make(Math.Round(Scale(numerator, exponent - step), MidpointRounding.AwayFromZero), step);
         }

@@ -17,7 +17,7 @@ namespace Big
         public static string ToString(BigDouble value, int decimals = 2)
         {
             double n = value.numerator;
-            if (n == 0 || double.IsNaN(n) || double.IsInfinity(n)) return n.ToString(CultureInfo.InvariantCulture);
+            if (BigDouble.Special(n)) return n.ToString(CultureInfo.InvariantCulture);
             int digits = Math.Max(0, Math.Min(decimals, 15));
             string format = digits > 0 ? "0." + new string('#', digits) : "0";
             long exponent = value.exponent;

@@ -10,16 +10,14 @@ public class DeeplinkWatcher
 {
     public IObservable<string> LaunchUrls;
 
-    private string lastUrl;
-
     public DeeplinkWatcher()
     {
         LaunchUrls = Observable.EveryApplicationPause()
             .StartWith(false)
             .Where(paused => !paused)
             .Select(_ => LaunchUrl())
-            .Where(url => !string.IsNullOrEmpty(url) && url != lastUrl)
-            .Do(url => lastUrl = url);
+            .Where(url => !string.IsNullOrEmpty(url))
+            .DistinctUntilChanged();
     }
 
     private static string LaunchUrl()

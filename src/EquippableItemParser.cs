@@ -72,22 +72,22 @@ public static class EquippableItemParser
         return TSVParser.parser
             .parseResource("items/tags")
             .Skip(1)
-            .Select(line => TSVExtracting.asString(line, 0, TSVExtracting.toError<string>(line)).Trim())
+            .Select(line => Required(line, 0))
             .ToList();
     }
 
     private static EquippableItemData LineToItem(string[] line, string atlas)
     {
-        var id = TSVExtracting.asString(line, 0, TSVExtracting.toError<string>(line)).Trim();
+        var id = Required(line, 0);
         var type = TSVExtracting.asEnum(line, 1, TSVExtracting.toError<EquippableItemType>(line));
-        var name = TSVExtracting.asString(line, 2, TSVExtracting.toError<string>(line)).Trim();
-        var iconAnimation = TSVExtracting.asString(line, 3, TSVExtracting.toError<string>(line)).Trim();
+        var name = Required(line, 2);
+        var iconAnimation = Required(line, 3);
         var price = TSVExtracting.asLong(line, 4, _ => 0L);
-        var tags = List(TSVExtracting.asString(line, 5, _ => string.Empty));
-        var disabledSlots = List(TSVExtracting.asString(line, 7, _ => string.Empty)).ToArray();
+        var tags = List(line, 5);
+        var disabledSlots = List(line, 7).ToArray();
         var colors = ParseColors(TSVExtracting.asString(line, 8, _ => string.Empty));
 
-        var attachments = List(TSVExtracting.asString(line, 6, _ => string.Empty))
+        var attachments = List(line, 6)
             .Select(pair => pair.Split(':'))
             .Select(slotRegion => (EquippableItemAttachment)new SpineAtlasRegionAttachment(
                 slotRegion[1].Trim(), slotRegion[0].Trim(), slotRegion[1].Trim(), atlas,
@@ -97,9 +97,14 @@ public static class EquippableItemParser
         return new EquippableItemData(id, type, name, iconAnimation, attachments, tags, price, disabledSlots);
     }
 
-    private static List<string> List(string cell)
+    private static string Required(string[] line, int column)
     {
-        return cell.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+        return line.asString(column, line.toError()).Trim();
+    }
+
+    private static List<string> List(string[] line, int column)
+    {
+        return line.asString(column, _ => string.Empty).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
     }
 
     private static CustomColors ParseColors(string cell)

@@ -33,7 +33,7 @@ namespace JSON
         }
 
         public static string asString(this JSONObject j, string key, Func<string> fallback = null) =>
-            read(j, key, f => f.type == JSONObject.Type.STRING ? f.str : throw new InvalidCastException(), fallback);
+            read(j, key, text, fallback);
 
         public static int asInt(this JSONObject j, string key, Func<int> fallback = null) =>
             read(j, key, f => f.type == JSONObject.Type.NUMBER ? (f.useInt ? checked((int)f.i) : checked((int)f.n))

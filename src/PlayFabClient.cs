@@ -166,14 +166,8 @@ public class PlayFabClient
     /// </summary>
     public IObservable<JSONObject> GetUserData(string playFabId, List<string> keys)
     {
-        JSONObject keyList = JSONObject.Create(JSONObject.Type.ARRAY);
-        foreach (string key in keys)
-        {
-            keyList.Add(JSONObject.CreateStringObject(key));
-        }
-        JSONObject request = JSONObject.Create();
+        JSONObject request = UserDataKeysRequest(keys);
         request.AddField("PlayFabId", playFabId);
-        request.AddField("Keys", keyList);
         return Call("GetUserData", request, sessionTicket);
     }
 
@@ -244,6 +238,18 @@ public class PlayFabClient
         return request;
     }
 
+    private static JSONObject UserDataKeysRequest(IEnumerable<string> keys)
+    {
+        JSONObject keyList = JSONObject.Create(JSONObject.Type.ARRAY);
+        foreach (string key in keys)
+        {
+            keyList.Add(JSONObject.CreateStringObject(key));
+        }
+        JSONObject request = JSONObject.Create();
+        request.AddField("Keys", keyList);
+        return request;
+    }
+
     private static JSONObject LeaderboardRequest(string statistic, int count)
     {
         JSONObject profile = JSONObject.Create();
@@ -276,12 +282,7 @@ public class PlayFabClient
     /// <summary>Errors unless the user data key SESSION_KEY is this session's or its claim has lapsed.</summary>
     private IObservable<bool> CheckClaim(string ticket, long ttlDays)
     {
-        JSONObject keys = JSONObject.Create(JSONObject.Type.ARRAY);
-        keys.Add(JSONObject.CreateStringObject(SESSION_KEY));
-        JSONObject request = JSONObject.Create();
-        request.AddField("Keys", keys);
-
-        return Call("GetUserData", request, ticket).Select(r => {
+        return Call("GetUserData", UserDataKeysRequest(new[] { SESSION_KEY }), ticket).Select(r => {
             JSONObject claim = r.asJSONObject("Data").asJSONObject(SESSION_KEY);
             string claimant = claim.asString("Value");
             if (claimant != null && claimant != ticket

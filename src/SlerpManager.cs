@@ -17,15 +17,10 @@ public class SlerpManager : MonoBehaviour
     /// </summary>
     public void SlerpFromHud(Vector3 from)
     {
-        Slerp(from, hudTarget.position);
+        SlerpFromWorld(from, hudTarget.position);
     }
 
     public void SlerpFromWorld(Vector3 from, Vector3 to)
-    {
-        Slerp(from, to);
-    }
-
-    private void Slerp(Vector3 from, Vector3 to)
     {
         GameObject flying = Instantiate(slerpPrefab, transform);
         flying.transform.position = from;

@@ -1,22 +1,19 @@
 // Stand-in for the ad network SDKs behind the game's ad providers (Unity Ads, AdColony, AppLovin,
 // Chartboost, Vungle, Facebook Audience Network): one local ad service that they all share. Nothing is
 // fetched and nothing is shown: a started network has a rewarded ad ready, and showing it finishes,
-// watched to the end, on the next frame. Tests and the host may take the ads away (AdsReady = false)
-// or make shows fail (ShowsFail); both stay as set until set back.
+// watched to the end, on the next frame. Tests may take the ads away (AdsReady = false) or make shows
+// fail (ShowsFail); both stay as set until set back.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
+using UnityEngine.Purchasing;
 
 public static class AdNetwork
 {
-    /// <summary>Whether the started networks have an ad ready; true unless a test or the host says not.</summary>
+    /// <summary>Whether the started networks have an ad ready; true unless a test says not.</summary>
     public static bool AdsReady = true;
 
-    /// <summary>For tests and the host: every show fails instead of finishing.</summary>
+    /// <summary>For tests: every show fails instead of finishing.</summary>
     public static bool ShowsFail;
-
-    /// <summary>Every show so far, "network placement".</summary>
-    public static readonly List<string> Shows = new List<string>();
 
     static readonly HashSet<string> started = new HashSet<string>();
 
@@ -34,14 +31,7 @@ public static class AdNetwork
     public static void Show(string network, string placement, Action<bool> onFinish)
     {
         bool finished = IsReady(network) && !ShowsFail;
-        Shows.Add(network + " " + placement);
         Console.Error.WriteLine("[Ads] " + network + " shows an ad at " + placement + (finished ? ": watched" : ": failed"));
-        Action run = null;
-        run = () =>
-        {
-            PlayerLoop.Updated -= run;
-            onFinish(finished);
-        };
-        PlayerLoop.Updated += run;
+        UnityPurchasing.NextFrame(() => onFinish(finished));
     }
 }

@@ -1,23 +1,18 @@
-// Stand-in for the AppsFlyer attribution SDK (AppsFlyer): nothing leaves the device; the app id and the
-// launches it is told of are recorded and printed to standard error.
+// Stand-in for the AppsFlyer attribution SDK (AppsFlyer): nothing leaves the device; the launches it is
+// told of are printed to standard error with the app id.
 using System;
 
 public static class AppsFlyer
 {
-    /// <summary>The app id the game set, null before.</summary>
-    public static string AppId { get; private set; }
-
-    /// <summary>How many launches the game reported.</summary>
-    public static int Launches { get; private set; }
+    static string appId;
 
     public static void setAppID(string appID)
     {
-        AppId = appID;
+        appId = appID;
     }
 
     public static void trackAppLaunch()
     {
-        Launches++;
-        Console.Error.WriteLine("[AppsFlyer] app launch of " + AppId);
+        Console.Error.WriteLine("[AppsFlyer] app launch of " + appId);
     }
 }

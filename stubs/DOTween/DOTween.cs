@@ -10,7 +10,7 @@ namespace DG.Tweening
     public delegate void DOSetter<in T>(T value);
     public delegate void TweenCallback();
 
-    public enum Ease { Linear, OutQuad, InOutQuad, OutSine }
+    public enum Ease { OutQuad, InOutQuad, OutSine }
 
     public abstract class Tween
     {
@@ -37,17 +37,10 @@ namespace DG.Tweening
                 Apply(Evaluate(ease, elapsed / duration));
                 return true;
             }
-            Complete();
-            return false;
-        }
-
-        internal void Complete()
-        {
-            if (!active) return;
-            if (!started) { started = true; Begin(); }
             Apply(1);
             active = false;
             onComplete?.Invoke();
+            return false;
         }
 
         /// <summary>Reads the start value (when the tween starts, after its delay).</summary>
@@ -59,7 +52,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear: return t;
                 case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t);
                 case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
                 default: return 1 - (1 - t) * (1 - t);
@@ -151,11 +143,11 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration) =>
             DOTween.To(() => target.localPosition.x, x =>
             {
                 var p = target.localPosition;
-                p.x = snapping ? (float)Math.Round(x) : x;
+                p.x = x;
                 target.localPosition = p;
             }, endValue, duration);
     }
@@ -193,11 +185,7 @@ namespace DG.Tweening
         /// <summary>True until the tween finishes or is killed.</summary>
         public static bool IsActive(this Tween t) => t != null && t.active;
 
-        /// <summary>Stops the tween; with complete, it first reaches its end value and runs OnComplete.</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (complete) t.Complete();
-            t.active = false;
-        }
+        /// <summary>Stops the tween where it is.</summary>
+        public static void Kill(this Tween t) => t.active = false;
     }
 }

@@ -10,11 +10,9 @@ namespace Facebook.Unity
 {
     public delegate void InitDelegate();
 
-    public delegate void HideUnityDelegate(bool isUnityShown);
-
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET, DELETE }
 
     public sealed class FB
     {
@@ -30,18 +28,18 @@ namespace Facebook.Unity
 
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
-        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        public static void Init(InitDelegate onInitComplete)
         {
             IsInitialized = true;
-            AccessToken.CurrentAccessToken = File.Exists(SessionFile) ? NewToken(File.ReadAllText(SessionFile).Split(',')) : null;
+            AccessToken.CurrentAccessToken = File.Exists(SessionFile) ? NewToken() : null;
             onInitComplete?.Invoke();
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            var granted = (permissions ?? new[] { "public_profile" }).ToArray();
+            var granted = permissions.ToArray();
             File.WriteAllText(SessionFile, string.Join(",", granted));
-            AccessToken.CurrentAccessToken = NewToken(granted);
+            AccessToken.CurrentAccessToken = NewToken();
             var token = AccessToken.CurrentAccessToken;
             callback?.Invoke(new LoginResult(new Dictionary<string, object>
             {
@@ -50,7 +48,7 @@ namespace Facebook.Unity
                 { "permissions", string.Join(",", granted) },
                 { "granted_permissions", string.Join(",", granted) },
                 { "declined_permissions", "" },
-            }, token));
+            }));
         }
 
         public static void LogOut()
@@ -61,11 +59,10 @@ namespace Facebook.Unity
 
         /// <summary>A Graph API call: "me" (or the user's id) is the local user, its edges (friends, apprequests...) are
         /// empty lists, "me/picture" is a blank picture; any other object does not exist.</summary>
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {
             var parts = (query ?? "").Split('?');
             var path = parts[0].Trim('/').Split('/').Where(s => s.Length > 0).ToList();
-            if (path.Count > 0 && path[0].Length > 1 && path[0][0] == 'v' && char.IsDigit(path[0][1])) path.RemoveAt(0);
             var fields = parts.Length > 1
                 ? parts[1].Split('&').Where(p => p.StartsWith("fields=")).SelectMany(p => p.Substring(7).Split(',')).ToList()
                 : new List<string>();
@@ -77,7 +74,6 @@ namespace Facebook.Unity
             else if (path.Count == 1)
             {
                 var me = new Dictionary<string, object> { { "id", LocalUserId }, { "name", LocalUserName } };
-                if (fields.Any(f => f.StartsWith("first_name"))) me["first_name"] = LocalUserName.Split(' ')[0];
                 if (fields.Any(f => f.StartsWith("friends"))) me["friends"] = EmptyList();
                 result = new GraphResult(me);
             }
@@ -98,11 +94,11 @@ namespace Facebook.Unity
             Console.Error.WriteLine("[Facebook] app request '" + title + "': " + message + " to [" + string.Join(",", recipients) + "]");
             if (recipients.Count == 0)
             {
-                callback?.Invoke(new AppRequestResult(new Dictionary<string, object> { { "cancelled", true } }, null, null));
+                callback?.Invoke(new AppRequestResult(new Dictionary<string, object> { { "cancelled", true } }, null));
                 return;
             }
             var id = (++requestCount).ToString();
-            callback?.Invoke(new AppRequestResult(new Dictionary<string, object> { { "request", id }, { "to", recipients } }, id, recipients));
+            callback?.Invoke(new AppRequestResult(new Dictionary<string, object> { { "request", id }, { "to", recipients } }, recipients));
         }
 
         public static void ActivateApp() { }
@@ -111,8 +107,7 @@ namespace Facebook.Unity
 
         static string SessionFile => Path.Combine(Application.persistentDataPath, "facebook_session");
 
-        static AccessToken NewToken(string[] permissions) =>
-            new AccessToken("standin-token-" + LocalUserId, LocalUserId, Time.UtcNow.AddDays(60), permissions);
+        static AccessToken NewToken() => new AccessToken("standin-token-" + LocalUserId, LocalUserId);
 
         static Dictionary<string, object> EmptyList() =>
             new Dictionary<string, object> { { "data", new List<object>() }, { "summary", new Dictionary<string, object> { { "total_count", 0 } } } };
@@ -120,19 +115,15 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+        public AccessToken(string tokenString, string userId)
         {
             TokenString = tokenString;
             UserId = userId;
-            ExpirationTime = expirationTime;
-            Permissions = permissions;
         }
 
         public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string TokenString { get; }
         public string UserId { get; }
-        public DateTime ExpirationTime { get; }
-        public IEnumerable<string> Permissions { get; }
     }
 }

@@ -15,20 +15,15 @@ namespace Facebook.Unity
         bool Cancelled { get; }
     }
 
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
+    public interface ILoginResult : IResult { }
 
     public interface IGraphResult : IResult
     {
-        IList<object> ResultList { get; }
         Texture2D Texture { get; }
     }
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
         IEnumerable<string> To { get; }
     }
 
@@ -51,8 +46,7 @@ namespace Facebook.Unity
 
     sealed class LoginResult : Result, ILoginResult
     {
-        public LoginResult(IDictionary<string, object> result, AccessToken token) : base(result) { AccessToken = token; }
-        public AccessToken AccessToken { get; }
+        public LoginResult(IDictionary<string, object> result) : base(result) { }
     }
 
     sealed class GraphResult : Result, IGraphResult
@@ -60,7 +54,6 @@ namespace Facebook.Unity
         public GraphResult(IDictionary<string, object> result, Texture2D texture = null, string error = null) : base(result, error)
         {
             Texture = texture;
-            if (result.TryGetValue("data", out List<object> list)) ResultList = list;
         }
 
         public static GraphResult Failed(string message) =>
@@ -69,19 +62,16 @@ namespace Facebook.Unity
                 { "error", new Dictionary<string, object> { { "message", message }, { "type", "OAuthException" }, { "code", 100 } } }
             }, null, message);
 
-        public IList<object> ResultList { get; }
         public Texture2D Texture { get; }
     }
 
     sealed class AppRequestResult : Result, IAppRequestResult
     {
-        public AppRequestResult(IDictionary<string, object> result, string requestId, IEnumerable<string> to) : base(result)
+        public AppRequestResult(IDictionary<string, object> result, IEnumerable<string> to) : base(result)
         {
-            RequestID = requestId;
             To = to?.ToList();
         }
 
-        public string RequestID { get; }
         public IEnumerable<string> To { get; }
     }
 

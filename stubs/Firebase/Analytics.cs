@@ -23,9 +23,6 @@ namespace Firebase.Analytics
         /// <summary>The events logged so far: name and parameters.</summary>
         public static readonly List<KeyValuePair<string, Dictionary<string, string>>> Events =
             new List<KeyValuePair<string, Dictionary<string, string>>>();
-        /// <summary>The user properties set so far.</summary>
-        public static readonly Dictionary<string, string> UserProperties = new Dictionary<string, string>();
-        public static string UserId { get; private set; }
 
         FirebaseAnalytics() { }
 
@@ -39,13 +36,11 @@ namespace Firebase.Analytics
 
         public static void SetUserId(string userId)
         {
-            UserId = userId;
             Console.Error.WriteLine("[Firebase] user id " + userId);
         }
 
         public static void SetUserProperty(string name, string property)
         {
-            UserProperties[name] = property;
             Console.Error.WriteLine("[Firebase] user property " + name + "=" + property);
         }
     }

@@ -6,8 +6,6 @@ namespace Firebase.Messaging
 {
     public sealed class TokenReceivedEventArgs : EventArgs
     {
-        public TokenReceivedEventArgs(string token) { Token = token; }
-
         public string Token { get; }
     }
 

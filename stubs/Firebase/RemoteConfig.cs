@@ -73,9 +73,7 @@ namespace Firebase.RemoteConfig
                     throw;
                 }
             });
-            Action complete = null;
-            complete = () => { PlayerLoop.Updated -= complete; task.Run(); };
-            PlayerLoop.Updated += complete;
+            UnityEngine.Purchasing.UnityPurchasing.NextFrame(task.Run);
             return task;
         }
 

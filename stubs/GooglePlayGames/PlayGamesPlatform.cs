@@ -19,11 +19,7 @@ namespace GooglePlayGames
         public static void InitializeInstance(BasicApi.PlayGamesClientConfiguration configuration) { }
 
         /// <summary>Makes this the platform of UnityEngine.Social.</summary>
-        public static PlayGamesPlatform Activate()
-        {
-            Social.Active = Instance;
-            return Instance;
-        }
+        public static void Activate() => Social.Active = Instance;
 
         public void SignOut() => SignOutUser();
     }
@@ -45,9 +41,9 @@ namespace GooglePlayGames.BasicApi
         }
     }
 
-    public enum CommonStatusCodes { Success = 0 }
+    public enum CommonStatusCodes { }
 
-    public enum ResponseStatus { Success = 1 }
+    public enum ResponseStatus { }
 
     public class PlayerStats { }
 }

@@ -39,7 +39,7 @@ namespace JSON
         }
 
         /// <summary>Parses the text; text that is not JSON gives a NULL object.</summary>
-        public JSONObject(string json) { Absorb(Parse(json, false)); }
+        public JSONObject(string json) { Absorb(Parse(json)); }
 
         public static JSONObject obj => new JSONObject(Type.OBJECT);
 
@@ -48,10 +48,10 @@ namespace JSON
         public static JSONObject Create(Type t) => new JSONObject(t);
 
         /// <summary>
-        /// Parses the text (depth limits are not applied). Empty text gives a NULL object; text
-        /// that is not JSON throws when strict, else gives a NULL object.
+        /// Parses the text (depth limits are not applied; the game never asks for strict). Empty text,
+        /// or text that is not JSON, gives a NULL object.
         /// </summary>
-        public static JSONObject Create(string val, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false) => Parse(val, strict);
+        public static JSONObject Create(string val, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false) => Parse(val);
 
         public static JSONObject CreateStringObject(string val) => new JSONObject(Type.STRING) { str = val };
 
@@ -102,8 +102,6 @@ namespace JSON
 
         public void AddField(string name, bool val) => AddField(name, new JSONObject(Type.BOOL) { b = val });
 
-        public void AddField(string name, int val) => AddField(name, (long)val);
-
         public void AddField(string name, long val) => AddField(name, new JSONObject(Type.NUMBER) { i = val, n = val, useInt = true });
 
         /// <summary>Kept as the float's shortest text, so 0.1f prints as 0.1.</summary>
@@ -140,15 +138,15 @@ namespace JSON
 
         // ---- text ----
 
-        static JSONObject Parse(string text, bool strict)
+        static JSONObject Parse(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return new JSONObject();
             try
             {
-                var options = new JsonDocumentOptions { AllowTrailingCommas = !strict, CommentHandling = strict ? JsonCommentHandling.Disallow : JsonCommentHandling.Skip };
+                var options = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
                 using (var doc = JsonDocument.Parse(text, options)) return FromElement(doc.RootElement);
             }
-            catch (JsonException) when (!strict)
+            catch (JsonException)
             {
                 return new JSONObject();
             }

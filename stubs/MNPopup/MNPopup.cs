@@ -1,5 +1,5 @@
 // Stand-in for the native popup plugin's MNPopup (a native Android dialog): a shown popup is printed
-// with its buttons to standard output; the host presses one (Press) or dismisses it (Dismiss).
+// with its buttons to standard output; the host presses one (Press).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,6 @@ public class MNPopup
     readonly string title;
     readonly string message;
     readonly List<KeyValuePair<string, Action>> actions = new List<KeyValuePair<string, Action>>();
-    readonly List<Action> dismissListeners = new List<Action>();
 
     public MNPopup(string title, string message)
     {
@@ -24,7 +23,8 @@ public class MNPopup
 
     public void AddAction(string title, Action action) => actions.Add(new KeyValuePair<string, Action>(title, action));
 
-    public void AddDismissListener(Action listener) => dismissListeners.Add(listener);
+    /// <summary>Nothing dismisses a popup here: it closes only through its buttons.</summary>
+    public void AddDismissListener(Action listener) { }
 
     public void Show()
     {
@@ -44,17 +44,6 @@ public class MNPopup
         if (index < 0) return false;
         shown.Remove(popup);
         popup.actions[index].Value?.Invoke();
-        return true;
-    }
-
-    /// <summary>The user dismisses the popup on screen (back button, outside touch): it closes and its
-    /// dismiss listeners run. False when there is no popup.</summary>
-    public static bool Dismiss()
-    {
-        var popup = Showing;
-        if (popup == null) return false;
-        shown.Remove(popup);
-        foreach (var listener in popup.dismissListeners.ToList()) listener();
         return true;
     }
 }

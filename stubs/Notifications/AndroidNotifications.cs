@@ -2,7 +2,6 @@
 // notifications are recorded in AndroidNotifications.Scheduled and printed to standard error; none is shown.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Area730.Notifications
 {
@@ -20,8 +19,6 @@ namespace Area730.Notifications
         public string Title { get; }
         public string Body { get; }
         public TimeSpan Delay { get; }
-        /// <summary>When it would show, on the simulated clock (UTC).</summary>
-        public DateTime DueUtc { get; internal set; }
     }
 
     public class NotificationBuilder
@@ -56,7 +53,6 @@ namespace Area730.Notifications
         /// <summary>Schedules it; one with the same id replaces the earlier one, as on Android.</summary>
         public static void scheduleNotification(Notification notification)
         {
-            notification.DueUtc = Time.UtcNow + notification.Delay;
             Scheduled.RemoveAll(n => n.Id == notification.Id);
             Scheduled.Add(notification);
             Console.Error.WriteLine("[Notification] #" + notification.Id + " in " + notification.Delay + ": " +

@@ -11,19 +11,12 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseProcessingResult { Complete }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    /// <summary>Named by the game's listener; the store here always initializes.</summary>
+    public enum InitializationFailureReason { }
 
-    public enum PurchaseFailureReason
-    {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled,
-        PaymentDeclined, DuplicateTransaction, Unknown
-    }
+    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled, PaymentDeclined }
 
-    public interface IPurchasingModule { }
-
-    public abstract class AbstractPurchasingModule : IPurchasingModule { }
-
-    public class StandardPurchasingModule : AbstractPurchasingModule
+    public class StandardPurchasingModule
     {
         static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
 
@@ -36,9 +29,7 @@ namespace UnityEngine.Purchasing
         public static StandardPurchasingModule Instance() => instance;
     }
 
-    public interface IStoreConfiguration { }
-
-    public interface IGooglePlayConfiguration : IStoreConfiguration
+    public interface IGooglePlayConfiguration
     {
         void SetPublicKey(string key);
     }
@@ -50,7 +41,7 @@ namespace UnityEngine.Purchasing
 
         ConfigurationBuilder() { }
 
-        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) => new ConfigurationBuilder();
+        public static ConfigurationBuilder Instance(StandardPurchasingModule module) => new ConfigurationBuilder();
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
@@ -58,7 +49,7 @@ namespace UnityEngine.Purchasing
             return this;
         }
 
-        public T Configure<T>() where T : IStoreConfiguration
+        public T Configure<T>()
         {
             if (googlePlay is T configuration) return configuration;
             throw new ArgumentException("No store configuration " + typeof(T).Name);
@@ -127,9 +118,7 @@ namespace UnityEngine.Purchasing
         void InitiatePurchase(string productId);
     }
 
-    public interface IStoreExtension { }
-
-    public interface IAppleExtensions : IStoreExtension
+    public interface IAppleExtensions
     {
         void RestoreTransactions(Action<bool> callback);
         void RegisterPurchaseDeferredListener(Action<Product> callback);
@@ -137,12 +126,11 @@ namespace UnityEngine.Purchasing
 
     public interface IExtensionProvider
     {
-        T GetExtension<T>() where T : IStoreExtension;
+        T GetExtension<T>();
     }
 
     public interface IStoreListener
     {
-        void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product i, PurchaseFailureReason p);
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
@@ -156,6 +144,7 @@ namespace UnityEngine.Purchasing
             NextFrame(() => listener.OnInitialized(store, store));
         }
 
+        /// <summary>Runs the action once, on the next frame: the stand-ins' answers that come a frame later.</summary>
         internal static void NextFrame(Action action)
         {
             Action run = null;
@@ -196,7 +185,7 @@ namespace UnityEngine.Purchasing
                 });
             }
 
-            public T GetExtension<T>() where T : IStoreExtension
+            public T GetExtension<T>()
             {
                 if (this is T extension) return extension;
                 throw new ArgumentException("No store extension " + typeof(T).Name);

@@ -6,9 +6,6 @@ using System.Collections.Generic;
 
 namespace Spine
 {
-    /// <summary>Spine's list type; the runtime's lower-case fields hand these out.</summary>
-    public class ExposedList<T> : List<T> { }
-
     public class Animation
     {
         public string name;
@@ -25,17 +22,12 @@ namespace Spine
 
     public class EventData
     {
-        public EventData(string name) { Name = name; }
-
-        public string Name { get; }
-        public string String { get; set; }
+        public string String { get; }
     }
 
     /// <summary>A keyed event of an animation. Blank animations have none, so none is raised here.</summary>
     public class Event
     {
-        public Event(EventData data) { Data = data; }
-
         public EventData Data { get; }
     }
 
@@ -68,25 +60,20 @@ namespace Spine
         public Attachment Attachment { get; set; }
     }
 
+    /// <summary>No skin here has attachments, so none is ever made.</summary>
     public abstract class Attachment
     {
-        protected Attachment(string name) { Name = name; }
-
         public string Name { get; }
     }
 
     public class RegionAttachment : Attachment
     {
-        public RegionAttachment(string name) : base(name) { }
-
-        public object RendererObject { get; set; }
+        public object RendererObject { get; }
     }
 
     public class MeshAttachment : Attachment
     {
-        public MeshAttachment(string name) : base(name) { }
-
-        public object RendererObject { get; set; }
+        public object RendererObject { get; }
     }
 
     public class AtlasPage
@@ -99,34 +86,23 @@ namespace Spine
         public AtlasPage page;
     }
 
+    /// <summary>A skin with no attachments: there is no skeleton data here to give it any.</summary>
     public class Skin
     {
-        readonly Dictionary<(int slot, string name), Attachment> attachments = new Dictionary<(int, string), Attachment>();
+        /// <summary>Null when the skin has no such attachment: always, here.</summary>
+        public Attachment GetAttachment(int slotIndex, string name) => null;
 
-        public Skin(string name) { Name = name; }
-
-        public string Name { get; }
-
-        public void SetAttachment(int slotIndex, string name, Attachment attachment) => attachments[(slotIndex, name)] = attachment;
-
-        /// <summary>Null when the skin has no such attachment.</summary>
-        public Attachment GetAttachment(int slotIndex, string name) =>
-            attachments.TryGetValue((slotIndex, name), out var found) ? found : null;
-
-        public void FindAttachmentsForSlot(int slotIndex, List<Attachment> found)
-        {
-            foreach (var pair in attachments)
-                if (pair.Key.slot == slotIndex) found.Add(pair.Value);
-        }
+        /// <summary>Adds the skin's attachments for the slot to found: none, here.</summary>
+        public void FindAttachmentsForSlot(int slotIndex, List<Attachment> found) { }
     }
 
     public class SkeletonData
     {
-        public ExposedList<Animation> animations = new ExposedList<Animation>();
-        public Skin defaultSkin = new Skin("default");
-        internal readonly ExposedList<SlotData> slots = new ExposedList<SlotData>();
+        public List<Animation> animations = new List<Animation>();
+        public Skin defaultSkin = new Skin();
+        internal readonly List<SlotData> slots = new List<SlotData>();
 
-        public ExposedList<Animation> Animations => animations;
+        public List<Animation> Animations => animations;
         public Skin DefaultSkin => defaultSkin;
 
         /// <summary>The animation of that name; a blank one (0 seconds) is added when there is none.</summary>
@@ -161,7 +137,7 @@ namespace Spine
     public class Skeleton
     {
         public SkeletonData data;
-        readonly ExposedList<Slot> slots = new ExposedList<Slot>();
+        readonly List<Slot> slots = new List<Slot>();
 
         public Skeleton(SkeletonData data)
         {
@@ -170,7 +146,7 @@ namespace Spine
         }
 
         public SkeletonData Data => data;
-        public ExposedList<Slot> Slots => slots;
+        public List<Slot> Slots => slots;
 
         /// <summary>The slot of that name; a blank one is added when the skeleton has none.</summary>
         public Slot FindSlot(string slotName)
@@ -205,41 +181,34 @@ namespace Spine
         public float eventThreshold;
         public TrackEntry mixingFrom;
 
-        internal Animation animation;
-        internal bool loop;
-        internal float trackTime, mixTime, delay, trackEnd = float.MaxValue;
+        internal float mixTime, delay, trackEnd = float.MaxValue;
         internal bool completed;
         internal TrackEntry next;
 
-        public event AnimationState.TrackEntryDelegate Start, End, Complete, Dispose;
+        public event AnimationState.TrackEntryDelegate Complete;
 
-        public Animation Animation => animation;
-        public bool Loop { get => loop; set => loop = value; }
+        public Animation Animation { get; internal set; }
+        public bool Loop { get; set; }
         public float MixDuration { get => mixDuration; set => mixDuration = value; }
-        public float TrackTime { get => trackTime; set => trackTime = value; }
+        public float TrackTime { get; set; }
 
         /// <summary>Where the animation is: the track time, wrapped when looping, held at the end otherwise.</summary>
         public float AnimationTime
         {
             get
             {
-                float duration = animation.Duration;
-                if (loop) return duration == 0 ? 0 : trackTime % duration;
-                return Math.Min(trackTime, duration);
+                float duration = Animation.Duration;
+                if (Loop) return duration == 0 ? 0 : TrackTime % duration;
+                return Math.Min(TrackTime, duration);
             }
         }
 
-        internal void OnStart() => Start?.Invoke(this);
-        internal void OnEnd() => End?.Invoke(this);
         internal void OnComplete() => Complete?.Invoke(this);
-        internal void OnDispose() => Dispose?.Invoke(this);
-
-        public override string ToString() => animation == null ? "<none>" : animation.name;
     }
 
     /// <summary>Plays animations on tracks. An entry starts when it is set (or when the one before it on
     /// the track has run its delay), completes once its time passes its duration (never while looping), and
-    /// ends when it is replaced or its track is cleared. Time moves only through Update.</summary>
+    /// is disposed when it is replaced or its track is cleared. Time moves only through Update.</summary>
     public class AnimationState
     {
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
@@ -251,7 +220,7 @@ namespace Spine
         readonly Func<float> defaultMix;
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
-        public event TrackEntryDelegate Start, End, Complete, Dispose;
+        public event TrackEntryDelegate Complete, Dispose;
         public event TrackEntryEventDelegate Event;
 
         /// <param name="data">Where animations are looked up by name.</param>
@@ -287,9 +256,9 @@ namespace Spine
             var entry = NewEntry(animation, loop, last);
             if (delay <= 0)
             {
-                float duration = last.animation.Duration;
-                if (duration == 0) delay = last.trackTime;
-                else delay += (last.loop ? duration * (1 + (int)(last.trackTime / duration)) : Math.Max(duration, last.trackTime)) - entry.mixDuration;
+                float duration = last.Animation.Duration;
+                if (duration == 0) delay = last.TrackTime;
+                else delay += (last.Loop ? duration * (1 + (int)(last.TrackTime / duration)) : Math.Max(duration, last.TrackTime)) - entry.mixDuration;
             }
             entry.delay = delay;
             last.next = entry;
@@ -314,11 +283,11 @@ namespace Spine
                 if (current == null) continue;
                 float step = delta * current.timeScale;
                 if (step <= 0) continue;
-                current.trackTime += step;
+                current.TrackTime += step;
                 current.mixTime += step;
                 if (current.mixingFrom != null && current.mixTime >= current.mixDuration) current.mixingFrom = null;
 
-                if (!current.loop && !current.completed && current.trackTime >= current.animation.Duration)
+                if (!current.Loop && !current.completed && current.TrackTime >= current.Animation.Duration)
                 {
                     current.completed = true;
                     current.OnComplete();
@@ -329,20 +298,20 @@ namespace Spine
                 var next = current.next;
                 if (next != null)
                 {
-                    if (current.trackTime >= next.delay) SetCurrent(i, next);
+                    if (current.TrackTime >= next.delay) SetCurrent(i, next);
                 }
-                else if (current.trackTime >= current.trackEnd)
+                else if (current.TrackTime >= current.trackEnd)
                 {
                     tracks[i] = null;
-                    Finish(current);
+                    Dispose?.Invoke(current);
                 }
             }
         }
 
         TrackEntry NewEntry(Animation animation, bool loop, TrackEntry last) => new TrackEntry
         {
-            animation = animation,
-            loop = loop,
+            Animation = animation,
+            Loop = loop,
             mixDuration = last == null ? 0 : defaultMix(),
         };
 
@@ -357,29 +326,15 @@ namespace Spine
                 from.mixingFrom = null;
                 entry.mixingFrom = from;
                 entry.mixTime = 0;
-                Finish(from);
+                Dispose?.Invoke(from);
             }
-            entry.OnStart();
-            Start?.Invoke(entry);
-        }
-
-        void Finish(TrackEntry entry)
-        {
-            entry.OnEnd();
-            End?.Invoke(entry);
-            entry.OnDispose();
-            Dispose?.Invoke(entry);
         }
 
         void DisposeQueued(TrackEntry entry)
         {
             var queued = entry.next;
             entry.next = null;
-            for (; queued != null; queued = queued.next)
-            {
-                queued.OnDispose();
-                Dispose?.Invoke(queued);
-            }
+            for (; queued != null; queued = queued.next) Dispose?.Invoke(queued);
         }
     }
 }

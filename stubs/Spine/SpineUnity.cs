@@ -47,7 +47,7 @@ namespace Spine.Unity
         public Dictionary<Slot, Material> CustomSlotMaterials { get; } = new Dictionary<Slot, Material>();
 
         /// <summary>Builds the mesh: nothing is drawn here.</summary>
-        public virtual void LateUpdate() { }
+        public void LateUpdate() { }
     }
 
     public class SkeletonAnimation : SkeletonRenderer
@@ -80,18 +80,15 @@ namespace Spine.Unity
     }
 
     /// <summary>A skeleton drawn in the UI.</summary>
-    public class SkeletonGraphic : UnityEngine.UI.MaskableGraphic, ISkeletonComponent
+    public class SkeletonGraphic : UnityEngine.UI.MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        Skeleton skeleton;
         Spine.AnimationState state;
 
-        public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset ?? (skeletonDataAsset = new SkeletonDataAsset());
-
-        public Skeleton Skeleton => skeleton ?? (skeleton = new Skeleton(SkeletonDataAsset.GetSkeletonData(false)));
+        SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset ?? (skeletonDataAsset = new SkeletonDataAsset());
 
         public Spine.AnimationState AnimationState =>
-            state ?? (state = new Spine.AnimationState(() => Skeleton.Data, () => SkeletonDataAsset.defaultMix));
+            state ?? (state = new Spine.AnimationState(() => SkeletonDataAsset.GetSkeletonData(false), () => SkeletonDataAsset.defaultMix));
 
         public void Update(float deltaTime) => AnimationState.Update(deltaTime);
 

@@ -9,7 +9,8 @@ public static class XPromoPlugin
     /// <summary>Every request so far, e.g. "openURL https://...".</summary>
     public static readonly List<string> Requests = new List<string>();
 
-    public static readonly ActionStream XPromoActions = new ActionStream();
+    /// <summary>The cross-promo actions the native side reports: none here.</summary>
+    public static readonly IObservable<XPromoAction> XPromoActions = UniRx.Observable.Never<XPromoAction>();
 
     public static void openURL(string url) => Record("openURL " + url);
 
@@ -34,26 +35,11 @@ public static class XPromoPlugin
         Console.Error.WriteLine("[XPromo] " + request);
     }
 
-    /// <summary>A cross-promo action the native side reports.</summary>
+    /// <summary>A cross-promo action the native side reports: none is, here.</summary>
     public sealed class XPromoAction
     {
-        readonly Dictionary<string, string> values;
+        XPromoAction() { }
 
-        XPromoAction(Dictionary<string, string> values) { this.values = values; }
-
-        public Dictionary<string, string> asDictionary() => new Dictionary<string, string>(values);
-    }
-
-    /// <summary>The actions the native side reports: none here.</summary>
-    public sealed class ActionStream : System.IObservable<XPromoAction>
-    {
-        public IDisposable Subscribe(IObserver<XPromoAction> observer) => new Subscription();
-
-        public IDisposable Subscribe(Action<XPromoAction> onNext) => new Subscription();
-
-        sealed class Subscription : IDisposable
-        {
-            public void Dispose() { }
-        }
+        public Dictionary<string, string> asDictionary() => new Dictionary<string, string>();
     }
 }
