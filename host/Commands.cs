@@ -84,7 +84,7 @@ public static class Commands
         MemberInfo member = null;
         foreach (var name in names.Skip(1))
         {
-            owner = current;
+            owner = current ?? throw new ArgumentException(path.Substring(0, path.IndexOf("." + name)) + " is empty");
             if (int.TryParse(name, out var index)) { current = ((IList)current)[index]; member = null; continue; }
             member = current.GetType().GetMember(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)
                 .FirstOrDefault() ?? FindPrivateInBase(current.GetType(), name) ?? throw new ArgumentException("no member " + name);
