@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -13,9 +12,6 @@ public class AvatarTests
     static string[] Banners() => TestGame.Find<HudManager>().NotificationBannerPoolTransform
         .GetComponentsInChildren<NotificationItem>().Select(n => n.NotificationText.text).ToArray();
 
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-
     static void BootPastTutorial()
     {
         TestGame.Boot();
@@ -26,18 +22,18 @@ public class AvatarTests
     /// <summary>A finger on a wardrobe item icon.</summary>
     static void Touch(WardrobeItem item)
     {
-        var go = Field<Toggle>(item, "toggle").gameObject;
+        var go = TestGame.Field<Toggle>(item, "toggle").gameObject;
         var data = new PointerEventData(EventSystem.current) { pointerEnter = go, pointerPress = go };
         ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
     }
 
     static WardrobeItem ItemPriced(string price) =>
-        Object.FindObjectsOfType<WardrobeItem>().First(i => Field<Text>(i, "priceText").text == price);
+        Object.FindObjectsOfType<WardrobeItem>().First(i => TestGame.Field<Text>(i, "priceText").text == price);
 
     /// <summary>Touches the icons of a panel in turn until the wardrobe shows that item picked.</summary>
     static void Pick(string panel, string id)
     {
-        var icons = Field<GameObject>(TestGame.Find<WardrobeManager>(), panel).GetComponentsInChildren<WardrobeItem>();
+        var icons = TestGame.Field<GameObject>(TestGame.Find<WardrobeManager>(), panel).GetComponentsInChildren<WardrobeItem>();
         foreach (var icon in icons)
         {
             Touch(icon);
@@ -117,7 +113,7 @@ public class AvatarTests
         Assert.Contains(item.id, player.OwnedItems);
         Assert.Equal(item.id, avatar.EquippedItems[EquippableItemType.Hair]);
         Assert.Equal("inactive", Show("WardrobeManager.BuyButton"));
-        Assert.False(Field<GameObject>(icon, "priceNode").activeSelf);
+        Assert.False(TestGame.Field<GameObject>(icon, "priceNode").activeSelf);
         Assert.Contains("Thanks for your purchase!", Banners());
         TestGame.Do("tap WardrobeManager.BuySelectedItem"); // owned: nothing more to pay
         Assert.Equal(20, player.Gems.Value);
@@ -137,16 +133,16 @@ public class AvatarTests
         var wardrobe = TestGame.Find<WardrobeManager>();
         TestGame.Do("tap HudManager.OpenMenu Wardrobe");
         TestGame.Wait(3.5f);
-        var outfits = Field<GameObject>(wardrobe, "outfitIconPanel");
+        var outfits = TestGame.Field<GameObject>(wardrobe, "outfitIconPanel");
         var shown = outfits.GetComponentsInChildren<WardrobeItem>().Length;
-        Assert.DoesNotContain(outfit, Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
+        Assert.DoesNotContain(outfit, TestGame.Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
         Assert.Equal("inactive", Show("WardrobeManager.NewOutfitsIndicator"));
 
         TestGame.Get<GameService>().AddCloth(outfit); // as a bundle or a goal gives it
         TestGame.Wait(0.1f);
 
         Assert.Equal(shown + 1, outfits.GetComponentsInChildren<WardrobeItem>().Length);
-        Assert.Contains(outfit, Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
+        Assert.Contains(outfit, TestGame.Field<System.Collections.Generic.List<string>>(wardrobe, "itemsInWardrobe"));
         Assert.Equal("active", Show("WardrobeManager.NewOutfitsIndicator"));
         Assert.Equal("active", Show("WardrobeManager.NewClothesIndicator"));
     }

@@ -18,15 +18,6 @@ public class GoalTests
         public void OnCompleted() { }
     }
 
-    static string Shown(string path)
-    {
-        var line = TestGame.Do("show " + path);
-        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
-    }
-
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
-
     static PlayerData PlayerPastTheTutorial(string dir = null)
     {
         dir = TestGame.Boot(dir);
@@ -40,7 +31,7 @@ public class GoalTests
 
     /// <summary>The goal cards on screen, by slot, with what they show.</summary>
     static Dictionary<string, string> Cards() =>
-        UnityEngine.Object.FindObjectsOfType<GoalMenuItem>().ToDictionary(c => c.name, c => Field<Text>(c, "DescText").text);
+        UnityEngine.Object.FindObjectsOfType<GoalMenuItem>().ToDictionary(c => c.name, c => TestGame.Field<Text>(c, "DescText").text);
 
     /// <summary>Claims every completed goal card on screen, one tap each, as the user does.</summary>
     static int ClaimAll()
@@ -48,7 +39,7 @@ public class GoalTests
         int claimed = 0;
         foreach (var card in UnityEngine.Object.FindObjectsOfType<GoalMenuItem>().ToList())
         {
-            var button = Field<Button>(card, "CompleteGoalButton");
+            var button = TestGame.Field<Button>(card, "CompleteGoalButton");
             if (!button.gameObject.activeInHierarchy || !button.interactable) continue;
             button.onClick.Invoke();
             TestGame.Wait(0.1f);
@@ -76,15 +67,15 @@ public class GoalTests
 
         TestGame.Do("tap HudManager.OpenMenu Goals");
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Get 100 likes", ["Slot_2"] = "Open the wardrobe", ["Slot_3"] = "Earn 5 coins" }, Cards());
-        Assert.Equal("0/9", Shown("GoalUIManager.MegaRewardProgressText"));
-        Assert.Equal("Get 100 likes", Shown("GoalBannerItem.BannerText"));
+        Assert.Equal("0/9", TestGame.Shown("GoalUIManager.MegaRewardProgressText"));
+        Assert.Equal("Get 100 likes", TestGame.Shown("GoalBannerItem.BannerText"));
 
         TestGame.Do("tap HudManager.OpenMenu Wardrobe");
         rewards.GiveReward(new Reward { Type = RewardType.addToLikes, Amount = 60 }, IncomeType.Tap);
         rewards.GiveReward(new Reward { Type = RewardType.addToCoins, Amount = 5 }, IncomeType.StageCompleted);
         TestGame.Wait(0.5f);
         Assert.Equal(2, banners.Count(b => b == "Goal complete!"));
-        Assert.Equal("Get 100 likes", Shown("GoalBannerItem.BannerText"));
+        Assert.Equal("Get 100 likes", TestGame.Shown("GoalBannerItem.BannerText"));
         TestGame.Do("tap HudManager.OpenMenu Goals");
         Assert.Equal(2, ClaimAll());
         Assert.Equal(5, p.PlayerGoalsClaimed.Value);
@@ -95,7 +86,7 @@ public class GoalTests
 
         // Three claims: the first mini reward, coins (at least GoalMinCoins), and the next three goals
         Assert.Equal(3, p.PlayerGoalsMegaRewardStep.Value);
-        Assert.Equal("3/9", Shown("GoalUIManager.MegaRewardProgressText"));
+        Assert.Equal("3/9", TestGame.Shown("GoalUIManager.MegaRewardProgressText"));
         Assert.Equal(coins + 1000, p.Coins.Value);
         Assert.Contains("Reward: 1000 Coins", banners);
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Visit the cat", ["Slot_2"] = "Beat 1 boss", ["Slot_3"] = "Level up Luna 5 times" }, Cards());
@@ -106,8 +97,8 @@ public class GoalTests
         Assert.Equal(2, p.Gems.Value); // the second mini reward
         CompleteActiveGoals(goals);
         Assert.Equal(3, ClaimAll());
-        Assert.Equal("9/9", Shown("GoalUIManager.MegaRewardProgressText"));
-        Assert.Equal("active", Shown("GoalUIManager.MegaRewardGreenBg"));
+        Assert.Equal("9/9", TestGame.Shown("GoalUIManager.MegaRewardProgressText"));
+        Assert.Equal("active", TestGame.Shown("GoalUIManager.MegaRewardGreenBg"));
         Assert.Empty(Cards()); // no new goals until the mega reward is taken
 
         var owned = p.OwnedItems.ToList();
@@ -119,20 +110,20 @@ public class GoalTests
         Assert.Equal(22, p.Gems.Value);
         var cloth = Assert.Single(p.OwnedItems.Except(owned));
         // The gift box shows its rewards one tap at a time, then the continue button
-        var node = Field<Transform>(TestGame.Find<GoalsGiftboxManager>(), "RewardContentNode");
+        var node = TestGame.Field<Transform>(TestGame.Find<GoalsGiftboxManager>(), "RewardContentNode");
         Assert.Equal(1, node.childCount);
-        Assert.Equal("inactive", Shown("GoalsGiftboxManager.ContinueButton"));
+        Assert.Equal("inactive", TestGame.Shown("GoalsGiftboxManager.ContinueButton"));
         TestGame.Do("tap GoalsGiftboxManager.GiftBoxButton");
         TestGame.Do("tap GoalsGiftboxManager.GiftBoxButton");
         Assert.Equal(3, node.childCount);
         TestGame.Wait(1.5f);
-        Assert.Equal("interactable", Shown("GoalsGiftboxManager.ContinueButton"));
+        Assert.Equal("interactable", TestGame.Shown("GoalsGiftboxManager.ContinueButton"));
         TestGame.Do("tap GoalsGiftboxManager.ContinueButton");
         Assert.Equal(Menu.None, TestGame.Get<UIState>().MenuOpen.Value);
         Assert.Equal(0, node.childCount);
 
         Assert.Equal(1, p.PlayerGoalsRewardsClaimed.Value);
-        Assert.Equal("0/9", Shown("GoalUIManager.MegaRewardProgressText"));
+        Assert.Equal("0/9", TestGame.Shown("GoalUIManager.MegaRewardProgressText"));
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Hire 1 agent", ["Slot_2"] = "Win 1 boss fight", ["Slot_3"] = "Get 1 new clothing item" }, Cards());
     }
 
@@ -176,7 +167,7 @@ public class GoalTests
         var goals = TestGame.Get<PlayerGoals>();
         TestGame.Do("tap HudManager.OpenMenu Goals");
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Do a big show", ["Slot_2"] = "Stream from a gym", ["Slot_3"] = "Reach a new fame tier" }, Cards());
-        Assert.Equal("inactive", Shown("GoalMenuItem.SkipGoalButton"));
+        Assert.Equal("inactive", TestGame.Shown("GoalMenuItem.SkipGoalButton"));
         TestGame.Do("tap HudManager.CloseParentMenu done");
 
         for (int i = 0; i < 6; i++) p.PrestigeBosses.Add(new Avatar());
@@ -199,7 +190,7 @@ public class GoalTests
         Assert.Equal(3, goals.CurrentActiveGoals.Count(g => g.State.Active.Value));
         TestGame.Wait(0.5f);
         Assert.Equal(3, Cards().Count);
-        Assert.Equal("interactable", Shown("GoalMenuItem.SkipGoalButton"));
+        Assert.Equal("interactable", TestGame.Shown("GoalMenuItem.SkipGoalButton"));
     }
 
     [Fact]

@@ -8,19 +8,9 @@ using Xunit;
 /// it leads to.</summary>
 public class PrestigeTests
 {
-    /// <summary>What the host shows for a member (the part after " = ").</summary>
-    static string Shown(string path)
-    {
-        var line = TestGame.Do("show " + path);
-        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
-    }
-
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
-
     /// <summary>A badge of the map's location building (MapManager.Locations[index]).</summary>
     static GameObject LocationBadge(int index, string badge) =>
-        Field<GameObject>(Field<GameObject[]>(TestGame.Find<MapManager>(), "Locations")[index].GetComponent<LocationItem>(), badge);
+        TestGame.Field<GameObject>(TestGame.Field<GameObject[]>(TestGame.Find<MapManager>(), "Locations")[index].GetComponent<LocationItem>(), badge);
 
     /// <summary>A player past character creation and the tutorial.</summary>
     static PlayerData PlayerPastTheTutorial()
@@ -75,28 +65,28 @@ public class PrestigeTests
         p.TapInvestmentLevel.Value = 4;
 
         EndOfARun(p, 5, 1e8);
-        Assert.Equal("inactive", Shown("FametubeManager.PrestigeButton"));
-        Assert.Equal("+?", Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
+        Assert.Equal("inactive", TestGame.Shown("FametubeManager.PrestigeButton"));
+        Assert.Equal("+?", TestGame.Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
         p.PrestigeBosses.Add(new Avatar());
         TestGame.Wait(0.5f);
         // 200 × log10(1e8) − 1120 followers
-        Assert.Equal("interactable", Shown("FametubeManager.PrestigeButton"));
-        Assert.Equal("+480", Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
+        Assert.Equal("interactable", TestGame.Shown("FametubeManager.PrestigeButton"));
+        Assert.Equal("+480", TestGame.Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
 
         TestGame.Do("tap HudManager.OpenMenu Fametube");
         TestGame.Do("tap HudManager.OpenMenu PrestigeEntry");
         Assert.True(TestGame.Get<FametubeService>().PrestigeOnGoing.Value);
         Assert.Equal(Menu.PrestigeBreakdown, ui.MenuOpen.Value);
         TestGame.Wait(11f);
-        Assert.Equal("0", Shown("FametubeBreakdownManager.LikeText"));
-        Assert.Equal("480", Shown("FametubeBreakdownManager.FollowersText"));
-        Assert.Equal("50 / 50", Shown("FametubeBreakdownManager.TierSliderText"));
+        Assert.Equal("0", TestGame.Shown("FametubeBreakdownManager.LikeText"));
+        Assert.Equal("480", TestGame.Shown("FametubeBreakdownManager.FollowersText"));
+        Assert.Equal("50 / 50", TestGame.Shown("FametubeBreakdownManager.TierSliderText"));
         // 480 followers pass D1, D2 and D3: Beach Gym and 20 gems, Club Velvet, the D3 jacket and 30 gems
-        Assert.Equal("active", Shown("FametubeBreakdownManager.UnlockNode"));
+        Assert.Equal("active", TestGame.Shown("FametubeBreakdownManager.UnlockNode"));
         TestGame.Do("tap FametubeBreakdownManager.UnlocksButton");
-        Assert.Equal(1, Field<Transform>(TestGame.Find<FametubeBreakdownManager>(), "RewardsNode").childCount);
+        Assert.Equal(1, TestGame.Field<Transform>(TestGame.Find<FametubeBreakdownManager>(), "RewardsNode").childCount);
         for (int i = 1; i < 5; i++) TestGame.Do("tap FametubeBreakdownManager.UnlocksButton");
-        Assert.Equal(5, Field<Transform>(TestGame.Find<FametubeBreakdownManager>(), "RewardsNode").childCount);
+        Assert.Equal(5, TestGame.Field<Transform>(TestGame.Find<FametubeBreakdownManager>(), "RewardsNode").childCount);
         TestGame.Do("tap FametubeBreakdownManager.ContinueFromButton");
         TestGame.Wait(1f);
         Assert.Equal(Menu.StorySequence, ui.ParentMenuOpen.Value);
@@ -106,7 +96,7 @@ public class PrestigeTests
 
         Assert.Equal(1, p.PrestigesDone.Value);
         Assert.Equal(480, p.Followers.Value);
-        Assert.Equal("480", Shown("FametubeManager.FollowerAmountText"));
+        Assert.Equal("480", TestGame.Shown("FametubeManager.FollowerAmountText"));
         Assert.Contains("F_CLOTH_tierD3", p.OwnedItems);
         Assert.DoesNotContain("M_CLOTH_tierD3", p.OwnedItems);
         Assert.Equal(50, p.Gems.Value);
@@ -136,11 +126,11 @@ public class PrestigeTests
         p.Coins.Value = 5000;
         // 200 × log10(1e5) − 1120 = −120 followers: shown and paid as none
         EndOfARun(p, 6, 1e5);
-        Assert.Equal("+0", Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
+        Assert.Equal("+0", TestGame.Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
 
         Prestige(0);
 
-        Assert.Equal("inactive", Shown("FametubeBreakdownManager.UnlockNode"));
+        Assert.Equal("inactive", TestGame.Shown("FametubeBreakdownManager.UnlockNode"));
         Assert.Equal(1, p.PrestigesDone.Value);
         Assert.Equal(0, p.Followers.Value);
         Assert.Equal(0, Assert.Single(p.PrestigeHistory).followers);
@@ -173,8 +163,8 @@ public class PrestigeTests
         // Gym_2 needs tier C1 (500 followers)
         TestGame.Do("tap MapManager.Locations.4");
         TestGame.Wait(0.2f);
-        Assert.Equal("Iron Gym", Shown("MapManager.AvailTitleText"));
-        Assert.Equal("inactive", Shown("MapManager.Available"));
+        Assert.Equal("Iron Gym", TestGame.Shown("MapManager.AvailTitleText"));
+        Assert.Equal("inactive", TestGame.Shown("MapManager.Available"));
         Assert.True(LocationBadge(4, "LockedBadgeBG").activeInHierarchy);
         Assert.False(LocationBadge(4, "UnlockedBadgeBG").activeInHierarchy);
         TestGame.Do("tap MapManager.GoToLocationButton");
@@ -184,10 +174,10 @@ public class PrestigeTests
         // Gym_1 needs tier D1 (50 followers); Emily waits there with her story
         TestGame.Do("tap MapManager.Locations.3");
         TestGame.Wait(0.2f);
-        Assert.Equal("Beach Gym", Shown("MapManager.AvailTitleText"));
-        Assert.Equal("active", Shown("MapManager.Available"));
-        Assert.Equal("active", Shown("MapManager.StoryAvail"));
-        Assert.Equal("Emily wants to train with you.", Shown("MapManager.LocationStoryGreetingText"));
+        Assert.Equal("Beach Gym", TestGame.Shown("MapManager.AvailTitleText"));
+        Assert.Equal("active", TestGame.Shown("MapManager.Available"));
+        Assert.Equal("active", TestGame.Shown("MapManager.StoryAvail"));
+        Assert.Equal("Emily wants to train with you.", TestGame.Shown("MapManager.LocationStoryGreetingText"));
         TestGame.Do("tap MapManager.GoToLocationButton");
         TestGame.Wait(0.2f);
         Assert.Equal("Gym_1", p.Location.Value);
@@ -204,7 +194,7 @@ public class PrestigeTests
         TestGame.Do("tap MapManager.Locations.0");
         TestGame.Wait(0.2f);
         Assert.Equal("MapManager.GoToLocationButton is not interactable", TestGame.Do("tap MapManager.GoToLocationButton"));
-        Assert.Equal("active", Shown("MapManager.HowToGoHere"));
+        Assert.Equal("active", TestGame.Shown("MapManager.HowToGoHere"));
         Assert.Equal("Gym_1", p.Location.Value);
     }
 }

@@ -29,7 +29,7 @@ public class SocialTests
         TestGame.Do("tap FametubeManager.NameInputField Star*Gazer!");
         TestGame.Do("tap FametubeManager.CheckNameField");
         Assert.Equal("StarGazer", p.Avatar.DisplayName.Value);
-        Assert.True(Field<Button>(TestGame.Find<FametubeManager>(), "CreateAccountButton").interactable);
+        Assert.True(TestGame.Field<Button>(TestGame.Find<FametubeManager>(), "CreateAccountButton").interactable);
         Assert.Equal("\"StarGazer\"", Show("FametubeManager.FameTubeAccountName.text"));
     }
 
@@ -114,9 +114,6 @@ public class SocialTests
     }
 
     static string Show(string path) => TestGame.Do("show " + path).Split(" = ")[1];
-
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 
     /// <summary>Another player of the title already goes by that name (as the PlayFab stand-in keeps it).</summary>
     static void TakeName(string dir, string name)

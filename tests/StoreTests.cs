@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Big;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -56,7 +55,7 @@ public class StoreTests
         Assert.False(iaps.PurchaseInProgress.Value);
         Assert.Contains("The purchase failed.", Banners());
 
-        var card = Field<System.Collections.Generic.List<IAPShopItem>>(TestGame.Find<IAPShopManager>(), "m_shopItems")[0];
+        var card = TestGame.Field<System.Collections.Generic.List<IAPShopItem>>(TestGame.Find<IAPShopManager>(), "m_shopItems")[0];
         Paid(() =>
         {
             card.Buy(); // its buy button
@@ -153,14 +152,11 @@ public class StoreTests
         Assert.Equal("", player.CurrentOfferID.Value);
     }
 
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-
     /// <summary>A finger on the wardrobe item that shows that price.</summary>
     static void PickItemPriced(string price)
     {
-        var item = UnityEngine.Object.FindObjectsOfType<WardrobeItem>().First(i => Field<Text>(i, "priceText").text == price);
-        var go = Field<Toggle>(item, "toggle").gameObject;
+        var item = UnityEngine.Object.FindObjectsOfType<WardrobeItem>().First(i => TestGame.Field<Text>(i, "priceText").text == price);
+        var go = TestGame.Field<Toggle>(item, "toggle").gameObject;
         var data = new PointerEventData(EventSystem.current) { pointerEnter = go, pointerPress = go };
         ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
     }

@@ -7,12 +7,6 @@ using Xunit;
 /// continue and end around prestiges, and the agents they bring.</summary>
 public class StoryTests
 {
-    static string Shown(string path)
-    {
-        var line = TestGame.Do("show " + path);
-        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
-    }
-
     /// <summary>Boots a new player with these title-data settings (the server's "Settings" JSON), as a tuned
     /// game reads them at login.</summary>
     static string BootWithSettings(string settings)
@@ -66,13 +60,13 @@ public class StoryTests
             var comment = TestGame.Find<CommentItem>();
             if (comment != null)
             {
-                var text = Shown("CommentItem.Comment");
+                var text = TestGame.Shown("CommentItem.Comment");
                 if (lines.LastOrDefault() != text) lines.Add(text);
             }
             var option = TestGame.Find<StoryOptionItem>();
             if (option != null)
             {
-                var text = "> " + Shown("StoryOptionItem.optionText");
+                var text = "> " + TestGame.Shown("StoryOptionItem.optionText");
                 if (!lines.Contains(text)) lines.Add(text);
             }
             TestGame.Do("tap CommentItem.SkipTouchLayer");
@@ -102,7 +96,7 @@ public class StoryTests
         Assert.DoesNotContain(StoryService.FIRST_AGENT_HIRESTEP, p.StoriesSeen);
         Assert.True(luna.Discovered.Value);
         Assert.Equal(Menu.AgentUnlockedPopup, ui.MenuOpen.Value);
-        Assert.Equal("Luna", Shown("StoryManager.NPCUnlockedNameText"));
+        Assert.Equal("Luna", TestGame.Shown("StoryManager.NPCUnlockedNameText"));
         TestGame.Do("tap StoryManager.NPCUnlockedButton");
         Assert.Equal(Menu.Agents, ui.ParentMenuOpen.Value);
         Assert.Equal(Menu.None, ui.MenuOpen.Value);
@@ -129,7 +123,7 @@ public class StoryTests
         TestGame.Wait(1.5f);
         Assert.Equal(Menu.TutorialFirstPrestigeComplete, ui.MenuOpen.Value);
         TestGame.Do("tap HudManager.CloseMenus done");
-        Assert.Equal("Reach level 80", Shown("StoryManager.MainQuestText"));
+        Assert.Equal("Reach level 80", TestGame.Shown("StoryManager.MainQuestText"));
         var emily = p.AgentStates.First(a => a.Agent.id == "Emily");
         Assert.False(emily.Discovered.Value);
 
@@ -144,8 +138,8 @@ public class StoryTests
         Assert.Contains("Emily.Story_1.M.1", p.StoriesSeen);
         Assert.True(emily.Discovered.Value);
         Assert.Equal(Menu.AgentUnlockedPopup, ui.MenuOpen.Value);
-        Assert.Equal("Emily", Shown("StoryManager.NPCUnlockedNameText"));
-        Assert.Equal("Do a big show with Emily", Shown("StoryManager.MainQuestText"));
+        Assert.Equal("Emily", TestGame.Shown("StoryManager.NPCUnlockedNameText"));
+        Assert.Equal("Do a big show with Emily", TestGame.Shown("StoryManager.MainQuestText"));
         TestGame.Do("tap StoryManager.NPCUnlockedButton");
         Assert.Equal(Menu.Agents, ui.ParentMenuOpen.Value);
     }
@@ -167,7 +161,7 @@ public class StoryTests
             p.StoriesSeen.Add(id);
         TestGame.Wait(0.5f);
         Assert.Equal(0f, p.StoryCooldown.Value);
-        Assert.Equal("Do a big show with Emily", Shown("StoryManager.MainQuestText"));
+        Assert.Equal("Do a big show with Emily", TestGame.Shown("StoryManager.MainQuestText"));
 
         for (int i = 0; i < 6; i++) p.PrestigeBosses.Add(new Avatar());
         p.PrestigeLikes.Value = 1e5;
@@ -192,7 +186,7 @@ public class StoryTests
         TestGame.Do("tap HudManager.CloseMenus done");
         TestGame.Do("tap HudManager.CloseParentMenu done");
         TestGame.Wait(1.5f);
-        Assert.StartsWith("Next story in 9m", Shown("StoryManager.MainQuestCooldownText"));
+        Assert.StartsWith("Next story in 9m", TestGame.Shown("StoryManager.MainQuestCooldownText"));
         TestGame.Do("away " + (settings.StoryTierCooldown - 60));
         TestGame.Wait(2f);
         Assert.Equal(1, p.StoryTier.Value);

@@ -44,6 +44,17 @@ public static class TestGame
 
     public static PlayerData Player => Get<PlayerData>();
 
+    /// <summary>What the host shows for a member (the part after " = ", without quotes).</summary>
+    public static string Shown(string path)
+    {
+        var line = Do("show " + path);
+        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
+    }
+
+    /// <summary>A serialized field of a component, as the scene holds it.</summary>
+    public static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
+
     /// <summary>Past the tutorial, as its skip does once the character is made.</summary>
     public static void SkipTutorial()
     {

@@ -7,15 +7,6 @@ using Xunit;
 /// <summary>The tutorial: its steps as a new player walks them, and the parts of the game each step opens.</summary>
 public class TutorialTests
 {
-    static string Shown(string path)
-    {
-        var line = TestGame.Do("show " + path);
-        return line.Substring(line.IndexOf(" = ") + 3).Trim('"');
-    }
-
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
-
     /// <summary>The user reads the tutorial's bubbles: taps the ones that wait for a tap and picks the first
     /// option, until the step moves on.</summary>
     static void Talk(PlayerData p, int untilStep, float seconds = 20f)
@@ -54,7 +45,7 @@ public class TutorialTests
 
         // The superstar's visit: "Want some gems?", and the gems
         TestGame.Wait(2f);
-        Assert.Equal("Time to become a star!", Shown("TutorialManager.m_comment.Comment"));
+        Assert.Equal("Time to become a star!", TestGame.Shown("TutorialManager.m_comment.Comment"));
         Talk(p, 3);
         Assert.Equal(3, p.TutorialStep.Value);
         Assert.Equal(TestGame.Get<GameSettings>().TutorialGemRewardAmount, p.Gems.Value);
@@ -64,8 +55,8 @@ public class TutorialTests
         Assert.Equal(4, p.TutorialStep.Value);
         TestGame.Wait(3f);
         var item = UnityEngine.Object.FindObjectsOfType<WardrobeItem>()
-            .First(w => Field<GameObject>(w, "priceNode").activeSelf && Field<Text>(w, "priceText").text != "0");
-        Field<Toggle>(item, "toggle").isOn = true;
+            .First(w => TestGame.Field<GameObject>(w, "priceNode").activeSelf && TestGame.Field<Text>(w, "priceText").text != "0");
+        TestGame.Field<Toggle>(item, "toggle").isOn = true;
         var bought = p.Avatar.SelectedItemData.Value;
         TestGame.Do("tap WardrobeManager.BuySelectedItem");
         Assert.Equal(5, p.TutorialStep.Value);
@@ -83,7 +74,7 @@ public class TutorialTests
         TestGame.Do("tap FametubeManager.CheckNameField");
         TestGame.Wait(0.5f);
         Assert.Equal("Stella", p.Avatar.DisplayName.Value);
-        Assert.Equal("interactable", Shown("FametubeManager.CreateAccountButton"));
+        Assert.Equal("interactable", TestGame.Shown("FametubeManager.CreateAccountButton"));
         TestGame.Do("tap HudManager.OpenMenu Fametube"); // what the create button opens
         Assert.Equal(9, p.TutorialStep.Value);
         TestGame.Do("tap HudManager.CloseParentMenu done");
@@ -97,7 +88,7 @@ public class TutorialTests
 
         // The first likes fill the first stage, which pays the first coin
         TestGame.Wait(11f);
-        Assert.Equal("Let's get 10 likes!", Shown("TutorialManager.m_comment.Comment"));
+        Assert.Equal("Let's get 10 likes!", TestGame.Shown("TutorialManager.m_comment.Comment"));
         for (int i = 0; i < 300 && p.TutorialStep.Value == 11; i++) Swipe(1);
         Assert.Equal(12, p.TutorialStep.Value);
         Assert.Equal(2, p.Level.LevelNumber.Value);
