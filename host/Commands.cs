@@ -94,7 +94,7 @@ public static class Commands
     }
 
     /// <summary>A service of the running scene's container (or the project's).</summary>
-    static object Service(Type type)
+    public static object Service(Type type)
     {
         var context = (Context)UnityEngine.Object.FindObjectOfType<SceneContext>() ?? ProjectContext.Instance;
         return typeof(DiContainer).GetMethod("TryResolve").MakeGenericMethod(type).Invoke(context.Container, null);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Zenject;
 
 /// <summary>Boots the game through the host's scene builders, as a user starts it, on a data folder of
 /// its own, and reaches into it the way the host does.</summary>
@@ -34,11 +33,7 @@ public static class TestGame
     public static void Wait(float seconds) => PlayerLoop.RunFor(seconds);
 
     /// <summary>A service of the running scene's container (or the project's).</summary>
-    public static T Get<T>() where T : class
-    {
-        var context = (Context)UnityEngine.Object.FindObjectOfType<SceneContext>() ?? ProjectContext.Instance;
-        return context.Container.TryResolve<T>();
-    }
+    public static T Get<T>() where T : class => (T)Commands.Service(typeof(T));
 
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
