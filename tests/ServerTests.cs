@@ -123,7 +123,7 @@ public class ServerTests
         Assert.Equal(0f, seen[0].timeScale);
         Assert.True(app.StateTransition.Value.IsResuming());
         Assert.Equal(1f, Time.timeScale);
-        Assert.InRange(TimeSpan.FromTicks(clock.NowTicks() - before).TotalSeconds, 300, 301);
+        Assert.InRange(TimeSpan.FromTicks(clock.NowTicks() - before).TotalSeconds, 299.9, 301); // the engine's float clock loses ms late in a run
         Assert.Equal("app_pause", TestGame.Player.LastSavedBy);
         TestGame.Wait(2.5f);
         Assert.Equal("app_resume", TestGame.Player.LastSavedBy);
