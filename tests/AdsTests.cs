@@ -23,7 +23,8 @@ public class AdsTests
         var settings = TestGame.Get<GameSettings>();
         Assert.Equal("interactable", Show("CatAdWorldManager.CatEntry"));
 
-        TestGame.Do("tap CatPopupManager.TryShowAd");
+        TestGame.Do("tap CatAdWorldManager.CatEntry");
+        TestGame.Do("tap CatPopupManager.WatchAdButton");
         TestGame.Wait(1.5f);
 
         Assert.Equal(1, player.CatRewardLevel.Value);
@@ -54,7 +55,7 @@ public class AdsTests
         Assert.Equal("\"1000\"", Show("CatPopupManager.RewardAmounts.1")); // level 2: likes, at least GoalMinLikes
         Assert.Equal("inactive", Show("CatPopupManager.rewardParents.2")); // no third reward at level 2
 
-        TestGame.Do("tap CatPopupManager.ButtonClaimRewards");
+        TestGame.Do("tap CatPopupManager.ClaimRewardsButton");
         TestGame.Wait(0.5f);
 
         Assert.Equal(coins + Big.BigDouble.Max(coins, 1000), player.Coins.Value);
@@ -115,7 +116,7 @@ public class AdsTests
         TestGame.Do("tap HudManager.OpenMenu CatAdEntry");
         // Five levels pay five rewards: coins, likes, followers (at least GoalMinFollowers), a skill charge, gems.
         Assert.Equal(new[] { "1000", "1000", "3", "1", "10" }, Enumerable.Range(0, 5).Select(i => Show("CatPopupManager.RewardAmounts." + i).Trim('"')));
-        TestGame.Do("tap CatPopupManager.ButtonClaimRewards");
+        TestGame.Do("tap CatPopupManager.ClaimRewardsButton");
         Assert.Equal(followers + 3, player.Followers.Value);
         Assert.Equal(gems + 10, player.Gems.Value);
         Assert.Equal(0, player.CatRewardLevel.Value);

@@ -89,7 +89,6 @@ public class AudioTests
         TestGame.Do("tap HudManager.OpenMenu Shop");
         TestGame.Do("tap HudManager.CloseParentMenu back");
         TestGame.Do("tap SettingsManager.SoundToggle");
-        TestGame.Do("tap SettingsManager.ToggleSounds");
         TestGame.Wait(0.1f);
         Assert.Equal(new[] { 0.5f, 0f, 1f }, mixer.Values("Ambience"));
         Assert.Equal(new[] { 0f }, mixer.Values("Sounds"));

@@ -148,12 +148,13 @@ public class CoreLoopTests
         var perTap = tapping.CurrentLikesPerTap.Value;
         var charges = player.SkillStates[SkillSlot.SKILL_SLOT_ONE].ChargedRounds;
 
-        TestGame.Do("tap SkillManager.ActivateSkillBoost1");
+        Assert.Equal("SkillManager.skillBoost1.triggerButton is not interactable", TestGame.Do("tap SkillManager.skillBoost1.triggerButton"));
         Assert.Equal(0f, player.SkillStates[SkillSlot.SKILL_SLOT_ONE].ActiveTimer.Value);
         Assert.Equal(3, charges.Value);
 
         player.Level.LevelNumber.Value = settings.SkillUnlockLevels[0];
-        TestGame.Do("tap SkillManager.ActivateSkillBoost1");
+        TestGame.Do("tap SkillManager.skillBoost1.triggerButton");
+        TestGame.Do("tap SkillManager.skillBoost1.triggerButton"); // no second charge while it runs
 
         Assert.Equal(2, charges.Value);
         Assert.Equal("SkillManager.skillBoost1.chargeAmount = \"2\"", Show("SkillManager.skillBoost1.chargeAmount"));

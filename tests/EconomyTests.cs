@@ -115,7 +115,7 @@ public class EconomyTests
         player.Coins.Value = item.price + 5;
         Assert.Equal("interactable", Show("CoinUpgradeManager.BuyButton"));
         Assert.Equal("active", Show("UpgradeViewManager.UpgradeNotification"));
-        TestGame.Do("tap CoinUpgradeManager.buy");
+        TestGame.Do("tap CoinUpgradeManager.BuyButton");
 
         Assert.Equal(1, player.CoinUpgrades.Value);
         Assert.Equal(new BigDouble(5), player.Coins.Value);

@@ -253,6 +253,22 @@ public class ScreenTests
     }
 
     [Fact]
+    public void BackClosesTheOpenMenuThenItsTabThenAsksToQuit()
+    {
+        BootPastTutorial();
+        var uiState = TestGame.Get<UIState>();
+        TestGame.Do("tap HudManager.OpenMenu Agents");
+        TestGame.Do("tap HudManager.OpenMenu CatAdEntry");
+
+        TestGame.Do("back");
+        Assert.Equal((Menu.None, Menu.Agents), (uiState.MenuOpen.Value, uiState.ParentMenuOpen.Value));
+        TestGame.Do("back");
+        Assert.Equal((Menu.None, Menu.None), (uiState.MenuOpen.Value, uiState.ParentMenuOpen.Value));
+        TestGame.Do("back");
+        Assert.Equal(Menu.AndroidQuitPopup, uiState.MenuOpen.Value);
+    }
+
+    [Fact]
     public void QuittingFromTheAndroidQuitMenuSavesThePlayerFirst()
     {
         var dir = TestGame.Boot();

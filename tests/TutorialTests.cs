@@ -70,12 +70,13 @@ public class TutorialTests
         Assert.Equal(7, p.TutorialStep.Value);
         TestGame.Do("tap HudManager.OpenMenu FametubeCreateAccount");
         Assert.Equal(8, p.TutorialStep.Value);
+        Assert.Equal("FametubeManager.CreateAccountButton is not interactable", TestGame.Do("tap FametubeManager.CreateAccountButton"));
         TestGame.Do("tap FametubeManager.NameInputField Stella");
         TestGame.Do("tap FametubeManager.CheckNameField");
         TestGame.Wait(0.5f);
         Assert.Equal("Stella", p.Avatar.DisplayName.Value);
         Assert.Equal("interactable", TestGame.Shown("FametubeManager.CreateAccountButton"));
-        TestGame.Do("tap HudManager.OpenMenu Fametube"); // what the create button opens
+        TestGame.Do("tap FametubeManager.CreateAccountButton");
         Assert.Equal(9, p.TutorialStep.Value);
         TestGame.Do("tap HudManager.CloseParentMenu done");
         Assert.Equal(10, p.TutorialStep.Value);
