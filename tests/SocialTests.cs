@@ -106,6 +106,31 @@ public class SocialTests
         Assert.Equal("\"+900%\"", Show("FriendViewerManager.FriendBonusAmountText")); // capped at MaxFriendBonusX
     }
 
+    [Fact]
+    public void InvitingTwoFacebookFriendsWhoDontPlayCountsTwoInvites()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "fb-friends-" + System.Guid.NewGuid().ToString("N") + ".json");
+        File.WriteAllText(file, "[{\"id\": \"200000000000002\", \"name\": \"Ann\", \"installed\": false}, {\"id\": \"200000000000003\", \"name\": \"Bob\"}]");
+        System.Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS_FILE", file);
+        try
+        {
+            TestGame.Boot();
+            var p = TestGame.Player;
+            TestGame.Do("tap FriendViewerManager.AddFriendAgentButton"); // logs in
+            TestGame.Wait(2f);
+            TestGame.Do("tap FriendViewerManager.AddFriendAgentButton"); // the friend selector: both picked
+            TestGame.Wait(0.5f);
+            Assert.Equal(2, p.FriendsInvited.Value);
+            Assert.True(p.FBPlayers["200000000000002"].Invited);
+            Assert.Equal("Bob", p.FBPlayers["200000000000003"].Name);
+            Assert.Equal("\"+4%\"", Show("FriendViewerManager.FriendBonusAmountText")); // 2 × FriendBonusX 0.02
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS_FILE", null);
+        }
+    }
+
     static List<string> Banners()
     {
         var seen = new List<string>();
