@@ -27,54 +27,28 @@ public class AudioTests
         public float[] Values(string name) => Heard.Where(e => e.GetName() == name).Select(e => ((AudioEvent)e).GetAudioFloatParameter()).ToArray();
     }
 
-    /// <summary>A music track of the music controller (scene data), with one layer of a blank clip.</summary>
-    static MusicTrack Track(MusicController controller, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(controller.transform, false);
-        var track = go.AddComponent<MusicTrack>();
-        track.bpm = 120;
-        track.bars = 4;
-        track.trackLayers = new[] { new MusicObject { name = name + "Beat", audioClip = new AudioClip() } };
-        return track;
-    }
-
-    static bool Playing(MusicTrack track) => track.trackLayers[0].audioSource != null && track.trackLayers[0].audioSource.isPlaying;
+    static string CurrentTrack() => TestGame.Shown("MusicController.currentMusicTrack.name");
 
     [Fact]
-    public void TheLocationsMusicStartsWhenMusicIsSwitchedBackOn()
+    public void TheLocationsTrackPlaysThePrestigeScreenSwitchesItAndMusicSwitchedBackOnRestartsIt()
     {
-        TestGame.Boot();
+        var dir = TestGame.Boot();
         TestGame.Do("tap HudManager.CloseMenus done");
-        var controller = TestGame.Find<MusicController>();
-        var nightclub = Track(controller, "Nightclub");
-        var prestige = Track(controller, "Prestige");
-        controller.enabled = false; // the inspector's transitions, registered as the controller is enabled
-        controller.musicTransitions = new[]
-        {
-            new MusicTransition { name = "Nightclub_1_Enter", transitionTo = nightclub, transitionFadeTime = 1 },
-            new MusicTransition { name = "Prestige_Enter", transitionFrom = nightclub, transitionTo = prestige, transitionFadeTime = 1 },
-        };
-        controller.enabled = true;
-        TestGame.Wait(0.5f);
-        Assert.False(Playing(nightclub));
-
-        TestGame.Do("tap SettingsManager.MusicToggle"); // off
-        TestGame.Do("tap SettingsManager.ToggleMusic");
-        TestGame.Wait(0.5f);
-        Assert.False(Playing(nightclub));
-        TestGame.Do("tap SettingsManager.MusicToggle"); // on again
-        TestGame.Do("tap SettingsManager.ToggleMusic");
-        TestGame.Wait(0.5f);
-
-        Assert.True(Playing(nightclub));
-        Assert.Same(nightclub, controller.currentMusicTrack);
+        Assert.Equal("Nightclub_1", CurrentTrack());
 
         // The prestige screen changes the music over at the next bar line.
         TestGame.Do("tap HudManager.OpenMenu PrestigeEntry");
-        TestGame.Wait(2f + 2f + 0.5f); // to the bar line, then a bar of fading
-        Assert.False(Playing(nightclub));
-        Assert.True(Playing(prestige));
+        TestGame.Wait(2f);
+        Assert.Equal("Prestige", CurrentTrack());
+
+        TestGame.Do("tap SettingsManager.MusicToggle"); // off
+        TestGame.Wait(3f);
+        TestGame.Quit();
+        TestGame.Boot(dir); // a player who starts with the music off hears none
+        Assert.Null(TestGame.Find<MusicController>().currentMusicTrack);
+        TestGame.Do("tap SettingsManager.MusicToggle"); // on again
+        TestGame.Wait(0.5f);
+        Assert.Equal("Nightclub_1", CurrentTrack());
     }
 
     [Fact]
@@ -140,6 +114,7 @@ public class AudioTests
         var closed = mixer.Heard.Single(e => e.GetName() == "DoorClose");
         Assert.Same(popup, closed.GetParentGameObject());
         Assert.Equal(AUDIOEVENTACTION.Play, (AUDIOEVENTACTION)closed.GetAudioEventAction());
+        TestGame.Wait(2f); // the music's next bar line
         Assert.True(stinger.stinger.audioSource.isPlaying); // the start of the popup played its stinger once
     }
 }

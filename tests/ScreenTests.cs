@@ -147,31 +147,27 @@ public class ScreenTests
         Assert.Equal("\"id: " + player.playerId + "\"", Shown("show SettingsPopupManager.PlayerIdText"));
 
         TestGame.Do("tap SettingsManager.SoundToggle"); // checked means off
-        TestGame.Do("tap SettingsManager.ToggleSounds");
         Assert.False(player.SoundsOn.Value);
         Assert.Equal("inactive", Shown("show HudManager.Sfx"));
         Assert.Equal("active", Shown("show HudManager.Audio"));
         Assert.Equal("on", Shown("show SettingsPopupManager.SoundToggle")); // the popup follows
 
         TestGame.Do("tap SettingsPopupManager.MusicToggle");
-        TestGame.Do("tap SettingsPopupManager.ToggleMusic");
         Assert.False(player.MusicOn.Value);
         Assert.Equal("inactive", Shown("show HudManager.Music"));
         Assert.Equal("inactive", Shown("show HudManager.Audio"));
 
         TestGame.Do("tap SettingsPopupManager.SoundToggle");
-        TestGame.Do("tap SettingsPopupManager.ToggleSounds");
         Assert.True(player.SoundsOn.Value);
         Assert.Equal("active", Shown("show HudManager.Sfx"));
         Assert.Equal("active", Shown("show HudManager.Audio"));
 
         Assert.Equal(60, Application.targetFrameRate);
         TestGame.Do("tap SettingsManager.PowerSaveOn");
-        TestGame.Do("tap SettingsManager.TogglePowerSaveUI");
         Assert.True(player.PowerSaveOn.Value);
-        Assert.Equal(30, Application.targetFrameRate);
+        TestGame.Wait(2f);
+        Assert.Equal("\"30.00 [30.00/30.00]\"", Shown("show UIFps.m_text")); // the game runs at 30 frames a second
         TestGame.Do("tap SettingsManager.PowerSaveOn");
-        TestGame.Do("tap SettingsManager.TogglePowerSaveUI");
         Assert.Equal(60, Application.targetFrameRate);
     }
 
@@ -182,15 +178,15 @@ public class ScreenTests
         var requests = XPromoPlugin.Requests.Count;
         Assert.Equal("\"CA\"", Shown("show XPromoService.ChangeApp.Value"));
 
-        TestGame.Do("tap XPromoButton.OnButton");
+        TestGame.Do("tap XPromoButton.gameObject");
 
         Assert.Equal(Menu.CraftAwayXPromo, TestGame.Get<UIState>().MenuOpen.Value); // the app is not installed
         Assert.Equal("\"BA\"", Shown("show XPromoService.ChangeApp.Value"));
-        Assert.Null(TestGame.Find<XPromoButton>()); // the button of the app on show only
+        Assert.Equal("\"BA\"", Shown("show XPromoButton.m_xpromoApp")); // the button of the app on show only
         TestGame.Wait(120f); // the rotation comes round again
-        Assert.NotNull(TestGame.Find<XPromoButton>());
+        Assert.Equal("\"CA\"", Shown("show XPromoButton.m_xpromoApp"));
 
-        TestGame.Do("tap XPromoStoreButton.OnButton");
+        TestGame.Do("tap XPromoStoreButton.gameObject");
         TestGame.Do("tap XPromoManager.GotoFBPage");
         Assert.Equal(new[] { "openAttributedAppStore CA", "openURL https://www.facebook.com/examplegamepage" },
             XPromoPlugin.Requests.Skip(requests).Where(r => !r.StartsWith("checkForExternalApp")));

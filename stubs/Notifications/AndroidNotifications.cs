@@ -1,5 +1,5 @@
 // Stand-in for the Area730 Android local notifications plugin (Area730.Notifications): scheduled
-// notifications are recorded in AndroidNotifications.Scheduled and printed to standard error; none is shown.
+// notifications are recorded in AndroidNotifications.Scheduled and printed to standard output; none is shown.
 using System;
 using System.Collections.Generic;
 
@@ -55,7 +55,7 @@ namespace Area730.Notifications
         {
             Scheduled.RemoveAll(n => n.Id == notification.Id);
             Scheduled.Add(notification);
-            Console.Error.WriteLine("[Notification] #" + notification.Id + " in " + notification.Delay + ": " +
+            Console.WriteLine("[Notification] #" + notification.Id + " in " + notification.Delay + ": " +
                                     notification.Title + ": " + notification.Body);
         }
 

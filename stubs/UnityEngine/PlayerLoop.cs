@@ -11,7 +11,8 @@ namespace UnityEngine
 {
     public static class PlayerLoop
     {
-        public const float FrameSeconds = 1f / 60f;
+        /// <summary>A frame's step: 1/Application.targetFrameRate where it is set (Unity caps the frame rate there), else 1/60 s.</summary>
+        public static float FrameSeconds => Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 60f;
 
         /// <summary>Raised each frame after the MonoBehaviours' Update (UniRx's frame and time streams).</summary>
         public static event Action Updated;
@@ -69,8 +70,7 @@ namespace UnityEngine
         /// <summary>Runs frames for that much simulated (unscaled) time.</summary>
         public static void RunFor(float seconds)
         {
-            int frames = (int)Math.Round(seconds / FrameSeconds);
-            for (int i = 0; i < frames && !HasQuit; i++) RunFrame();
+            for (double left = seconds; left > FrameSeconds / 2 && !HasQuit; left -= Time.unscaledDeltaTime) RunFrame();
         }
 
         public static void Pause(bool pause)
@@ -110,6 +110,7 @@ namespace UnityEngine
             HasQuit = false;
             IsPaused = false;
             Time.timeScale = 1f;
+            Application.targetFrameRate = -1;
         }
 
         internal static void AtEndOfFrame(Action action)
