@@ -9,6 +9,7 @@ using Zenject;
 using Spine.Unity;
 using System.IO;
 using Firebase.RemoteConfig;
+using Facebook.Unity;
 
 public class InitializationManager : MonoBehaviour
 {
@@ -85,8 +86,10 @@ public class InitializationManager : MonoBehaviour
 
         ProgressSlider.value = 20;
 
+        JSONObject deviceLogin = null;
         var pData = login
             .Do(p => playFabClient.PostLoginHandler(p))
+            .Do(p => deviceLogin = p)
             .SelectMany(pd =>
             {
                 return playerDataInitializer.InitPlayerDataAndClaimSession(pd.asJSONObject("InfoResultPayload"));
@@ -126,7 +129,24 @@ public class InitializationManager : MonoBehaviour
         }
 
         ProgressSlider.value = 100;
+        SyncOnCloudSyncFlag(deviceLogin);
         SceneManager.LoadSceneAsync("Main");
+    }
+
+    /// <summary>
+    /// The settings' Cloud Sync raises the flag: while logged in to Facebook, this device's account
+    /// is resolved with the Facebook user's, and the flag is lowered whatever the server answered.
+    /// </summary>
+    private void SyncOnCloudSyncFlag(JSONObject deviceLogin)
+    {
+        playerData.CloudSyncConflict
+            .Where(sync => sync && FB.IsLoggedIn)
+            .SelectMany(_ => accountLinkService
+                .ResolveWithSocialAccount(deviceLogin, new SocialPlatformAccountId(SocialPlatform.FACEBOOK,
+                    AccessToken.CurrentAccessToken.UserId, AccessToken.CurrentAccessToken.TokenString))
+                .CatchIgnore((PlayFabException pfe) => { })
+                .Finally(() => playerData.CloudSyncConflict.Value = false))
+            .Subscribe();
     }
 
     System.Collections.IEnumerator FetchAndReplaceFirebaseConfigs()

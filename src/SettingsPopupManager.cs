@@ -20,6 +20,10 @@ public class SettingsPopupManager : UnityEngine.MonoBehaviour
     IAPService iaps;
     [Inject]
     LocalizationService loc;
+    [Inject]
+    AccountLinkService accountLink;
+    [Inject]
+    UIState uiState;
 
     public Toggle SoundToggle;
     public Toggle MusicToggle;
@@ -61,6 +65,11 @@ public class SettingsPopupManager : UnityEngine.MonoBehaviour
                 // is shown otherwise.
                 ToggleCloudSyncButtons(logged);
             })
+            .AddTo(this);
+
+        // A cloud sync that finds the Facebook user linked to another player offers both saves.
+        accountLink.SocialAccountConflict
+            .Subscribe(_ => uiState.OpenMenu(Menu.CloudSyncPopup))
             .AddTo(this);
     }
 
