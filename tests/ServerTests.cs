@@ -220,6 +220,50 @@ public class ServerTests
         Assert.Equal("121", row.FollowerAmount.text);
     }
 
+    [Fact]
+    public void CloudSyncLinksThePlayersServerAccountToFacebook()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap FriendViewerManager.AddFriendAgentButton"); // logs in to Facebook
+        TestGame.Wait(1f);
+        TestGame.Do("tap SettingsPopupManager.CloudSyncButton");
+
+        Assert.False(TestGame.Player.CloudSyncConflict.Value);
+        Assert.Equal(TestGame.Player.playerId, new PlayFabAccountIds(TestGame.Get<AccountLinkService>().ResolvedAccount.Value).PlayFabId);
+        JSONObject login = null;
+        UniRx.ObservableExtensions.Subscribe(TestGame.Get<PlayFabClient>().LoginAndGetInfo(), l => login = l);
+        var next = new PlayFabAccountIds(login);
+        Assert.Equal(TestGame.Player.playerId, next.PlayFabId);
+        Assert.Equal(Facebook.Unity.AccessToken.CurrentAccessToken.UserId, next.FacebookId);
+    }
+
+    [Fact]
+    public void ASecondPlayersCloudSyncWithTheSameFacebookUserOpensTheConflictWithBothSaves()
+    {
+        var first = TestGame.Boot();
+        TestGame.Do("tap FriendViewerManager.AddFriendAgentButton");
+        TestGame.Wait(1f);
+        TestGame.Do("tap SettingsPopupManager.CloudSyncButton");
+        var firstId = TestGame.Player.playerId;
+        TestGame.Quit();
+
+        var second = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(second);
+        File.Copy(Path.Combine(first, PlayFabServer.StoreFileName), Path.Combine(second, PlayFabServer.StoreFileName));
+        TestGame.Boot(second); // the same server, another device
+        TestGame.Do("tap FriendViewerManager.AddFriendAgentButton");
+        TestGame.Wait(1f);
+        TestGame.Do("tap SettingsPopupManager.CloudSyncButton");
+
+        Assert.Equal(Menu.CloudSyncPopup, TestGame.Get<UIState>().MenuOpen.Value);
+        var saves = TestGame.Get<AccountLinkService>().SocialAccountConflict.Value;
+        Assert.NotEqual(firstId, TestGame.Player.playerId);
+        Assert.Equal(TestGame.Player.playerId, new PlayFabAccountIds(saves.LocalData).PlayFabId);
+        Assert.Equal(firstId, new PlayFabAccountIds(saves.SocialData).PlayFabId);
+        Assert.True(saves.SocialData.asJSONObject("InfoResultPayload").asJSONObject("UserData").HasField("Base")); // the first player's save
+        Assert.False(TestGame.Player.CloudSyncConflict.Value);
+    }
+
     static string Shown(object owner, string textField) =>
         ((UnityEngine.UI.Text)owner.GetType().GetField(textField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner)).text;
 
