@@ -170,6 +170,10 @@ public class ServerTests
         Assert.Equal((away * settings.IdleCoinMultiplier).ToDouble(), (p.PrestigeLikes.Value - likes).ToDouble(), 6);
         Assert.Equal("\"" + paid.Floor(2).ToString(2) + "\"", TestGame.Do("show WelcomeBackManager.GoldEarnedText").Split(" = ")[1]);
 
+        coins = p.Coins.Value;
+        TestGame.Do("tap WelcomeBackManager.DoubleButton"); // an ad doubles the pay
+        TestGame.Wait(1f);
+        Assert.Equal(paid.ToDouble(), (p.Coins.Value - coins).ToDouble(), 6);
         TestGame.Do("tap WelcomeBackManager.WelcomeBack");
         Assert.False(game.WelcomeBackActive.Value);
 
