@@ -11,6 +11,7 @@ public class PerformanceManager : MonoBehaviour
 
   void Start()
   {
+    frameRateService.FrameRatePerformance.Subscribe(AdjustEnabledRenderersByPerformance).AddTo(this);
   }
 
   /// <summary>

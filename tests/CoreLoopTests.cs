@@ -168,4 +168,20 @@ public class CoreLoopTests
         Assert.False(TestGame.Get<SkillRunner>().SkillActive(SkillSlot.SKILL_SLOT_ONE).Value);
         Assert.Equal(perTap, tapping.CurrentLikesPerTap.Value);
     }
+
+    [Fact]
+    public void ALowFrameRateHidesTheOptionalObjectsAndANormalOneShowsThemAgain()
+    {
+        Play();
+        Assert.Equal("PerformanceManager.optionalObjects.1 = active", Show("PerformanceManager.optionalObjects.1"));
+
+        UnityEngine.Time.timeScale = 4f; // each frame measures 4/60 s: 15 fps, as on a slow device
+        TestGame.Wait(6f);
+        Assert.Equal("PerformanceManager.optionalObjects.0 = inactive", Show("PerformanceManager.optionalObjects.0"));
+        Assert.Equal("PerformanceManager.optionalObjects.1 = inactive", Show("PerformanceManager.optionalObjects.1"));
+
+        UnityEngine.Time.timeScale = 1f;
+        TestGame.Wait(21f);
+        Assert.Equal("PerformanceManager.optionalObjects.1 = active", Show("PerformanceManager.optionalObjects.1"));
+    }
 }
