@@ -91,6 +91,8 @@ public class LocationAgentManager : MonoBehaviour
 		// Skip(1) drops the current co-star value on subscribe, because SetupAvatars already
 		// places it when the location is first set.
 		player.CurrentCoStar.Skip(1).Subscribe (SetCostar).AddTo (this);
+		// The co-star leaves once the timer has run out.
+		player.CoStarTimer.Where (t => t < Mathf.Epsilon).Subscribe (_ => SetCostar (string.Empty)).AddTo (this);
 	}
 
 	private void SetCostar (string costar)
@@ -154,7 +156,7 @@ public class LocationAgentManager : MonoBehaviour
 			AddAgentAvatarToNode (slotAgentIds [i], i);
 		}
 
-		if (player.CurrentCoStar.HasValue && !string.IsNullOrEmpty (player.CurrentCoStar.Value)) {
+		if (player.CurrentCoStar.HasValue && !string.IsNullOrEmpty (player.CurrentCoStar.Value) && player.CoStarTimer.Value > Mathf.Epsilon) {
 			costarNode = AddAgent (player.CurrentCoStar.Value, true);
 		}
 	}

@@ -67,8 +67,8 @@ public class SlotEconomyRunner : IInitializable {
 			.Select(l => investPrice(Economy, l))
 			.Select(m => m.RoundSmall(200))
 			.ToReactiveProperty();
-		CoStarMultiplier = player.CurrentCoStar
-			.Select(ccs => !string.IsNullOrEmpty(ccs) ? settings.CoStarActiveMultiplier : 1f)
+		CoStarMultiplier = player.CoStarTimer
+			.Select(t => t > Mathf.Epsilon ? settings.CoStarActiveMultiplier : 1f)
 			.DistinctUntilChanged();
 		// Counting owned milestones filters repeat emissions, so the multipliers downstream only
 		// recompute when a milestone is actually crossed.

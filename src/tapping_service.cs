@@ -89,7 +89,7 @@ public class TappingService : IInitializable
 
     public void Initialize()
     {
-        CoStarMultiplier = player.CurrentCoStar.Select(ccs => !string.IsNullOrEmpty(ccs) ? settings.CoStarActiveMultiplier : 1.0f).DistinctUntilChanged();
+        CoStarMultiplier = player.CoStarTimer.Select(t => t > Mathf.Epsilon ? settings.CoStarActiveMultiplier : 1.0f).DistinctUntilChanged();
         Milestones = economies.TapMilestones;
         // Only a change in the count of owned milestones passes on, so level-ups that cross no
         // milestone cause no recompute.

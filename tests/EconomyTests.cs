@@ -200,4 +200,25 @@ public class EconomyTests
         Assert.True(runner.CurrentInvestPrice.Value > BigDouble.Parse("2.14E+400"));
         Assert.Equal("not interactable", Show("InvestManager.AddButton"));
     }
+
+    [Fact]
+    public void TheCoStarsBoostOnTapsAndAgentsEndsWithTheirTimer()
+    {
+        var player = Play(100);
+        UnlockFirstAgent();
+        TestGame.Wait(1f);
+        var perTap = Show("TapInvestManager.EarningsPerSecondText");
+        var perSecond = Show("HudManager.PlayerLikesPerSecondText");
+        TestGame.Do("tap HudManager.OpenMenu InfluencerSelectPopup");
+        TestGame.Do("tap CoStarPopupManager.ChooseCoStar");
+        Assert.NotEqual(perSecond, Show("HudManager.PlayerLikesPerSecondText"));
+
+        TestGame.Do("away " + (TestGame.Get<GameSettings>().CoStarActivationSeconds + 60));
+        TestGame.Wait(2f);
+
+        Assert.Equal(0f, player.CoStarTimer.Value);
+        Assert.Equal(perTap, Show("TapInvestManager.EarningsPerSecondText"));
+        Assert.Equal(perSecond, Show("HudManager.PlayerLikesPerSecondText"));
+        Assert.Equal("null", Show("LocationAgentManager.costarNode"));
+    }
 }
