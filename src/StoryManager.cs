@@ -333,18 +333,19 @@ public class StoryManager : MonoBehaviour
             DBGButton.gameObject.SetActive(false);
             cleanUpStoryElements();
 
-            // m_npc is released only after a one-second wait, so the exit animation can play
-            // first.
+            // The leaving NPC is released only after a one-second wait, so the exit animation can
+            // play first; m_npc may hold the next story's NPC by then.
             if (m_npc != null)
             {
+                var npc = m_npc;
                 SceneAnimator.SetTrigger("NPCExit");
                 m_npc.StopAnimation();
 
                 Observable.Timer(TimeSpan.FromSeconds(1))
                     .Subscribe(__ =>
                     {
-                        avatarAssetManager.ReleaseAvatar(m_npc);
-                        m_npc = null;
+                        avatarAssetManager.ReleaseAvatar(npc);
+                        if (m_npc == npc) m_npc = null;
                     })
                     .AddTo(this);
             }

@@ -230,4 +230,21 @@ public class StoryTests
         Assert.Equal(0f, p.StoryCooldown.Value);
         Assert.Equal(new[] { "Emily", "Jordan" }, TestGame.Get<StoryService>().CurrentAvailableStories.Value.Select(s => s.Npc).OrderBy(n => n));
     }
+
+    [Fact]
+    public void AStoryThatStartsWithinASecondOfTheLastOnesEndPlaysToItsEnd()
+    {
+        var p = PlayerPastTheTutorial();
+        p.Level.LevelNumber.Value = 29; // as the run reaches level 29
+        p.LifeTimeBossesBeat.Value = 1; // as BossRunner counts a won fight
+        TestGame.Wait(0.5f);
+        TalkThroughStory(); // Luna's
+        TestGame.Do("tap StoryManager.NPCUnlockedButton");
+
+        p.Level.LevelNumber.Value = 30; // as the next touches complete level 29
+        TestGame.Wait(0.1f);
+
+        Assert.Equal(new[] { "Want to learn a trick?", "Watch this dance move!", "Wow, the likes went crazy!" }, TalkThroughStory());
+        Assert.Contains(StoryService.SKILL_INTRO_STORY, p.StoriesSeen);
+    }
 }
