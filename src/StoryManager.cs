@@ -111,7 +111,7 @@ public class StoryManager : MonoBehaviour
         player.Level.LevelNumber
             .Where(l => { return l >= 20; })
             .Merge(
-            settings.DebugBuild ? player.TutorialStep
+            player.TutorialStep
             .Where(step => { return step == 22 && player.Level.LevelNumber.Value < 20 && player.PrestigesDone.Value == 0; })
             .Select(_ => { return 20L; })
             .Take(1)
@@ -121,7 +121,7 @@ public class StoryManager : MonoBehaviour
             .Where(added => { return added.Value == "Story.prestigeavailable" && player.Level.LevelNumber.Value < 120; })
             .Select(_ => { return 120L; })
             .Take(1)
-            ) : Observable.Never<long>()
+            )
             )
             .Select<long, string>(l => { return getTutorialMainQuestString(l); })
             .TakeUntil(prestigeDone)

@@ -103,6 +103,23 @@ public class StoryTests
     }
 
     [Fact]
+    public void TheFirstRunsBannerNamesTheNextLevelFromTheTutorialsEndAndTheBigShowOnceItIsAvailable()
+    {
+        var p = PlayerPastTheTutorial();
+        Assert.Equal("Reach level 30", TestGame.Shown("StoryManager.MainQuestText"));
+
+        p.LifeTimeBossesBeat.Value = 1; // as BossRunner counts a won fight
+        TestGame.Wait(0.5f);
+        TalkThroughStory(); // Luna's
+        TestGame.Do("tap StoryManager.NPCUnlockedButton");
+        p.LifeTimeBossesBeat.Value = 6; // the sixth
+        TestGame.Wait(0.5f);
+        TalkThroughStory();
+        Assert.Contains(StoryService.PRESTIGE_AVAIL_STORY, p.StoriesSeen);
+        Assert.Equal("Go live on Fametube for your big show!", TestGame.Shown("StoryManager.MainQuestText"));
+    }
+
+    [Fact]
     public void AfterAPrestigeEmilyTellsHerStoryAtTheBeachGymAndJoinsAsAnAgent()
     {
         var p = PlayerPastTheTutorial();
