@@ -63,8 +63,9 @@ public class TutorialManager : MonoBehaviour
         player.TutorialStep
     .Subscribe(step=>TutorialStep(step)).AddTo(this);
 
-        // A skip is handled only once. It jumps straight to the end step, closes both menu layers
-        // and removes the superstar NPC if one is on screen.
+        // A skip is handled only once. It jumps straight to the end step, closes both menu layers,
+        // stops the step coroutine that is still waiting and removes the superstar NPC if one is
+        // on screen.
         tutorialService.SkippedTutorial
                .Where(s=>s)
                .Take(1)
@@ -72,6 +73,7 @@ public class TutorialManager : MonoBehaviour
                    player.TutorialStep.Value = TutorialService.end;
                    uiState.ParentMenuOpen.Value = Menu.None;
                    uiState.MenuOpen.Value = Menu.None;
+                   StopAllCoroutines();
                    DisposeSuperstar();
                }).AddTo(this);
 

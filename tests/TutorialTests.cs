@@ -97,6 +97,22 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ASkipWhileTheSuperstarIsOnHerWayLeavesNoSuperstarOnStage()
+    {
+        TestGame.Boot();
+        var p = TestGame.Player;
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.Do("tap MapManager.Locations.0"); // Nightclub_1
+        TestGame.Do("tap MapManager.GoToLocationButton");
+        TestGame.Wait(4.2f); // the first bubble has hidden; the superstar comes a second later
+        TestGame.Get<TutorialService>().SkipAllTutorials();
+        TestGame.Wait(5f);
+        Assert.Equal(TutorialService.end, p.TutorialStep.Value);
+        var stage = TestGame.Field<Transform>(TestGame.Find<AvatarManager>(), "bossContainer");
+        Assert.DoesNotContain(stage.GetComponentsInChildren<OtherAvatarController>(true), a => a.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
     public void EachPartOfTheStreamOpensAtItsTutorialStep()
     {
         TestGame.Boot();
