@@ -27,8 +27,10 @@ public class StoryOptionItem : MonoBehaviour
     public void Setup(StorySequence ss, StoryComment sc, int option)
     {
         // Hidden here and shown by bindStep. A ReactiveProperty replays its current value on
-        // subscribe, so it shows at once if the step is already OPTIONS.
+        // subscribe, so it shows at once if the step is already OPTIONS. The button that an
+        // earlier round disabled is enabled again.
         this.gameObject.SetActive(false);
+        button.interactable = true;
 
         this.optionIndex = option;
         storySequence = ss;
