@@ -358,7 +358,8 @@ public class StoryManager : MonoBehaviour
         storyService.NPCDiscovered.Subscribe(npc =>
         {
             // The popup avatar is kept in m_unlockedNpc until the button releases it. A second
-            // discovery before that click overwrites the reference.
+            // discovery before that click releases the first one.
+            if (m_unlockedNpc != null) avatarAssetManager.ReleaseAvatar(m_unlockedNpc);
             m_unlockedNpc = avatarAssetManager.GetNpcAvatar(
                 avatarAssetManager.GetAvatarForNpc(npc),
                 false,
