@@ -303,14 +303,13 @@ public class SkillRunner : IInitializable
             var charges = SkillCharges[i];
 
             // Time in an active skill counts only when no boss menu is open. A skill that is
-            // active but blocked does not recharge either, because the else branch is skipped only
-            // when the timer is below epsilon or the skills are blocked.
+            // active but blocked does not recharge either: only an inactive skill recharges.
             if (active.Value > Mathf.Epsilon && !SkillsBlocked.Value)
             {
                 float newActive = ActiveTimers[i].Value - delta;
                 ActiveTimers[i].Value = newActive;
             }
-            else if (charges.Value < 3)
+            else if (active.Value <= Mathf.Epsilon && charges.Value < 3)
             {
                 var recharged = RechargeTimers[i];
                 if (recharged.Value < settings.SkillCooldowns[i])
