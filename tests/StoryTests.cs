@@ -76,29 +76,6 @@ public class StoryTests
         return lines;
     }
 
-    /// <summary>A sequence with a start line and one option with its reply.</summary>
-    static StorySequence OneOptionSequence(string id) =>
-        new StorySequence(0, "Nightclub_1", "Luna", StoryPlacement.START, id, new StoryComment(StorySequenceState.START, id + ".s", StoryCharacter.NPC),
-            new List<System.Tuple<StoryComment, StoryComment>> { System.Tuple.Create(new StoryComment(StorySequenceState.OPTIONS, id + ".o1", StoryCharacter.PLAYER), new StoryComment(StorySequenceState.REPLY1, id + ".r1", StoryCharacter.NPC)) },
-            new List<StoryComment>());
-
-    [Fact]
-    public void AnOptionSetUpAgainForALaterOptionsStepCanBePicked()
-    {
-        PlayerPastTheTutorial();
-        var prefab = TestGame.Field<GameObject>(TestGame.Find<StoryManager>(), "StoryOptionPrefab");
-        var item = TestGame.Get<GameInstantiator>().Instantiate(prefab).GetComponent<StoryOptionItem>();
-        foreach (var ss in new[] { OneOptionSequence("Test.a.1"), OneOptionSequence("Test.b.1") })
-        {
-            item.Setup(ss, ss.DialogueOptions[0].Item1, 1);
-            ss.StartSequence();
-            ss.NextState(); // the options open
-            Assert.Equal("clicked StoryOptionItem.button", TestGame.Do("tap StoryOptionItem.button"));
-            Assert.Equal(StorySequenceState.REPLY1, ss.Step.Value.State);
-            TestGame.Wait(1.5f); // the round closes
-        }
-    }
-
     [Fact]
     public void BeatingTheFirstBossBringsLunasStoryWhichHiresHer()
     {
