@@ -20,10 +20,11 @@ public class MusicService : IInitializable
     public void Initialize()
     {
         // Turning music off emits nothing, so no stop event is queued; turning it on again or
-        // changing location replays the entry event.
+        // changing location while it is on replays the entry event.
         player.MusicOn
               .Where(mo => mo)
               .CombineLatest(player.Location, (_, l) => l)
+              .Where(_ => player.MusicOn.Value)
               .DelayFrame(1)
               .Subscribe(TriggerLocationMusic)
               .AddTo(root);
@@ -31,6 +32,7 @@ public class MusicService : IInitializable
         player.SoundsOn
               .Where(so => so)
               .CombineLatest(player.Location, (_, l) => l)
+              .Where(_ => player.SoundsOn.Value)
               .DelayFrame(1)
               .Subscribe(TriggerLocationAmbience)
               .AddTo(root);

@@ -52,6 +52,27 @@ public class AudioTests
     }
 
     [Fact]
+    public void GoingToALocationQueuesItsMusicAndAmbienceOnlyWhileTheyAreSwitchedOn()
+    {
+        TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done"); // the map opens to pick where to stream
+        var mixer = new Mixer("Nightclub_1_Enter", "Nightclub_1_Ambient");
+        TestGame.Do("tap MapManager.Locations.0");
+        TestGame.Do("tap MapManager.GoToLocationButton");
+        TestGame.Wait(0.1f);
+        Assert.Equal(new[] { "Nightclub_1_Ambient", "Nightclub_1_Enter" }, mixer.Heard.Select(e => e.GetName()).OrderBy(n => n));
+
+        TestGame.Do("tap SettingsManager.MusicToggle"); // off
+        TestGame.Do("tap SettingsManager.SoundToggle"); // off
+        TestGame.Do("tap HudManager.OpenMenu Map");
+        TestGame.Do("tap HudManager.OpenMenu PrestigeGoLive");
+        TestGame.Do("tap MapManager.Locations.0");
+        TestGame.Do("tap MapManager.GoToLocationButton");
+        TestGame.Wait(0.1f);
+        Assert.Equal(2, mixer.Heard.Count); // nothing more while both are off
+    }
+
+    [Fact]
     public void AmbienceFollowsTheMenusAndTheSoundSwitchesAndTapsReachTheMixer()
     {
         TestGame.Boot();
