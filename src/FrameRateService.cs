@@ -36,6 +36,7 @@ public class FrameRateService : IInitializable
 		// instead of flipping back and forth.
 		FrameRatePerformance = FramesPerSecond.Where(fps => fps < LOW_FRAMERATE_THRESHOLD || fps >= NORMAL_FRAMERATE_THRESHOLD) //lets not spam with every change
 		                                      .Select(fps => fps < LOW_FRAMERATE_THRESHOLD ? FrameRateStatus.LOW : FrameRateStatus.NORMAL)
+		                                      .DistinctUntilChanged() //a new mean of the same status does not restart the throttle
 		                                      .Throttle(TimeSpan.FromSeconds(PERFORMANCE_CHANGE_THROTTLE)) //every x seconds
 		                                      .StartWith(FrameRateStatus.NORMAL) //treat initial status as a normal one
 		                                      .DistinctUntilChanged().ToReactiveProperty();

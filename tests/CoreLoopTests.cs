@@ -184,4 +184,17 @@ public class CoreLoopTests
         TestGame.Wait(21f);
         Assert.Equal("PerformanceManager.optionalObjects.1 = active", Show("PerformanceManager.optionalObjects.1"));
     }
+
+    [Fact]
+    public void ALowFrameRateThatVariesStillHidesTheOptionalObjects()
+    {
+        Play();
+        for (int i = 0; i < 14; i++) // 15 then 13.3 fps, so each mean of 16 frames differs a little from the last
+        {
+            UnityEngine.Time.timeScale = i % 2 == 0 ? 4f : 4.5f;
+            TestGame.Wait(0.5f);
+        }
+        UnityEngine.Time.timeScale = 1f;
+        Assert.Equal("PerformanceManager.optionalObjects.1 = inactive", Show("PerformanceManager.optionalObjects.1"));
+    }
 }
