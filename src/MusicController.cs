@@ -64,7 +64,7 @@ public class MusicController : MonoBehaviour, IEventListener
 
         foreach (MusicStinger musicStinger in musicStingers)
         {
-            if (musicStinger.stinger.name == _name)
+            if (musicStinger.name == _name)
             {
                 musicStinger.Play(currentMusicTrack);
             }

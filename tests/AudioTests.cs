@@ -104,7 +104,7 @@ public class AudioTests
         var stingerGo = new GameObject("Fanfare");
         stingerGo.transform.SetParent(controller.transform, false);
         var stinger = stingerGo.AddComponent<MusicStinger>();
-        stinger.stinger = new MusicObject { name = "Fanfare", audioClip = new AudioClip() };
+        stinger.stinger = new MusicObject { name = "FanfareClip", audioClip = new AudioClip() }; // the event is the stinger's own name
         controller.enabled = false;
         controller.musicStingers = new[] { stinger };
         controller.enabled = true;
