@@ -325,6 +325,7 @@ public class MapManager : MonoBehaviour
 					HandleTouchBegan(touch);
 					break;
 				case TouchPhase.Moved:
+				case TouchPhase.Stationary:
 					// Only fingers already tracked for the pinch are updated; a third finger is
 					// ignored.
 					if (pinchTouchesByFingerId.ContainsKey(touch.fingerId))
