@@ -20,7 +20,9 @@ public class TrailMove : MonoBehaviour {
 		// trail stays at the last position, which starts at the world origin.
 		if(touchCount>0 && (Input.GetTouch(touchCount-1).phase == TouchPhase.Began || Input.GetTouch(touchCount-1).phase == TouchPhase.Moved)) 
 		{
-            m_pos = Cam.ScreenToWorldPoint(Input.GetTouch(touchCount - 1).position);
+            Vector3 touchPos = Input.GetTouch(touchCount - 1).position;
+            touchPos.z = transform.position.z - Cam.transform.position.z; // the trail's own depth in front of the camera
+            m_pos = Cam.ScreenToWorldPoint(touchPos);
         }
         transform.position = m_pos;
 	}
