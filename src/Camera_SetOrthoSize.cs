@@ -25,7 +25,7 @@ public class Camera_SetOrthoSize : MonoBehaviour
         Observable.EveryUpdate()
             .Select(_ => (Time.time - startTime) / zoomOutTime)
             .Select(t => Mathf.Lerp(startOrthoSize, endOrthoSize, zoomOutCurve.Evaluate(t)))
-            .TakeWhile(camSize => camSize < endOrthoSize)
+            .TakeWhile(camSize => Camera.main.orthographicSize < endOrthoSize) // the frame that reaches the end size is still set
             .Subscribe(camSize =>
             {
                 Camera.main.orthographicSize = camSize;
