@@ -27,7 +27,7 @@ public class GameAudioEvents : MonoBehaviour
             .ToReactiveProperty();
         
         tappingService.Taps
-            .Select(_ => ReEntrantIncreaseAndDecrease(ActivityValue))
+            .Select(_ => ReEntrantIncreaseAndDecrease(ActivityValue, time: ActivityFadeTimeSeconds))
             .Switch()
             .Subscribe()
             .AddTo(this);
