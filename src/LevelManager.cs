@@ -86,8 +86,8 @@ public class LevelManager : MonoBehaviour {
 	void bindLevelObjects() {
 		long level = levelRunner.CurrentData.Value.Level;
 		// Stages are blocks of 20 levels; this maps a level to the first level of its block. For
-		// level 45: 45 - 5 + 1 = 41. A multiple of 20 maps to the next block, e.g. 40 gives 41.
-		long firstLevelOfStage = level - level % 20 + 1;
+		// level 45: 45 - 44 % 20 = 41. A multiple of 20 is its block's boss, e.g. 40 gives 21.
+		long firstLevelOfStage = level - (level - 1) % 20;
 		LevelData firstLevelOfStageData = levelRunner.LevelDatas.Data(firstLevelOfStage);
 
 		// The timeline is rebuilt only when the previous level was a boss and the level went up,
@@ -175,7 +175,7 @@ public class LevelManager : MonoBehaviour {
 		}
 		m_currentTimeLineObjects.Clear();
 
-		long firstLevelOfStage = ld.Level - ld.Level % 20 + 1;
+		long firstLevelOfStage = ld.Level - (ld.Level - 1) % 20;
 		ld = levelRunner.LevelDatas.Data(firstLevelOfStage);
 		// Creates 19 regular items. After the loop, ld has moved on to the 20th level, which is
 		// the boss item.

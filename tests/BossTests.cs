@@ -80,6 +80,22 @@ public class BossTests
     }
 
     [Fact]
+    public void APlayerWhoReturnsOnTheBossLevelSeesTheTimelineOfItsOwnBlock()
+    {
+        var dir = TestGame.Boot();
+        TestGame.Do("tap HudManager.CloseMenus done");
+        TestGame.SkipTutorial();
+        TestGame.Player.Level.LevelNumber.Value = 20;
+        TestGame.Quit();
+
+        TestGame.Boot(dir);
+        Assert.Equal(20, TestGame.Player.Level.LevelNumber.Value);
+        Assert.Equal("Level 1", TestGame.Shown("LevelItem.LevelNumberText"));
+        Assert.Equal("Level 19", TestGame.Shown("LevelItem[18].LevelNumberText"));
+        Assert.Equal(TestGame.Get<BossRunner>().LevelBosses[20].avatar.DisplayName.Value, TestGame.Shown("BossLevelItem.BossName"));
+    }
+
+    [Fact]
     public void LeavingTheAppMidFightGivesUpTheBossWithoutTheFailScreen()
     {
         var player = InTheBossFight();
