@@ -199,7 +199,7 @@ public class LevelManager : MonoBehaviour {
 
 		(delayRenderFrames <= 0 ? Observable.Return(0L) : Observable.TimerFrame(delayRenderFrames))
 			.Subscribe(_ => {
-				// The boss for this level may not exist yet. In that case the ObserveReplace
+				// The boss for this level may not exist yet. In that case the ObserveAdd
 				// subscription below fills it in once it is set.
 				if (bossRunner.LevelBosses.ContainsKey(ld.Level)) {
 					SetBossItemTexture(item, ld);
@@ -208,7 +208,9 @@ public class LevelManager : MonoBehaviour {
 
 		bossRunner.LevelBosses
 			.ObserveReplace()
-			.Where(entry => entry.Key == ld.Level)
+			.Select(entry => entry.Key)
+			.Merge(bossRunner.LevelBosses.ObserveAdd().Select(entry => entry.Key))
+			.Where(level => level == ld.Level)
 			.Subscribe(entry => {
 				SetBossItemTexture(item, ld);
 			}).AddTo(item);
