@@ -163,11 +163,16 @@ public class LocationAgentManager : MonoBehaviour
 
 	private void SyncSlot (SlotState ss)
 	{
-		// Inactive or already listed slots are removed; Remove on a missing slot does nothing.
+		// Inactive or already listed slots are removed, and a removed slot's agent leaves its node;
+		// Remove on a missing slot does nothing.
 		if (ss.Active.Value && !activeSlots.Contains (ss)) {
 			activeSlots.Add (ss);
-		} else {
-			activeSlots.Remove (ss);
+		} else if (activeSlots.Remove (ss)) {
+			var node = agentAvatarsByNode.FirstOrDefault (a => a.Value.avatar.DisplayName.Value == ss.Agent.Value.id).Key;
+			if (node != null) {
+				ClearNode (node.gameObject);
+				MoveAvatarsForwardIfPossible ();
+			}
 		}
 	}
 

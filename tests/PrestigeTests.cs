@@ -65,6 +65,7 @@ public class PrestigeTests
         p.TapInvestmentLevel.Value = 4;
 
         EndOfARun(p, 5, 1e8);
+        Assert.Equal("1", TestGame.Shown("LocationAgentManager.AgentNodes.0.transform.childCount"));
         Assert.Equal("inactive", TestGame.Shown("FametubeManager.PrestigeButton"));
         Assert.Equal("+?", TestGame.Shown("FametubeManager.FollowerAmountPrestigeButtonText"));
         p.PrestigeBosses.Add(new Avatar());
@@ -107,6 +108,7 @@ public class PrestigeTests
         Assert.Equal(1, p.TapInvestmentLevel.Value);
         Assert.Equal(0, p.CoinUpgrades.Value);
         Assert.All(p.SlotStates, s => Assert.Equal(0, s.InvestmentLevel.Value));
+        Assert.Equal("0", TestGame.Shown("LocationAgentManager.AgentNodes.0.transform.childCount")); // the agent left with its slot
         var episode = Assert.Single(p.PrestigeHistory);
         Assert.Equal(1, episode.episode);
         Assert.Equal("Nightclub_1", episode.location);
