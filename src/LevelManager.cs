@@ -256,12 +256,12 @@ public class LevelManager : MonoBehaviour {
 			commentText = loc.Text(commentLocKey);
 		}
 		m_comment.GetComponent<CommentItem> ().SetupComment (commentText);
-		// The null check skips comments that are already gone. A newer comment can be removed by
-		// an older timer.
+		// The null check skips comments that are already gone; each timer removes only its own
+		// comment.
 		Observable.Timer(TimeSpan.FromSeconds(3))
-            .Where(_ => m_comment != null)
+            .Where(_ => go != null)
 			.Subscribe(_ => {
-				m_comment.DestroyAndNotify();
+				go.DestroyAndNotify();
 			}).AddTo (this);
 	}
 
