@@ -278,9 +278,11 @@ public class AvatarManager : MonoBehaviour
 		
 		// Both effects are destroyed when the player effect's animation completes, so the two
 		// share one lifetime.
+		var playerFx = playerBgFx;
+		var bossFx = bossBgFx;
 		playerBgFx.GetComponent<SkeletonAnimation>().AnimationState.Complete += _ => {
-			           GameObject.Destroy(playerBgFx);
-				       GameObject.Destroy(bossBgFx);
+			           GameObject.Destroy(playerFx);
+				       GameObject.Destroy(bossFx);
 			       };
 	}
 
