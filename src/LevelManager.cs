@@ -53,6 +53,7 @@ public class LevelManager : MonoBehaviour {
 
 	[SerializeField] Animator LikeBarController;
 	GameObject m_comment = null;
+	Material m_tutorialBossMaterial = null;
 
 	[Inject]
 	void Init() {
@@ -228,7 +229,9 @@ public class LevelManager : MonoBehaviour {
 				// changed.
 				Material mat = new Material(img.material);
 				mat.SetTexture("_MainTex", tex);
-				img.material = mat;
+				if (m_tutorialBossMaterial != null)
+					Destroy(m_tutorialBossMaterial);
+				img.material = m_tutorialBossMaterial = mat;
 			}
 		});
 		bossRunner.CurrentBossAvatar.Value = boss.avatar;
