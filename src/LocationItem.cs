@@ -28,6 +28,7 @@ public class LocationItem : MonoBehaviour
     private StoryService story;
     private AvatarRenderService agentRenderService;
     private FametubeService fametubeService;
+    private Material agentMaterial;
 
     public void SetupItem(MapService ms, StoryService ss, AvatarRenderService ars,
                            FametubeService fts, FollowersLeaderboardService leaderboardService, PlayerData pd,
@@ -178,7 +179,11 @@ public class LocationItem : MonoBehaviour
                     var material = new Material(img.material);
                     
                     material.SetTexture("_MainTex", tex);
-                    img.material = material;
+                    if (agentMaterial != null)
+                    {
+                        Destroy(agentMaterial);
+                    }
+                    img.material = agentMaterial = material;
 
                     if (!itm.Unlocked.Value)
                     {
