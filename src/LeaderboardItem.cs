@@ -51,6 +51,7 @@ public class LeaderboardItem : MonoBehaviour
 
     private GameObject tierObject;
     private GameObject avatarObject;
+    private Material profileMaterial;
 
     private Sprite placeholderFBImageSprite;
     private Color placeholderFBImageColor;
@@ -189,7 +190,11 @@ public class LeaderboardItem : MonoBehaviour
         // same picture.
         Material m = new Material(ProfileImage.material);
         m.SetTexture("_MainTex", tex);
-        ProfileImage.material = m;
+        if (profileMaterial != null)
+        {
+            Destroy(profileMaterial);
+        }
+        ProfileImage.material = profileMaterial = m;
     }
 
     public void Destroy()
