@@ -252,7 +252,8 @@ public class OfferManager : MonoBehaviour
                 OfferPriceText.text = iapParams["Price"];
         }
         // The old-price strike-through appears only when the offer names a second bundle and that
-        // bundle is known. It is never hidden again here.
+        // bundle is known; otherwise it is hidden.
+        OldPrice.SetActive(false);
         if (!string.IsNullOrEmpty(od.OldPriceBundleID) && IAPService.Items.TryGetValue(od.OldPriceBundleID, out item))
         {
             OldPrice.SetActive(true);

@@ -120,6 +120,27 @@ public class StoreTests
     }
 
     [Fact]
+    public void TheOldPriceShowsOnlyForAnOfferThatHasOne()
+    {
+        BootPastTutorial();
+        var player = TestGame.Player;
+        player.LifeTimeBossesBeat.Value = 2;
+        TestGame.Wait(1f);
+        Assert.Equal("starterPack", player.CurrentOfferID.Value);
+        Assert.Equal("active", Show("OfferManager.OldPrice")); // its full price, struck through
+
+        TestGame.Do("away 180000"); // the starter pack runs out
+        TestGame.Wait(1f);
+        player.OwnedItems.Add(player.Avatar.gender == Avatar.Gender.FEMALE ? "F_CLOTH_starterPack" : "M_CLOTH_starterPack");
+        player.PrestigesDone.Value = 1;
+        player.Location.SetValueAndForceNotify("Nightclub_1");
+        TestGame.Wait(0.5f);
+
+        Assert.Equal("funnyBundle", player.CurrentOfferID.Value);
+        Assert.Equal("inactive", Show("OfferManager.OldPrice"));
+    }
+
+    [Fact]
     public void AnOfferSkipsOwnedOutfitsRunsOutWhileThePlayerIsAwayAndComesOncePerPrestige()
     {
         BootPastTutorial();
