@@ -100,6 +100,7 @@ public class WelcomeBackManager : MonoBehaviour {
 		
 		this.DailyAdReady = this.Ads.AdReady
 							.CombineLatest(this.AdCaps.placementEnabledByCapping(AdPlacement.dailydouble), (l, r) => l && r)					    
+							.TakeUntilDestroy(this)
 							.ToReactiveProperty();
 
 		  this.m_profitRollValue
