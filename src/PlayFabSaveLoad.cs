@@ -29,6 +29,7 @@ public class PlayFabSaveLoad : SaveLoad, IInitializable
     private bool saveInProgress = false;
 
     private string LastFBPlayers = string.Empty;
+    private GameObject forceUpdateDialog;
 
     public void Initialize()
     {
@@ -161,8 +162,8 @@ public class PlayFabSaveLoad : SaveLoad, IInitializable
         popup.AddDismissListener(() => OnForceUpdateDialogClose());
         popup.Show();
 
-        // The popup is kept on an object that survives scene loads.
-        GameObject gameObject = new GameObject("ForceUpdateDialog");
+        // The popup is kept on an object that survives scene loads, until the popup is closed.
+        GameObject gameObject = forceUpdateDialog = new GameObject("ForceUpdateDialog");
         gameObject.AddComponent<NativeMessageHolder>();
         gameObject.GetComponent<NativeMessageHolder>().msg = popup;
         UnityEngine.Object.DontDestroyOnLoad(gameObject);
@@ -172,6 +173,7 @@ public class PlayFabSaveLoad : SaveLoad, IInitializable
     {
         Debuggable.debug(this, "Update button was pressed. Sending player to " + settings.AndroidUpdateUrl);
         Application.OpenURL(settings.AndroidUpdateUrl);
+        UnityEngine.Object.Destroy(forceUpdateDialog);
         ShowForceUpdateDialog();
     }
 }
