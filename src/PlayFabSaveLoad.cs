@@ -123,10 +123,10 @@ public class PlayFabSaveLoad : SaveLoad, IInitializable
         if (!string.Equals(LastFBPlayers, currentFBPlayers.ToString()))
         {
             var dict = new Dictionary<string, JSONObject>() { {"FBPlayers", currentFBPlayers} };
-            // A failed FBPlayers save completes without emitting, so LastFBPlayers is not updated
-            // and the next save retries it.
-            return playFabClient.SaveUserData(dict).CatchIgnore((Exception e) => { })
-                .Do(_ => { LastFBPlayers = currentFBPlayers.ToString(); });
+            // A failed FBPlayers save does not update LastFBPlayers, so the next save retries it,
+            // and gives the player data's reply, as that save went through.
+            return playFabClient.SaveUserData(dict).Do(_ => { LastFBPlayers = currentFBPlayers.ToString(); })
+                .Catch((Exception e) => Observable.Return(currentResponse));
         }
         else
         {
