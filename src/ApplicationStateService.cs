@@ -59,8 +59,8 @@ public class ApplicationStateService : IInitializable {
 
 	void HandleResume(){
 		var loadingOp = new LoadingOperation(LoadingOperation.Operation.PLAYFAB, "Focus_Gain_GetTime");
-		// Loading stays true until Finally removes this same instance; removal matches by
-		// reference.
+		// Loading stays true until Finally, or the catch below, removes this same instance;
+		// removal matches by reference.
 		LoadingOperations.Add (loadingOp);
 		try {
 			timeService.Invalidate ();
@@ -81,6 +81,7 @@ public class ApplicationStateService : IInitializable {
 				})
 				.AddTo(root);
 		} catch (System.Exception) { 
+			LoadingOperations.Remove(loadingOp);
 			syncClock = null;
 			Time.timeScale = 1f;
 			playFabSaveLoad.LastOperationSuccessful.Value = false; 
