@@ -227,9 +227,9 @@ public class GameSettings : BaseSettings {
 	public string AndroidUpdateUrl = "market://details?id=com.example.game";
 
 	/// <summary>
-	/// Always returns the Android value, whatever the platform.
+	/// The iOS value on iOS, else the Android value.
 	/// </summary>
-	public string MinimumSupportedVersion { get { return MinimumSupportedVersionAndroid; } }
+	public string MinimumSupportedVersion { get { return Application.platform == RuntimePlatform.IPhonePlayer ? MinimumSupportedVersionIos : MinimumSupportedVersionAndroid; } }
 
 	/// <summary>
 	/// Creates a fresh instance and fills it; fields not read from JSON keep the values from the
