@@ -44,7 +44,7 @@ public class NotificationManager : MonoBehaviour {
         player.LifetimeAgentsUnlocked.Skip(1)
             .Where(lta => !player.NotificationDecision.Value)
             .Where(lta => lta >= settings.FirstUnlockNumberForReview+2) 
-            .Where(lta => (lta - settings.FirstUnlockNumberForReview + 2) % (settings.DelayInUnlocksForReview + 2) == 0)
+            .Where(lta => (lta - settings.FirstUnlockNumberForReview - 2) % (settings.DelayInUnlocksForReview + 2) == 0)
             .Subscribe(_ =>
             {
                 showNotificationPopup();
