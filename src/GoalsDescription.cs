@@ -313,13 +313,12 @@ public class PlayerGoalItemInvest : PlayerGoalItem
 		// converted name is written back to State.
 		State.AgentName = StateLoader.LegacyAgentIDConversion( State.AgentName );
 		var agent = game.economies.Agents.Find(a => a.id == State.AgentName);
-		// An agent that cannot be found falls back to "Luna", and State is updated so later loads
-		// use the fallback.
-		if( agent == null ) {
+		// An agent that cannot be found, or that no runner holds, falls back to "Luna", and State
+		// is updated so later loads use the fallback.
+		if( agent == null || !game.EconomyRunners.Values.Any( r => r.myState.Agent.Value.id == agent.id ) ) {
 			agent = game.economies.Agents.Find(a => a.id == "Luna");
 			State.AgentName = agent.id;
 		}
-		// Returns null when no runner holds the agent, which BindTracking then dereferences.
 		return game.EconomyRunners.Values
 			.Where( r => r.myState.Agent.Value.id == agent.id )
 			.Select( r => r.myState )

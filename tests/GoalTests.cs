@@ -194,6 +194,36 @@ public class GoalTests
     }
 
     [Fact]
+    public void AnInvestGoalForAnAgentNoSlotHoldsFollowsLunaInstead()
+    {
+        var p = ReturningPlayerWithGoalsClaimed(6, 0);
+        Assert.Equal(9, p.PlayerGoalStates[3].id); // "Level up <agent> 5 times"
+        var dir = System.Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+        TestGame.Quit();
+        // A save from an older version: slot 2 holds "Mom" (Luna now), and the goal names Emily, whom no slot holds
+        var file = System.IO.Path.Combine(dir, PlayFab.PlayFabServer.StoreFileName);
+        var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file));
+        var data = store["Accounts"].AsObject().Single().Value["UserData"]["Base"];
+        var save = System.Text.Json.Nodes.JsonNode.Parse(data["Value"].GetValue<string>());
+        save["SlotStates"].AsArray().Single(s => (int)s["Slot"] == 2)["Agent"] = "Mom";
+        save["PlayerGoalStates"]["3"]["AgentName"] = "Emily";
+        data["Value"] = save.ToJsonString();
+        System.IO.File.WriteAllText(file, store.ToJsonString());
+
+        TestGame.Boot(dir);
+        TestGame.Do("tap HudManager.OpenMenu Goals");
+        Assert.Equal("Level up Luna 5 times", Cards()["Slot_3"]);
+        var goal = TestGame.Get<PlayerGoals>().CurrentActiveGoals.Single(g => g.State.Slot == 3);
+        TestGame.Player.Coins.Value = 1e6;
+        TestGame.Do("tap HudManager.CloseParentMenu done");
+        TestGame.Get<GameService>().EconomyRunners[1].AgentState.Value.Discovered.Value = true; // as her story does
+        TestGame.Do("tap UnlockManager.gameObject");
+        TestGame.Do("tap InvestManager.AddButton");
+        TestGame.Do("tap InvestManager.AddButton");
+        Assert.Equal(2, goal.State.CurrentAmount.Value.ToInt());
+    }
+
+    [Fact]
     public void ARandomGoalSkippedOrClaimedRestsForItsCooldownWhileAnotherTakesItsPlace()
     {
         var p = ReturningPlayerWithGoalsClaimed(18, 2, "{\"GoalCooldown\":600}");
