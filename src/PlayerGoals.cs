@@ -497,7 +497,9 @@ public class PlayerGoals : IInitializable
 
 	private int getRandomGoalID(int previousID)
 	{
-		var availableGoals = CurrentActiveGoals.Where(goal => goal.State.CooldownTimer.Value == 0 && !goal.Completed.Value && !goal.State.Skipped);
+		// Read from the slots' states, which InstantiateGoals fills one pick at a time before any
+		// goal item exists.
+		var availableGoals = player.PlayerGoalStates.Values.Where(state => Items.ContainsKey(state.id)).Select(state => new { State = state, Data = Items[state.id] }).Where(goal => goal.State.CooldownTimer.Value == 0 && goal.State.CurrentAmount.Value < goal.State.TargetAmount && !goal.State.Skipped);
 		List<PlayerGoalType> alreadyExistingGoalTypes = availableGoals.Where(goal => goal.Data.id != previousID).Select(goal => goal.Data.Goal.Type).ToList();
 		List<CurrencyType> otherExistingCurrencies = availableGoals.Where(goal => goal.Data.id != previousID && goal.Data.Goal.Type == PlayerGoalType.currency).Select(goal => (goal.Data.Goal as CurrencyGoal).Currency).ToList();
 		List<CurrencyType> otherExistingUpgradeCurrencies = availableGoals.Where(goal => goal.Data.id != previousID && goal.Data.Goal.Type == PlayerGoalType.upgrade).Select(goal => (goal.Data.Goal as UpgradeGoal).UpgradeCurrency).ToList();

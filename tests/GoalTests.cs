@@ -181,12 +181,16 @@ public class GoalTests
         Assert.All(goals.CurrentActiveGoals, g => Assert.True(g.Completed.Value, g.Data.DescLocKey));
 
         var coins = p.Coins.Value;
+        PlayerGoals.rnd = new System.Random(1); // the same draws each run
         Assert.Equal(3, ClaimAll());
         Assert.Equal(coins + 1000, p.Coins.Value); // a mini reward
         Assert.Equal(18, p.PlayerGoalsClaimed.Value);
         // The tutorial goals are done: eight random goals (ids above 18) wait in their slots, three of them active
         Assert.Equal(8, p.PlayerGoalStates.Count);
         Assert.All(p.PlayerGoalStates.Values, s => Assert.True(s.id > 18));
+        // ...each a different goal, and no two of one kind (a currency, an upgrade or a click target counting as its own kind)
+        var kinds = goals.CurrentActiveGoals.Select(g => g.Data.Goal is CurrencyGoal c ? "currency " + c.Currency : g.Data.Goal is UpgradeGoal u ? "upgrade " + u.UpgradeCurrency : g.Data.Goal is ObjectClickGoal o ? "click " + o.ClickTarget : g.Data.Goal.Type.ToString()).ToList();
+        Assert.Equal(kinds.Distinct(), kinds);
         Assert.Equal(3, goals.CurrentActiveGoals.Count(g => g.State.Active.Value));
         TestGame.Wait(0.5f);
         Assert.Equal(3, Cards().Count);
