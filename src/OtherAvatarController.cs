@@ -128,8 +128,8 @@ public class OtherAvatarController : AbstractAvatarController
 		// 1 to 3 loops; Range with ints excludes the upper bound.
 		CurrentLoops = UnityEngine.Random.Range (1, 4);
 
-		var pool = swipeClip ? SwipeAnimationPool : IdleAnimationPool;
-		// An empty pool makes this index throw, which happens for a location with no swipe clips.
+		// A location with no swipe clips plays its idle clips while the player taps.
+		var pool = swipeClip && SwipeAnimationPool.Count > 0 ? SwipeAnimationPool : IdleAnimationPool;
 		var randomClip = pool [UnityEngine.Random.Range(0, pool.Count)];
 
 		var track = animationController.PlayClip (randomClip, CurrentLoops, relativeOffset, true);

@@ -289,6 +289,8 @@ public class PlayerAvatarController : AbstractAvatarController
 												  			  .ToList();
 
 		SwipeAnimationPool = animationController.AnimationClipNames.Where(a => a.StartsWith(location + PlayerAvatarController.SWIPE_SUFFIX)).ToList();
+		// A location with no swipe clips plays its idle clips while the player taps.
+		SwipeAnimationPool = SwipeAnimationPool.Count > 0 ? SwipeAnimationPool : IdleAnimationPool;
 
 		Skill1Animation = location + PlayerAvatarController.SKILL_1_SUFFIX;
 		Skill2Animation = location + PlayerAvatarController.SKILL_2_SUFFIX;
@@ -403,7 +405,6 @@ public class PlayerAvatarController : AbstractAvatarController
 
 	private string NextActivityClip()
 	{
-		// With an empty swipe pool, Next(0) returns 0 and the indexing that follows throws.
 		int idx = random.Next(SwipeAnimationPool.Count);
 		if(CurrentTrackEntry != null && CurrentTrackEntry.Animation.Name == SwipeAnimationPool[idx])
 		{

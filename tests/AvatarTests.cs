@@ -148,6 +148,51 @@ public class AvatarTests
     }
 
     [Fact]
+    public void AnAgentHiredWhileThePlayerTapsAtALocationWithoutSwipeClipsPlaysAnIdleClip()
+    {
+        BootPastTutorial();
+        var location = TestGame.Player.Location.Value;
+        Spine.Unity.SkeletonDataAsset.BlankAnimationNames.Remove(location + "_Swipe1"); // this location's art has no swipe clips (the next boot puts it back)
+        TestGame.Player.Coins.Value = 1e6;
+        TestGame.Get<GameService>().EconomyRunners[1].AgentState.Value.Discovered.Value = true; // as her story does
+        TestGame.Do("tap TappingProfitManager.gameObject"); // the player taps...
+        Assert.True(TestGame.Get<TappingService>().IsTapping.Value);
+        TestGame.Do("tap UnlockManager.gameObject"); // ...as Luna is hired and her avatar joins the stream
+        TestGame.Wait(0.5f);
+
+        var luna = TestGame.Find<LocationAgentManager>().GetComponentsInChildren<OtherAvatarController>().Single(a => a.avatar.DisplayName.Value == "Luna").GetComponent<AvatarAnimationController>();
+        Assert.Contains(luna.CurrentAnimation()?.Animation.Name, new[] { "Generic_Idle1", location + "_Idle1" });
+    }
+
+    [Fact]
+    public void ThePlayerTappingAtALocationWithoutSwipeClipsPlaysAnIdleClip()
+    {
+        BootPastTutorial();
+        var p = TestGame.Player;
+        var clips = TestGame.Find<PlayerAvatarController>().GetComponent<AvatarAnimationController>();
+        clips.AnimationClipNames.Remove("Gym_1_Swipe1"); // the player's art has no swipe clips for Gym_1
+        for (int i = 0; i < 6; i++) p.PrestigeBosses.Add(new Avatar());
+        p.PrestigeLikes.Value = 1e8;
+        TestGame.Get<FametubeService>().Prestige(new System.Collections.Generic.List<string>(), 0);
+        TestGame.Do("tap HudManager.OpenMenu Map");
+        TestGame.Do("tap HudManager.OpenMenu PrestigeGoLive");
+        TestGame.Do("tap MapManager.Locations.3"); // Gym_1
+        TestGame.Do("tap MapManager.GoToLocationButton");
+        for (int t = 0; t < 20 && TestGame.Get<UIState>().ParentMenuOpen.Value == Menu.StorySequence; t++)
+        {
+            TestGame.Do("tap CommentItem.SkipTouchLayer");
+            TestGame.Do("tap StoryOptionItem.button");
+            TestGame.Wait(0.5f);
+        }
+        Assert.Equal("Gym_1", p.Location.Value);
+
+        for (int i = 0; i < 3; i++) TestGame.Do("tap TappingProfitManager.gameObject");
+        TestGame.Wait(0.2f);
+        Assert.True(TestGame.Get<TappingService>().IsTapping.Value);
+        Assert.Contains(clips.CurrentAnimation()?.Animation.Name, new[] { "Generic_Idle1", "Gym_1_Idle1" });
+    }
+
+    [Fact]
     public void AChosenCoStarDoublesTheLikesWhileTheirTimeRuns()
     {
         BootPastTutorial();
