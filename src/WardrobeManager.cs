@@ -426,16 +426,16 @@ public class WardrobeManager : MonoBehaviour {
 
 	void setupAllButtons() {
 		// The loading panel covers the lists until every category is built. The first batch waits
-		// 2.4 seconds, and each category after it starts only when Last() sees the one before
-		// complete.
+		// 2.4 seconds, and each category after it starts only when LastOrDefault() sees the one
+		// before complete, also when it had no items.
 		WardrobeLoadingPanel.SetActive(true);
 		Observable.Timer(TimeSpan.FromSeconds(2.4f))
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Hair, hairIconPanel.transform, GetEquippableItemIconPrefab())).Last()
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Shirt, shirtIconPanel.transform, GetEquippableItemIconPrefab())).Last()
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Shoes, shoesIconPanel.transform, GetEquippableItemIconPrefab())).Last()
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Pants, pantsIconPanel.transform, GetEquippableItemIconPrefab())).Last()
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Accessories, accessoriesIconPanel.transform, GetEquippableItemIconPrefab())).Last()
-			.SelectMany(_ => SetupItemButtons(EquippableItemType.Outfit, outfitIconPanel.transform, GetEquippableOutfitItemIconPrefab()))
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Hair, hairIconPanel.transform, GetEquippableItemIconPrefab())).LastOrDefault()
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Shirt, shirtIconPanel.transform, GetEquippableItemIconPrefab())).LastOrDefault()
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Shoes, shoesIconPanel.transform, GetEquippableItemIconPrefab())).LastOrDefault()
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Pants, pantsIconPanel.transform, GetEquippableItemIconPrefab())).LastOrDefault()
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Accessories, accessoriesIconPanel.transform, GetEquippableItemIconPrefab())).LastOrDefault()
+			.SelectMany(_ => SetupItemButtons(EquippableItemType.Outfit, outfitIconPanel.transform, GetEquippableOutfitItemIconPrefab())).LastOrDefault()
 			.Subscribe(_ => {
 				WardrobeLoadingPanel.SetActive(false);
 			}).AddTo(this);

@@ -148,6 +148,21 @@ public class AvatarTests
     }
 
     [Fact]
+    public void AWardrobeWithNoShoesBuildsTheCategoriesAfterThemAndHidesItsLoadingPanel()
+    {
+        BootPastTutorial();
+        var catalogue = TestGame.Get<AvatarAssetManager>().GetAllEquippableItemsFromAvatar(TestGame.Player.Avatar);
+        foreach (var shoes in catalogue.Values.Where(i => i.type == EquippableItemType.Shoes).ToList()) catalogue.Remove(shoes.id); // a catalogue with no shoes
+        var wardrobe = TestGame.Find<WardrobeManager>();
+        TestGame.Do("tap HudManager.OpenMenu Wardrobe");
+        TestGame.Wait(3.5f);
+
+        Assert.Equal("inactive", Show("WardrobeManager.WardrobeLoadingPanel"));
+        foreach (var panel in new[] { "pantsIconPanel", "accessoriesIconPanel", "outfitIconPanel" })
+            Assert.NotEmpty(TestGame.Field<GameObject>(wardrobe, panel).GetComponentsInChildren<WardrobeItem>());
+    }
+
+    [Fact]
     public void AnAgentHiredWhileThePlayerTapsAtALocationWithoutSwipeClipsPlaysAnIdleClip()
     {
         BootPastTutorial();
