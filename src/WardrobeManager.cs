@@ -494,7 +494,7 @@ public class WardrobeManager : MonoBehaviour {
 					.ToArray();
 	}
 
-	public void SetupItemButton(EquippableItemData item, Transform buttonParent, GameObject iconPrefab, ToggleGroup toggleGroup, int indexInPanel = 0) {
+	public void SetupItemButton(EquippableItemData item, Transform buttonParent, GameObject iconPrefab, ToggleGroup toggleGroup, int indexInPanel = -1) {
 		// itemsInWardrobe makes this idempotent, so an item that arrives both from the batched
 		// build and from a purchase gets only one icon.
 		if(itemsInWardrobe.Contains(item.id)){
@@ -515,8 +515,9 @@ public class WardrobeManager : MonoBehaviour {
 		skeletonAnimation.Update(0);
 		skeletonAnimation.LateUpdate();
 		Icon.transform.SetParent(buttonParent, false);
-		// Index 0 or -1 leaves the icon last among its siblings, where SetParent put it.
-		if(indexInPanel > 0){
+		// Index -1 (the batched build's default, or an item not in the catalogue) leaves the icon
+		// last among its siblings, where SetParent put it.
+		if(indexInPanel >= 0){
 			Icon.transform.SetSiblingIndex(indexInPanel);
 		}
 		Icon.GetComponent<WardrobeItem>().SetupItem(Item, toggleGroup, getNotificationPropertyForItemType(Item.type));
