@@ -72,7 +72,7 @@ public class AbstractAvatarController : MonoBehaviour
         // follows that name prefix, not asset order.
         hairStyles = avatarAssetManager.DefaultItems(EquippableItemType.Hair, avatar.gender).OrderBy(i => i.name.Split('_')[0]).ToList();
         
-        var equippedHair = hairStyles.Where(hs => hs.id == avatar.EquippedItems[EquippableItemType.Hair]).FirstOrDefault();
+        var equippedHair = hairStyles.Where(hs => avatar.EquippedItems.ContainsKey(EquippableItemType.Hair) && hs.id == avatar.EquippedItems[EquippableItemType.Hair]).FirstOrDefault();
 
         if (null != equippedHair)
         {
