@@ -60,9 +60,9 @@ public class PlayerAvatarController : AbstractAvatarController
 		BindToAvatar(player.Avatar);
 		PlayRandomIdleClip();
 
-		// StartWith seeds Pairwise with the current state, so the first real change already
-		// arrives as a (previous, current) pair instead of being swallowed.
-		playerStateTransitions = playerState.StartWith(playerState.Value).Pairwise();
+		// The property replays its current state on subscribe, so the first real change already
+		// arrives as a (previous, current) pair, and no same-state pair fires at startup.
+		playerStateTransitions = playerState.Pairwise();
 
 		uiState.ParentMenuOpen.Merge(uiState.MenuOpen.Where(m => m == Menu.CharacterCreation))
 			.DistinctUntilChanged()
