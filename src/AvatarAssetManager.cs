@@ -455,7 +455,9 @@ public class AvatarAssetManager : MonoBehaviour
         // Without an atlas region the material is null, and SetupMaterial then leaves the slot
         // with its default material.
         var renderMaterial = GetRenderMaterial(ar);
-        SetupMaterial(skeletonRenderer, slot, renderMaterial, itemCustomColors, useStencil, globalTint);
+        // The material is shared through the cache by its colours, so it takes their tint: a body
+        // slot's keeps the item's own tint, whichever avatar sets it up last.
+        SetupMaterial(skeletonRenderer, slot, renderMaterial, itemCustomColors, useStencil, itemCustomColors.tint);
     }
 
     public EquippableItemData RandomItem(EquippableItemType itemType, Avatar.Gender gender)
