@@ -511,8 +511,10 @@ public class AvatarAssetManager : MonoBehaviour
         // gives a null slot, and ContainsKey then throws.
         if (skeletonRenderer.CustomSlotMaterials.ContainsKey(slot))
         {
-            Material m = skeletonRenderer.CustomSlotMaterials[slot];
+            // A copy, since the cached material is shared with other avatars under its old colours.
+            Material m = new Material(skeletonRenderer.CustomSlotMaterials[slot]);
             SetMaterialColors(m, customColors, globalTint);
+            skeletonRenderer.CustomSlotMaterials[slot] = m;
         }
     }
 
