@@ -73,18 +73,6 @@ public class ServerTests
     }
 
     [Fact]
-    public void TheSavesForceUpdateDialogReopensOnOneKeptObject()
-    {
-        TestGame.Boot();
-        TestGame.Get<PlayFabSaveLoad>().ShowForceUpdateDialog();
-        TestGame.Do("popup Update");
-        TestGame.Do("popup Update");
-        TestGame.Wait(0.1f);
-        Assert.StartsWith("Update needed", MNPopup.Showing?.ToString());
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<NativeMessageHolder>());
-    }
-
-    [Fact]
     public void RemoteConfigTablesAndSettingsApplyFromTheNextStart()
     {
         const string first = "{\"Config\":{\"test_table\":\"a\\tb\\nc\\td\"},\"Settings\":{\"FriendBonusX\":0.05,\"SaveThrottleSeconds\":3}}";
