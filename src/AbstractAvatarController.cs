@@ -184,7 +184,7 @@ public class AbstractAvatarController : MonoBehaviour
             ColorSubscription.Dispose();
         }
 
-        ColorSubscription = avatar.skinColor.CombineLatest(avatar.eyeColor, (skin, eyes) => new hq<Color, Color>(skin, eyes)).Subscribe(cs =>
+        ColorSubscription = avatar.skinColor.CombineLatest(avatar.eyeColor, (skin, eyes) => new SkinAndEyeColors<Color, Color>(skin, eyes)).Subscribe(cs =>
         {
             avatarAssetManager.SetSlotColors(skeletonRenderer, cs.SkinColor, cs.EyeColor, globalTint);
         }).AddTo(this);
