@@ -1,5 +1,5 @@
 // Stand-in for the Google Play services Java bindings (Com.Google.Android.Gms...) that the game's
-// declarations in ChartboostSDK/Dw.cs name: types only, nothing calls them.
+// declarations in src/GameTypes.cs name: types only, nothing calls them.
 namespace Com.Google.Android.Gms.Common.Api
 {
     public class Status { }
