@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// Shows one randomly chosen object from the pool on Awake.
+/// </summary>
 public class RandomGameObject : MonoBehaviour {
 
     public GameObject[] objectPool;
