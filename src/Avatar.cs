@@ -98,7 +98,7 @@ public class Avatar
         var displayName = JSONExtracting.asString(json, "DisplayName", () => string.Empty);
         // The name is cut to at most 15 characters before filtering, so the filtered result can be
         // shorter than 15 but never longer.
-        avatar.DisplayName.Value = FilterDisplayName(displayName.Substring(0, Math.Min(15, displayName.Length)));
+        avatar.DisplayName.Value = FilterDisplayName(displayName.Substring(0, Math.Min(GameSettings.DISPLAY_NAME_MAX_LENGTH, displayName.Length)));
 
         var equippedItems = JSONExtracting.asJSONObject(json, "EquippedItems", JSONObject.Type.OBJECT);
 
@@ -199,7 +199,7 @@ public class Avatar
 
             // Links carrying a save version above 14 are rejected with null, and so is any parse
             // failure, including a missing "=" value or a repeated item key.
-            return (avatar.SaveFileVersion <= 14) ? avatar : null;
+            return (avatar.SaveFileVersion <= GameSettings.AVATAR_VERSION) ? avatar : null;
         }
         catch (Exception e)
         {

@@ -54,11 +54,11 @@ public class BackdropController : MonoBehaviour
 		{
 			resolvedLocation = "TutorialCreateCharacter";
 		}
-		else if (tutorialStep > 1 && tutorialStep < 6)
+		else if (tutorialStep > 1 && tutorialStep < TutorialService.INSIDECLUB)
 		{
 			resolvedLocation = "TutorialNightclubEntrance";
 		}
-		else if (tutorialStep >= 6 && cd.Level < 20 && player.PrestigesDone.Value == 0)
+		else if (tutorialStep >= TutorialService.INSIDECLUB && cd.Level < 20 && player.PrestigesDone.Value == 0)
 		{
 			resolvedLocation = "TutorialLobby";
 		}

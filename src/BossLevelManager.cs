@@ -143,7 +143,7 @@ public class BossLevelManager : MonoBehaviour
 		//We want the opponent LPS to feed into the particle system rate. 
 		bossRunner.BossLevelData
 			.Select(bld => bld.LikesToCompleteStage/((long)settings.BossLevelDurationSeconds))
-			.Select(opponentLPS => BigDouble.Min(1, 0.00025f*opponentLPS).ToFloat())
+			.Select(opponentLPS => BigDouble.Min(1, GameSettings.LIKESTREAM_PARTICLE_EMISSION_COEFFICIENT*opponentLPS).ToFloat())
 			.Subscribe(emissionFactor => 
 			{
 				var emission = BossStream.emission;

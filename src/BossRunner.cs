@@ -42,7 +42,7 @@ public class BossRunner : IInitializable
     
     public void Initialize()
     {
-        if (levelRunner.CurrentData.Value.Level % 20 == 0)
+        if (levelRunner.CurrentData.Value.Level % GameSettings.BOSS_LEVEL_INTERVAL == 0)
         {
             // The level the game starts on gets a normal-difficulty boss, because the stream below
             // only sets up the next boss level.
@@ -52,7 +52,7 @@ public class BossRunner : IInitializable
         
         // Rounds up to the next multiple of 20, and a boss level itself maps to the one after:
         // level 37 gives 40, level 40 gives 60.
-        var nextBossLevel = levelRunner.CurrentData.Select(cd => cd.Level + (20 - cd.Level % 20)).Distinct();
+        var nextBossLevel = levelRunner.CurrentData.Select(cd => cd.Level + (GameSettings.BOSS_LEVEL_INTERVAL - cd.Level % GameSettings.BOSS_LEVEL_INTERVAL)).Distinct();
         NextBossLevelData = nextBossLevel.Select(lvl => levelRunner.LevelDatas.Data(lvl));
         
         NextBossLevelData
@@ -140,7 +140,7 @@ public class BossRunner : IInitializable
             {
                 player.LifeTimeBossesBeat.Value++;
                 // Only up to 6 beaten boss avatars are kept.
-                if (player.PrestigeBosses.Count < 6)
+                if (player.PrestigeBosses.Count < GameSettings.PRESTIGE_BOSS_REQ)
                 {
                     player.PrestigeBosses.Add(CurrentBossAvatar.Value);
                 }

@@ -82,11 +82,11 @@ public class CatPopupManager : MonoBehaviour
         // The ad button shows only while an ad is available and the cat level is still below the
         // cap of 5.
         catRunner.CatAdAvailable
-            .CombineLatest(player.CatRewardLevel, (a, l) => a && l < 5)
+            .CombineLatest(player.CatRewardLevel, (a, l) => a && l < CatAdRunner.AVAILABLE_REWARD_LEVELS)
             .SubscribeToActive(WatchAdButton.gameObject)
             .AddTo(this);
         player.CatRewardLevel
-            .Select(l => l == 5)
+            .Select(l => l == CatAdRunner.AVAILABLE_REWARD_LEVELS)
             .SubscribeToActive(AllAdsWatched)
             .AddTo(this);
         catRunner.CatAdAvailable

@@ -161,12 +161,12 @@ public class FametubeManager : MonoBehaviour {
 	void bindStarChallengeReq() {
 		//Bind Star Challenge Req Text
 		player.PrestigeBosses.ObserveCountChanged(true)
-			.Select(pb => pb.ToString() + "/" + 6.ToString())
+			.Select(pb => pb.ToString() + "/" + GameSettings.PRESTIGE_BOSS_REQ.ToString())
 			.SubscribeToText(StarChallengesCompletedText)
 			.AddTo(this);
 
 		player.PrestigeBosses.ObserveCountChanged(true)
-			.Select(pb => pb / 6f)
+			.Select(pb => pb / (float)GameSettings.PRESTIGE_BOSS_REQ)
 			.Subscribe(progress => {
 				StarChallengeSlider.value = progress;
 			})
@@ -207,7 +207,7 @@ public class FametubeManager : MonoBehaviour {
 			.AddTo(this);
 
 		//Show the new followers progress bar only when all bosses have been beaten
-		player.PrestigeBosses.ObserveCountChanged(true).Select(c => c >= 6).SubscribeToActive(NewFollowersProgressBar.gameObject).AddTo(this);
+		player.PrestigeBosses.ObserveCountChanged(true).Select(c => c >= GameSettings.PRESTIGE_BOSS_REQ).SubscribeToActive(NewFollowersProgressBar.gameObject).AddTo(this);
 	}
 
 	void bindFollowerpopup() {
@@ -244,7 +244,7 @@ public class FametubeManager : MonoBehaviour {
 		player.Followers.SubscribeToText(FollowerAmountText).AddTo(this);
 
 		//new followers
-		game.EarnedFollowers.Select(e => Math.Max(0, e)).CombineLatest(player.PrestigeBosses.ObserveCountChanged(true).Select(pl => pl >= 6).DistinctUntilChanged(), (ef, pres) => pres ? ef : int.MinValue)
+		game.EarnedFollowers.Select(e => Math.Max(0, e)).CombineLatest(player.PrestigeBosses.ObserveCountChanged(true).Select(pl => pl >= GameSettings.PRESTIGE_BOSS_REQ).DistinctUntilChanged(), (ef, pres) => pres ? ef : int.MinValue)
 			.Subscribe(f => {
 				FollowerAmountPrestigeButtonText.text = "+" + (f <= int.MinValue ? "?" : f.ToString());
 				PrestigeLikeBoostText.text = "+" + (f <= int.MinValue ? "?" : ((long)(f * settings.PrestigeProfitMultiplierBasePercentage)).ToString()) + "%";
@@ -253,7 +253,7 @@ public class FametubeManager : MonoBehaviour {
 		// Values up to 999999 are shown as whole numbers, and larger ones are shortened.
 		// DistinctUntilChanged skips text updates when the formatted string is unchanged.
 		player.PrestigeLikes.Select(m => m <= (BigDouble)999999L ? m.Floor(6).ToInt().ToString() : BigString.ToString(m.Floor(2), 2)).DistinctUntilChanged().SubscribeToText(PrestigeLikeText).AddTo(this);
-		var hasPrestigeBossBeenDead = player.PrestigeBosses.ObserveCountChanged(true).Select(pl => pl >= 6);
+		var hasPrestigeBossBeenDead = player.PrestigeBosses.ObserveCountChanged(true).Select(pl => pl >= GameSettings.PRESTIGE_BOSS_REQ);
 		hasPrestigeBossBeenDead.SubscribeToActive(PrestigeButton.gameObject).AddTo(this);
 
 		var tutorialPrestigeButtonClick = TutorialFirstPrestigeContinue.OnClickAsObservable()
@@ -282,7 +282,7 @@ public class FametubeManager : MonoBehaviour {
 		// and three claimed goals and opens the first-prestige popup at most once per opening. If
 		// the menu closes first, the wait is dropped.
 		uiState.ParentMenuOpen.Where(m => m == Menu.Fametube).Where(_ => player.Followers.Value == 0).SelectMany(_ => player.PrestigeBosses.ObserveCountChanged(true)
-			.Where(pl => pl >= 6)
+			.Where(pl => pl >= GameSettings.PRESTIGE_BOSS_REQ)
 			.Where(__ => player.PlayerGoalsClaimed.Value >= 3)
 			.Take(1)
 			.TakeUntil(fameTubeClosed))
@@ -295,7 +295,7 @@ public class FametubeManager : MonoBehaviour {
 		if (player.PrestigesDone.Value == 0) {
 			// Show notification icon if last goal completed AND last prestige boss defeated
 			player.PrestigeBosses.ObserveCountChanged(true)
-				.Select(pl => pl >= 6)
+				.Select(pl => pl >= GameSettings.PRESTIGE_BOSS_REQ)
 				.CombineLatest(player.PlayerGoalsClaimed, (a, b) => a && !(b < 3) )
 				.Where(showIndicator => showIndicator && player.PrestigesDone.Value == 0)
 				.Where( show => show)
@@ -307,7 +307,7 @@ public class FametubeManager : MonoBehaviour {
 
 		// Show notification icon if can prestige
 		applicationStateService.StateTransition.Where(t => t.IsResuming()).Where(_ => player.PrestigesDone.Value > 0 && game.EarnedFollowers.Value >= 0.1 * player.Followers.Value)
-			.Select(_ => player.PrestigeBosses.Count >= 6).Where(canPrestige => canPrestige).Subscribe(_ => {
+			.Select(_ => player.PrestigeBosses.Count >= GameSettings.PRESTIGE_BOSS_REQ).Where(canPrestige => canPrestige).Subscribe(_ => {
 				Indicator.SetActive(true);
 			}).AddTo(this);
 		//Clear the indicator when fametube is opened

@@ -81,7 +81,7 @@ public class FametubeService
 
         player.PrestigeHistory.Add(d);
         // Only the 20 most recent episodes are kept, and the oldest is dropped first.
-        while (player.PrestigeHistory.Count > 20)
+        while (player.PrestigeHistory.Count > GameSettings.PRESTIGE_HISTORY_LENGTH)
         {
             player.PrestigeHistory.RemoveAt(0);
         }

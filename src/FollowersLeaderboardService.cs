@@ -280,7 +280,7 @@ public class FollowersLeaderboardService : IInitializable {
 		// Only avatars with save file version 14 or lower are decoded here; newer ones, like URLs
 		// without a '?' query, return null and fall back to a fetch through the social platform
 		// service.
-		if (avatar == null || avatar.SaveFileVersion > 14) return null;
+		if (avatar == null || avatar.SaveFileVersion > GameSettings.AVATAR_VERSION) return null;
 
 		PublicPlayerData pd = new PublicPlayerData();
 		pd.playerId = lbEntry.PlayerId;

@@ -123,7 +123,7 @@ public class GameService : IInitializable {
         // Agents only start producing likes once the tutorial reaches step 20, and the
         // subscription runs only once.
         Player.TutorialStep
-            .Select(ts => ts >= 20)
+            .Select(ts => ts >= TutorialService.STARTGENERATINGLIKESFROMAGENTSSTEP)
             .Where(start => start)
             .Take(1)
             .Subscribe(_ => startGeneratingLikesFromAgents())

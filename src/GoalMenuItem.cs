@@ -172,7 +172,7 @@ public class GoalMenuItem : MonoBehaviour {
 
     // Skipping unlocks only after 18 claimed goals, and is hidden once the goal is complete.
     player.PlayerGoalsClaimed
-      .Select(claimed => claimed >= 18)
+      .Select(claimed => claimed >= TutorialService.TUTORIALPLAYERGOALS)
       .CombineLatest(item.Completed, (claim18, compl) => claim18 && !compl)
       .SubscribeToActive(SkipGoalButton.gameObject)
       .AddTo(this);

@@ -78,7 +78,7 @@ public class GoalUIManager : MonoBehaviour
 		if(settings.DebugBuild)
         {
 			player.PlayerGoalsCompleted.CombineLatest(player.PlayerGoalsClaimed, (a, b) => $"Complete \n Completed: {a}\n Claimed: {b}").SubscribeToText(DBGButtonText).AddTo(this);
-			player.PlayerGoalsCompleted.Where(pgc => pgc >= 18).Take(1).Subscribe(_ => DebugSkipTutorialGoalsButton.SetActive(false)).AddTo(this);
+			player.PlayerGoalsCompleted.Where(pgc => pgc >= TutorialService.TUTORIALPLAYERGOALS).Take(1).Subscribe(_ => DebugSkipTutorialGoalsButton.SetActive(false)).AddTo(this);
 		}
 
         goals.CurrentActiveGoals
@@ -189,7 +189,7 @@ public class GoalUIManager : MonoBehaviour
             .Subscribe(step =>
             {
                 // The mega reward track is shown out of 9 steps, e.g. "4/9".
-                MegaRewardProgressText.text = $"{step}/9";
+                MegaRewardProgressText.text = $"{step}/{PlayerGoals.MEGAREWARDSTEPS}";
 
             }).AddTo(this);
 
@@ -200,7 +200,7 @@ public class GoalUIManager : MonoBehaviour
         bindMegaRewardSteps();
 
         // Mega reward will reshuffle all goals and may just rearrange the first goal so it will be immediately complete. Wait for both that to happen and yet another frame to make sure subscriptions work as expected.
-        player.PlayerGoalsRewardsClaimed.Where(claimed => claimed >= 2).Where(_ => player.PlayerGoalsClaimed.Value >= 18).DelayFrame(2).Take(1).Subscribe(_ => bindCooldownNode()).AddTo(this);          
+        player.PlayerGoalsRewardsClaimed.Where(claimed => claimed >= 2).Where(_ => player.PlayerGoalsClaimed.Value >= TutorialService.TUTORIALPLAYERGOALS).DelayFrame(2).Take(1).Subscribe(_ => bindCooldownNode()).AddTo(this);          
     }
     
     void bindMiniRewardAnimatorTriggers()
@@ -337,9 +337,9 @@ public class GoalUIManager : MonoBehaviour
 		}
 		// The tutorial count is set at once, and the claimed count follows one second later, so
 		// subscribers see the completion before the claim.
-		player.PlayerGoalsCompleted.Value = 18;
+		player.PlayerGoalsCompleted.Value = TutorialService.TUTORIALPLAYERGOALS;
 
-        Observable.Timer(TimeSpan.FromSeconds(1)).Subscribe(_ => player.PlayerGoalsClaimed.Value = 18).AddTo(this);
+        Observable.Timer(TimeSpan.FromSeconds(1)).Subscribe(_ => player.PlayerGoalsClaimed.Value = TutorialService.TUTORIALPLAYERGOALS).AddTo(this);
     }
 
 	void VisualizeReward(RewardGiven rg)

@@ -66,15 +66,15 @@ public class LevelManager : MonoBehaviour {
 
 		bindActive();
 
-		player.TutorialStep.Where(step => step >= 9).Take(1).Subscribe(_ => {
+		player.TutorialStep.Where(step => step >= TutorialService.SHOWLIKESTREAMSTEP).Take(1).Subscribe(_ => {
 			bindLikeStream();
 		}).AddTo(this);
 
-		player.TutorialStep.Where(step => step >= 18).Take(1).Subscribe(_ => {
+		player.TutorialStep.Where(step => step >= TutorialService.SHOWTIMELINESTEP).Take(1).Subscribe(_ => {
 			bindLevelObjects();
 		}).AddTo(this);
 		
-		player.TutorialStep.Where(step => step >= 11).Take(1).Subscribe(_ => {
+		player.TutorialStep.Where(step => step >= TutorialService.ALLOWSTAGECOMPLETESTEP).Take(1).Subscribe(_ => {
 			bindCompleteStage();
 		}).AddTo(this);
 
@@ -88,7 +88,7 @@ public class LevelManager : MonoBehaviour {
 		long level = levelRunner.CurrentData.Value.Level;
 		// Stages are blocks of 20 levels; this maps a level to the first level of its block. For
 		// level 45: 45 - 44 % 20 = 41. A multiple of 20 is its block's boss, e.g. 40 gives 21.
-		long firstLevelOfStage = level - (level - 1) % 20;
+		long firstLevelOfStage = level - (level - 1) % GameSettings.BOSS_LEVEL_INTERVAL;
 		LevelData firstLevelOfStageData = levelRunner.LevelDatas.Data(firstLevelOfStage);
 
 		// The timeline is rebuilt only when the previous level was a boss and the level went up,
@@ -176,11 +176,11 @@ public class LevelManager : MonoBehaviour {
 		}
 		m_currentTimeLineObjects.Clear();
 
-		long firstLevelOfStage = ld.Level - (ld.Level - 1) % 20;
+		long firstLevelOfStage = ld.Level - (ld.Level - 1) % GameSettings.BOSS_LEVEL_INTERVAL;
 		ld = levelRunner.LevelDatas.Data(firstLevelOfStage);
 		// Creates 19 regular items. After the loop, ld has moved on to the 20th level, which is
 		// the boss item.
-		for (var i = (long)1; i < 20; i++) {
+		for (var i = (long)1; i < GameSettings.BOSS_LEVEL_INTERVAL; i++) {
 			var go = instantiator.Instantiate(LevelItemPrefab);
 			go.transform.SetParent(TimeLineNode, false);
 			go.GetComponent<LevelItem>().SetupLevelItem(ld, player, uiState, loc);
@@ -288,7 +288,7 @@ public class LevelManager : MonoBehaviour {
 			}).AddTo(this);
 		game.TotalEarningsPerSecond
 			.Where(eps => eps > Mathf.Epsilon)
-			.Select(eps => BigDouble.Min(1, 0.00025f * eps).ToFloat())
+			.Select(eps => BigDouble.Min(1, GameSettings.LIKESTREAM_PARTICLE_EMISSION_COEFFICIENT * eps).ToFloat())
 			.Subscribe(emissionFactor => {
 				var em = this.LikeStreamParticles.emission;
 				em.rateOverTime = (0.5f + emissionFactor * 2.2f) * (skillRunner.AnySkillActive.Value ? 4 : 1);

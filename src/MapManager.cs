@@ -74,7 +74,7 @@ public class MapManager : MonoBehaviour
 
 			float dy = Input.mouseScrollDelta.y;
 			float delta = dy > 0 ? 0.9f : 1.1f;
-			float newScale = Mathf.Clamp(delta * scale.x, 0.3f, 1.7f);
+			float newScale = Mathf.Clamp(delta * scale.x, GameSettings.PINCH_ZOOM_MIN, GameSettings.PINCH_ZOOM_MAX);
 			scale.x = newScale;
 			scale.y = newScale;
 
@@ -399,7 +399,7 @@ public class MapManager : MonoBehaviour
 		var diff = currDist - prevDist;
 		// Each pixel of finger spread adds 0.0015 to the scale, so 100 px gives +0.15, kept within
 		// 0.3 to 1.7, the same range as the editor wheel zoom.
-		float newScale = Mathf.Clamp(scale.x + (diff * 0.0015f), 0.3f, 1.7f);
+		float newScale = Mathf.Clamp(scale.x + (diff * GameSettings.PINCH_ZOOM_SPEED), GameSettings.PINCH_ZOOM_MIN, GameSettings.PINCH_ZOOM_MAX);
 
 		scale.x = newScale;
 		scale.y = newScale;

@@ -23,7 +23,7 @@ public class MilestoneParser
         var result = new Dictionary<int,CycledMilestone>();
         // Slots 1 to 8 are column indexes in the initial milestone table; column 0 holds the
         // level.
-        for (int i = 1; i <= 8; i++)
+        for (int i = 1; i <= Economies.SlotAmount; i++)
         {
             var ms = parseInitialMilestones("initial_milestones",i);
             var cs = parseCycledMilestone("milestonecycle", ms.Last().level, settings.MilestoneCycleInterval);

@@ -159,7 +159,7 @@ public class PlayerDataLoader : BaseDataConverterImpl
             stats["Followers"] = player.Followers.Value;
         }
         // A fixed number reported with each login's statistics.
-        stats["SaveFileVersion"] = 14;
+        stats["SaveFileVersion"] = (int)GameSettings.SAVE_FILE_VERSION;
         // Seconds since UTC midnight, in the range 0 to 86399. For example, 01:30:00 gives 5400.
         stats["LoginTimeSeconds"] = (int)timeService.NowUTC().TimeOfDay.TotalSeconds;
 

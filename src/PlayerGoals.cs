@@ -89,8 +89,8 @@ public class PlayerGoals : IInitializable
 				// Rebuilds the mega reward step from the claim count when no step was saved (-1).
 				// A remainder of 0 means a full bar, not an empty one: 12 claims give step 3, 18
 				// claims give step 9.
-				var newstep = player.PlayerGoalsClaimed.Value % 9;
-				player.PlayerGoalsMegaRewardStep.Value = newstep == 0 ? 9 : newstep;
+				var newstep = player.PlayerGoalsClaimed.Value % MEGAREWARDSTEPS;
+				player.PlayerGoalsMegaRewardStep.Value = newstep == 0 ? MEGAREWARDSTEPS : newstep;
 			}
 		}
 		// Fewer than 3 claims resets the run to the start of the tutorial sequence: three goals

@@ -58,8 +58,8 @@ public class RewardService
 	{
 		AddOneIAPReward(item.Reward, incomeType);
 		foreach (Reward reward in item.ExtraRewards) {
-			// Empty extra-reward slots, null or with type 0, are skipped.
-			if (reward == null || reward.Type == 0) { continue; } 
+			// Empty extra-reward slots, null or with type none, are skipped.
+			if (reward == null || reward.Type == RewardType.none) { continue; } 
 			AddOneIAPReward(reward, incomeType);
 		}
 		if (item.IAPType == IAPType.durable && !game.Player.OwnedDurableBundleIDs.Contains (item.ProductID)) {

@@ -112,7 +112,7 @@ public class StoryManager : MonoBehaviour
             .Where(l => { return l >= 20; })
             .Merge(
             player.TutorialStep
-            .Where(step => { return step == 22 && player.Level.LevelNumber.Value < 20 && player.PrestigesDone.Value == 0; })
+            .Where(step => { return step == TutorialService.end && player.Level.LevelNumber.Value < 20 && player.PrestigesDone.Value == 0; })
             .Select(_ => { return 20L; })
             .Take(1)
             .Merge(

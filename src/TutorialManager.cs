@@ -644,7 +644,7 @@ public class TutorialManager : MonoBehaviour
                   .Subscribe(name => {
                       // The prefilled name is cut to at most 15 characters. Shorter names are kept
                       // as they are.
-                      NameInputField.text = name.Substring(0, Mathf.Min(name.Length, 15));
+                      NameInputField.text = name.Substring(0, Mathf.Min(name.Length, GameSettings.DISPLAY_NAME_MAX_LENGTH));
                       FametubeManager.CheckNameField();
                   })
                   .AddTo(this);
