@@ -19,8 +19,7 @@ public class AchievementData
         AchievementType achiType = toAchievementType(array[0]);
         BigDouble criteria = BigDouble.Parse(array[1]);
 
-        AchievementData output = new AchievementData(achiType, criteria);
-        return (output);
+        return new AchievementData(achiType, criteria);
     }
 
     public static AchievementType toAchievementType(string raw)

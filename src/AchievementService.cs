@@ -25,8 +25,7 @@ public class AchievementService : IInitializable
         var rawAchis = from line in achiLines
                        select new GameAchievement(line[2], AchievementData.parseAchievement(line[0]));
 
-        List<GameAchievement> outlist = rawAchis.ToList();
-        return outlist;
+        return rawAchis.ToList();
     }
     public static List<GameAchievement> Items = new List<GameAchievement>();
     public static Dictionary<string, IAchievement> Achievements = new Dictionary<string, IAchievement>();

@@ -297,7 +297,6 @@ public class AvatarAssetManager : MonoBehaviour
                 continue;
             }
 
-            Attachment attachment = skelSlot.Attachment;
             // Custom materials are removed together with the attachment, so no recoloured material
             // stays on an empty slot.
             skelSlot.Attachment = null;
@@ -352,7 +351,6 @@ public class AvatarAssetManager : MonoBehaviour
                     continue;
                 }
 
-                Attachment attachment = skelSlot.Attachment;
                 skelSlot.Attachment = null;
                 skeletonRenderer.CustomSlotMaterials.Remove(skelSlot);
             }

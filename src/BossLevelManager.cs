@@ -124,7 +124,7 @@ public class BossLevelManager : MonoBehaviour
 			.AddTo(this);
 
 		bossRunner.BossTimer
-			.Select(t => ((float)settings.BossLevelDurationSeconds - (float)t)/((float)settings.BossLevelDurationSeconds))
+			.Select(t => ((float)settings.BossLevelDurationSeconds - t)/((float)settings.BossLevelDurationSeconds))
 			.Subscribe(val => 
 			{
 				OpponentSlider.value = val;

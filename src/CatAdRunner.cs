@@ -141,7 +141,7 @@ public class CatAdRunner : IInitializable
         // Seconds since the last save, derived from tick differences. For example, 600,000,000
         // ticks gives 60 seconds.
         float passedSeconds = (float) new TimeSpan(timeService.NowTicks() - this.player.LastSaved).TotalSeconds;
-        this.player.CatTimer.Value = Mathf.Max(0, player.CatTimer.Value - (float) passedSeconds);
+        this.player.CatTimer.Value = Mathf.Max(0, player.CatTimer.Value - passedSeconds);
     }
 
     private List<Reward> GetRewards(int level) {

@@ -58,7 +58,7 @@ public class CatAnimationController : MonoBehaviour {
 	}
 
 	void PlayCatClip(string clipName) {
-		Spine.TrackEntry trackEntry = skeletonAnimation.state.SetAnimation(0, clipName, true);
+		skeletonAnimation.state.SetAnimation(0, clipName, true);
 
 		// Apply the new animation immediately
 		skeletonAnimation.Update(0f);

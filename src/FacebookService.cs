@@ -360,8 +360,7 @@ public class FacebookService : IInitializable
 
 		if (!string.IsNullOrEmpty(result.RawResult))
 		{
-			var response = "Success Response:" + result.RawResult;
-			FBAppInviteSuccess.Value = response;
+			FBAppInviteSuccess.Value = "Success Response:" + result.RawResult;
 		}
 
 		var fbids = new List<string>(result.To);

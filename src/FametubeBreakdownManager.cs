@@ -429,8 +429,7 @@ public class FametubeBreakdownManager : MonoBehaviour
     {
         for (int i = 0; i < m_rewardImages.Count; i++)
         {
-            var obj = m_rewardImages[i];
-            Destroy(obj);
+            Destroy(m_rewardImages[i]);
         }
         m_rewardImages.Clear();
 

@@ -48,7 +48,6 @@ public class GenderedLocalizationService : LocalizationService
         // male passages are then treated the same way for MALE, so for any other gender value both
         // kinds are removed.
         var femaleCleaned = Regex.Replace(localizedWithGenderAnnotations, FEMALE_CONTENT_REGEX, gender == Avatar.Gender.FEMALE ? "$2" : string.Empty);
-        var cleaned = Regex.Replace(femaleCleaned, MALE_CONTENT_REGEX, gender == Avatar.Gender.MALE ? "$2" : string.Empty);
-        return cleaned;
+        return Regex.Replace(femaleCleaned, MALE_CONTENT_REGEX, gender == Avatar.Gender.MALE ? "$2" : string.Empty);
     }
 }

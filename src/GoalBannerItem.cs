@@ -99,14 +99,12 @@ public class GoalBannerItem : MonoBehaviour
         // string.
         try
         {
-            var type = item.Data.Goal.Type;
-            switch (type)
+            switch (item.Data.Goal.Type)
             {
                 case PlayerGoalType.muscle:
                     // The target amount goes into the localized text as a BigString with 2
                     // decimals.
-                    var parameter = loc.Text(item.Data.DescLocKey, BigString.ToString(item.State.TargetAmount, 2));
-                    return parameter;
+                    return loc.Text(item.Data.DescLocKey, BigString.ToString(item.State.TargetAmount, 2));
                 case PlayerGoalType.invest:
                     // First throws when no agent matches, and that exception is caught below, so
                     // the null check never sees null from here.
@@ -122,8 +120,7 @@ public class GoalBannerItem : MonoBehaviour
                 case PlayerGoalType.profitFromAgents:
                     return loc.Text(item.Data.DescLocKey,  BigString.ToString(item.State.TargetAmount, 2));
                 default:
-                    string markups = loc.Text(item.Data.DescLocKey, BigString.ToString(item.State.TargetAmount, 2));
-                    return markups;
+                    return loc.Text(item.Data.DescLocKey, BigString.ToString(item.State.TargetAmount, 2));
             }
         }
         catch (System.SystemException e)

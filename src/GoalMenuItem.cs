@@ -153,11 +153,10 @@ public class GoalMenuItem : MonoBehaviour {
         .SubscribeToText(AppointmentTimerText)
         .AddTo(this);
 
-      IObservable<bool> appointmentooldownActive = item.State.CurrentAmount
+      item.State.CurrentAmount
         .Select(ca => ca > BigDouble.ZERO)
         .DistinctUntilChanged()
-        .CombineLatest(item.Completed, (appOn, compl) => { return appOn && !compl; } );
-      appointmentooldownActive
+        .CombineLatest(item.Completed, (appOn, compl) => { return appOn && !compl; } )
         .SubscribeToActive(AppointmentOngoing)
         .AddTo(this);
       // The start button shows only while no appointment has begun (amount zero) and the goal is
@@ -261,12 +260,11 @@ public class GoalMenuItem : MonoBehaviour {
     var purchasable = (av.gender != Avatar.Gender.FEMALE)
         ? malePrefab
         : femalePrefab;
-    string uniqueName = null;
     var lac = leaderboardService.CreateAvatar(
         purchasable,
         av,
         newSortingOrder,
-        uniqueName);
+        null);
     lac.MaxRenderY = float.MaxValue;
     setItemAvatar(av, lac);
   }

@@ -148,8 +148,8 @@ public class HudManager : MonoBehaviour
             .AddTo(this);
 
         // Gems are animated as BigDouble and truncated back to whole numbers for display.
-        var d = player.Gems.Select(g => new BigDouble(g)).ToRollingObservable(duration: 2).Select(gr => gr.ToLong());
-        d.StartWith(player.Gems.Value)    
+        player.Gems.Select(g => new BigDouble(g)).ToRollingObservable(duration: 2).Select(gr => gr.ToLong())
+            .StartWith(player.Gems.Value)
             .Select(gl => gl.ToString())
             .DistinctUntilChanged()
             .SubscribeToText(PlayerWalletGemText)

@@ -40,11 +40,9 @@ public class MusicStinger : MonoBehaviour
                 // the stinger is not played.
                 foreach(double beat in currentTrack.beatSyncPoints)
                 {
-                    double b = (double) beat;                  
-
-                    if(b > currentTrack.trackLayers[0].audioSource.time)
+                    if(beat > currentTrack.trackLayers[0].audioSource.time)
                     {
-                        double delay = b - currentTrack.trackLayers[0].audioSource.time;
+                        double delay = beat - currentTrack.trackLayers[0].audioSource.time;
 
                         stinger.audioSource.PlayScheduled(AudioSettings.dspTime + delay);
                         return;

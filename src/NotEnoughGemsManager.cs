@@ -60,11 +60,9 @@ public class NotEnoughGemsManager : MonoBehaviour
     
     void SlerpSomeGems()
     {
-        var e = new AudioEvent("PurchaseComplete", AUDIOEVENTACTION.Play, null);
-        AudioController.Instance.QueueEvent(e);
+        AudioController.Instance.QueueEvent(new AudioEvent("PurchaseComplete", AUDIOEVENTACTION.Play, null));
 
-        var gemEvent = new AudioEvent("GemsAppear", AUDIOEVENTACTION.Play, null);
-        AudioController.Instance.QueueEvent(gemEvent);
+        AudioController.Instance.QueueEvent(new AudioEvent("GemsAppear", AUDIOEVENTACTION.Play, null));
 
         // One gem flies from the HUD per frame for 50 frames.
         Observable.IntervalFrame(1)

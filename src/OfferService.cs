@@ -87,9 +87,7 @@ public class OfferService : IInitializable
                            text:     line.asString(9, TSVExtracting.toError<string>(line)))).ToList();
 
         // Duplicate offer IDs in the table make ToDictionary throw during injection.
-        var dict = offers.ToDictionary(t => t.id, t => t);
-
-        return dict;
+        return offers.ToDictionary(t => t.id, t => t);
     }
 
     [Inject]

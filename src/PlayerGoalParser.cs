@@ -10,7 +10,7 @@ public static class PlayerGoalParser
     {
         // The first row is a header and is skipped. Rows are keyed by id, so a repeated id makes
         // ToDictionary throw.
-        Dictionary<int, PlayerGoalData> playerGoals = TSVParser.parser.parseResource("playerGoals")
+        return TSVParser.parser.parseResource("playerGoals")
             .Skip(1)
             .Select(line => new PlayerGoalData
             {
@@ -22,8 +22,6 @@ public static class PlayerGoalParser
             })
             .ToList()
             .ToDictionary(t => t.id, t => t);
-
-        return playerGoals;
     }
 
     /// <summary>

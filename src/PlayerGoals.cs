@@ -484,7 +484,7 @@ public class PlayerGoals : IInitializable
 		var notOwned = list.Values.Where(eid => eid.price >= 20 && eid.price <= 100).Select(eid => eid.id).Except(player.OwnedItems).ToList();
 		if (notOwned.Count > 0)
 		{
-			int randClothIndex = (int)GameService.RandomNumber(0, notOwned.Count);
+			int randClothIndex = GameService.RandomNumber(0, notOwned.Count);
 			return notOwned[randClothIndex];
 		}
 		return string.Empty;
@@ -533,8 +533,7 @@ public class PlayerGoals : IInitializable
 				Range<int> newRange = new Range<int>();
 				newRange.Minimum = newMin;
 				newRange.Maximum = newMax;
-				Range<int> e = newRange;
-				m_goalRandomizer.Add(new Tuple<Range<int>, int>(e, playerGoalData.id));
+				m_goalRandomizer.Add(new Tuple<Range<int>, int>(newRange, playerGoalData.id));
 			}
 			int totalWeight = m_goalRandomizer.Last().Item1.Maximum + 1;
 			int randomWeightedNumber = rnd.Next(1, totalWeight);
@@ -669,7 +668,7 @@ public class PlayerGoals : IInitializable
 			case PlayerGoalType.prestige:
 				// A prestige goal targets the current prestige count plus the goal amount, so only
 				// new prestiges count.
-				return (int)player.PrestigesDone.Value + data.Goal.Amount;
+				return player.PrestigesDone.Value + data.Goal.Amount;
 			default:
 				return data.Goal.Amount;
 		}

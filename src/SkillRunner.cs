@@ -306,8 +306,7 @@ public class SkillRunner : IInitializable
             // active but blocked does not recharge either: only an inactive skill recharges.
             if (active.Value > Mathf.Epsilon && !SkillsBlocked.Value)
             {
-                float newActive = ActiveTimers[i].Value - delta;
-                ActiveTimers[i].Value = newActive;
+                ActiveTimers[i].Value -= delta;
             }
             else if (active.Value <= Mathf.Epsilon && charges.Value < 3)
             {

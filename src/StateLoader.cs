@@ -15,7 +15,7 @@ public class StateLoader
 	public List<SlotState> LoadSlotStates(JSONObject json) {
 		// Entries whose agent id no longer resolves are dropped; slot numbers above the configured
 		// slot count are dropped too.
-		var actives = ((IEnumerable<JSONObject>)json.list)
+		var actives = json.list
 			.Select(js => parseSlotState(js))
 			.Where(ss => ss.Agent.Value != null)
 			.Where(ss => ss.Slot <= economies.AgentSlots.Count);	// throw away ones that exceed slot count
@@ -76,8 +76,7 @@ public class StateLoader
 	public Agent agent(string id) {
 		id = LegacyAgentIDConversion(id);
 
-		var newAgent = economies.Agents.Find(s => s.id == id);
-		return newAgent;
+		return economies.Agents.Find(s => s.id == id);
 	}
 
 	/// <summary>

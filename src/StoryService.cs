@@ -210,8 +210,7 @@ public class StoryService : IInitializable {
 	#region talk animations
 	void setupTalkAnimations() {
 		foreach (var e in IntroStories) {
-			var stSeq = e.Value;
-			setupTalkAnimationForStorySequence(stSeq);
+			setupTalkAnimationForStorySequence(e.Value);
 		}
 		foreach (var e1 in NPCStories) {
 			for(int i = 0; i < e1.Value.Count; ++i) {

@@ -117,10 +117,9 @@ public class TappingProfitManager : MonoBehaviour {
 			.Switch()
 			.Select(p =>
 			{
-				var frame = p.Current;
 				// Each delta is the world distance and the elapsed seconds between two consecutive
 				// frames of the same pointer.
-				return new DragDelta(Vector3.Distance(frame.worldPosition, p.Previous.worldPosition), p.Current.time - p.Previous.time);
+				return new DragDelta(Vector3.Distance(p.Current.worldPosition, p.Previous.worldPosition), p.Current.time - p.Previous.time);
 			});
 	}
 

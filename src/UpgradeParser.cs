@@ -18,12 +18,10 @@ public class UpgradeParser {
         // boosters; unparseable values fall back to 1.
         var multipliers = raw_content.Where(r => TSVExtracting.nonEmpty(r, 1)).Select(r => TSVExtracting.asFloat(r, 1, _ => 1.0F)).ToArray();
 
-        var toReturn = new CycledUpgrade
+        return new CycledUpgrade
         {
             initialCost = initialCost, masterMultiplier = costUpgradeMultiplier, boosters = boosters, multipliers = multipliers
         };
-
-        return toReturn;
     }
 
     List<UpgradeItem> parseInitialCoinUpgrades()

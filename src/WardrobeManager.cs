@@ -501,12 +501,11 @@ public class WardrobeManager : MonoBehaviour {
 			return;
 		}
 
-		EquippableItemData Item = item;
 		GameObject Icon = instantiator.Instantiate(iconPrefab);
 		SkeletonRenderer skeletonRenderer = Icon.GetComponentInChildren<SkeletonRenderer>();
 		avatarAssetManager.ClearAllSlotItems(skeletonRenderer);
 		avatarAssetManager.SetupStencilMaterialOverrides(skeletonRenderer);
-		avatarAssetManager.Equip(skeletonRenderer, Item.id, player.Avatar, true, Color.clear);
+		avatarAssetManager.Equip(skeletonRenderer, item.id, player.Avatar, true, Color.clear);
 		SkeletonAnimation skeletonAnimation = Icon.GetComponentInChildren<SkeletonAnimation>();
 		TrackEntry trackEntry = skeletonAnimation.AnimationState.SetAnimation(0, item.iconAnimation, false);
 		// With no mix, a pose from the prefab's default animation cannot blend in. Update(0) and
@@ -520,7 +519,7 @@ public class WardrobeManager : MonoBehaviour {
 		if(indexInPanel >= 0){
 			Icon.transform.SetSiblingIndex(indexInPanel);
 		}
-		Icon.GetComponent<WardrobeItem>().SetupItem(Item, toggleGroup, getNotificationPropertyForItemType(Item.type));
+		Icon.GetComponent<WardrobeItem>().SetupItem(item, toggleGroup, getNotificationPropertyForItemType(item.type));
 		itemsInWardrobe.Add(item.id);
     }
 

@@ -290,8 +290,7 @@ public class WelcomeBackManager : MonoBehaviour {
 		this.entourageTweens.Clear();
 
 		for (int i = 0; i < this.entourageAvatars.Count; i++) {
-			var eg = this.entourageAvatars[i];
-			this.avatarAssetManager.ReleaseAvatar(eg);
+			this.avatarAssetManager.ReleaseAvatar(this.entourageAvatars[i]);
 		}
 		this.entourageAvatars.Clear();
 	}
