@@ -238,16 +238,16 @@ public class AchievementService : IInitializable
         }
 
         {
-            List<GameAchievement> startChallengeAchis = Items
+            List<GameAchievement> starChallengeAchis = Items
             .Where(itm => !game.Player.UnlockedAchievementIDs.Contains(itm.id))
             .Where(itm => itm.Data.AchiType == AchievementType.starChallenges)
             .ToList();
-            if(startChallengeAchis.Count > 0)
+            if(starChallengeAchis.Count > 0)
             {
                 // Star challenge goals are measured against lifetime bosses beaten.
                 game.Player.LifeTimeBossesBeat.Subscribe(ltb =>
                 {
-                    CheckForAchievements(startChallengeAchis, (BigDouble)ltb);
+                    CheckForAchievements(starChallengeAchis, (BigDouble)ltb);
                 }
                 ).AddTo(root);
             }

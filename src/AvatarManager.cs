@@ -184,9 +184,9 @@ public class AvatarManager : MonoBehaviour
 		// Superstars get no background layer; others use "bgCharacters" plus the number, e.g.
 		// "bgCharacters1".
 		var bgLayer = superstar ? null : "bgCharacters" + bgLayerNumber;
-		var physicsLayer = NextFriendSortingOrder();
+		var sortingOrder = NextFriendSortingOrder();
 		
-		var boss = avatarAssetManager.GetNpcAvatar(avatar, false, bgLayer, physicsLayer, bossContainer, null, null, tint);
+		var boss = avatarAssetManager.GetNpcAvatar(avatar, false, bgLayer, sortingOrder, bossContainer, null, null, tint);
 		boss.SetAvatar(avatar, useStencil, superstar, tint);
 		boss.gameObject.transform.SetParent(bossContainer, false);
 		

@@ -79,7 +79,7 @@ public class BossLevelManager : MonoBehaviour
 					game.TotalEarningsPerSecond,
 					(bld, lps) => bossRunner.getBossDifficulty(bld.LikesToCompleteStage, lps).ToString()
 				)
-				.Select(bld => "Boss: " + bld)
+				.Select(difficulty => "Boss: " + difficulty)
 				.SubscribeToText(DBGBossDifficultyText)
 				.AddTo(this);
 		}

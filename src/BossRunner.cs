@@ -163,8 +163,8 @@ public class BossRunner : IInitializable
     private void SetupLevelBoss(LevelData ld)
     {
         var level = ld.Level;
-        var boss = getBossDifficulty(ld.LikesToCompleteStage, game.TotalEarningsPerSecond.Value);
-        var avatar = socialPlatformService.GetNextBossByDifficulty(boss);
+        var difficulty = getBossDifficulty(ld.LikesToCompleteStage, game.TotalEarningsPerSecond.Value);
+        var avatar = socialPlatformService.GetNextBossByDifficulty(difficulty);
         LevelBosses[level] = avatar;
     }
 

@@ -87,14 +87,14 @@ public class CatAdRunner : IInitializable
                       })
                       .AddTo(root);
 
-        var nextSidequestCompleted = goals.CurrentActiveGoals.ObserveAdd()
+        var nextSidequest = goals.CurrentActiveGoals.ObserveAdd()
             .Where(addEvent => !tut.PlayerGoalsTutorialComplete.Value && addEvent.Value.Data.Goal.Type == PlayerGoalType.uistate && ((UIStateGoal)addEvent.Value.Data.Goal).Menu == Menu.CatAdEntry)
             .Select(addEvent => addEvent.Value)
             .Take(1);
 
         // Stays true while the tutorial's cat-entry goal is added but not yet completed. This
         // keeps the cat offered even without a ready ad.
-        var sidequestActive = nextSidequestCompleted
+        var sidequestActive = nextSidequest
             .SelectMany(cpg => cpg.Completed)
             .Select(compl => !compl)
             .StartWith(false);

@@ -46,14 +46,14 @@ public class FBPlayer
 	/// <param name="player">Player.</param>
 	static private FBPlayer JSONToFBPlayer(JSONObject player)
 	{
-		var username = new FBPlayer(string.Empty, string.Empty, false, false);
+		var fbPlayer = new FBPlayer(string.Empty, string.Empty, false, false);
 		// Each missing field falls back to empty or false, or 0 for GiftTimeStamp.
-		username.Id = JSONExtracting.asString(player, "Id", () => { return string.Empty; });
-		username.Name = JSONExtracting.asString(player, "Name", () => { return string.Empty; });
-		username.Playing = JSONExtracting.asBool(player, "Playing", () => { return false; });
-		username.Invited = JSONExtracting.asBool(player, "Invited", () => { return false; });
-		username.GiftTimeStamp = JSONExtracting.asLong(player, "GiftTimeStamp", () => { return 0L; });
-		return username;
+		fbPlayer.Id = JSONExtracting.asString(player, "Id", () => { return string.Empty; });
+		fbPlayer.Name = JSONExtracting.asString(player, "Name", () => { return string.Empty; });
+		fbPlayer.Playing = JSONExtracting.asBool(player, "Playing", () => { return false; });
+		fbPlayer.Invited = JSONExtracting.asBool(player, "Invited", () => { return false; });
+		fbPlayer.GiftTimeStamp = JSONExtracting.asLong(player, "GiftTimeStamp", () => { return 0L; });
+		return fbPlayer;
 
 	}
 

@@ -3,12 +3,12 @@ using Big;
 
 public class FundsSpent {
     public BigDouble amount;
-    public CurrencyType c;
+    public CurrencyType currency;
     public String SpendType;
 
     public FundsSpent(BigDouble a, CurrencyType ct, string reason) {
         amount = a;
-        c = ct;
+        currency = ct;
         SpendType = reason;
     }
 
@@ -20,7 +20,7 @@ public class FundsSpent {
         // the failure are kept.
         try {
             results.Add("Amount", amount.ToString());
-            results.Add("Currency", c.ToString());
+            results.Add("Currency", currency.ToString());
             // Fails only if SpendType is null. Adding a null value with Add is still allowed.
             results.Add("SpendType", SpendType);
         } catch (Exception e) {

@@ -136,7 +136,7 @@ public class GameAnalytics : IInitializable
 
         // The numeric value passed on is the numerator of the spent amount, cast to float.
         game.Spend
-            .Where(spend => spend.c == CurrencyType.Gem)
+            .Where(spend => spend.currency == CurrencyType.Gem)
             .Subscribe(fundsSpent => analytics.trackEvent("Gem_Spend", fundsSpent.asDictionary(), "fb_mobile_spent_credits", (float)fundsSpent.amount.numerator))
             .AddTo(root);
 
@@ -231,9 +231,9 @@ public class GameAnalytics : IInitializable
                     KVP.Value.myState.Active
                         .Take(1)
                         .SelectMany(active => active ? Observable.Never<bool>() :
-                        (from aby in KVP.Value.myState.Active
-                        where aby == true
-                        select aby).Take(1))
+                        (from isActive in KVP.Value.myState.Active
+                        where isActive == true
+                        select isActive).Take(1))
                         .Subscribe(_ => analytics.trackEvent("Plot_Unlocked", new Dictionary<string, string>
                             {
                                 {"ID", KVP.Key.ToString()},

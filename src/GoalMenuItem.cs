@@ -186,7 +186,7 @@ public class GoalMenuItem : MonoBehaviour {
       // Progress is capped at the target so an overshoot shows "target / target" instead of more.
       item.State.CurrentAmount
         .Select(current => BigDouble.Min(current, item.State.TargetAmount).RoundSmall())
-        .Select(currentText => (currentText).ToString(2) + " / " + item.State.TargetAmount.ToString(2) )
+        .Select(currentVal => (currentVal).ToString(2) + " / " + item.State.TargetAmount.ToString(2) )
         .SubscribeToText(ProgressText)
         .AddTo(this);
     }
@@ -257,11 +257,11 @@ public class GoalMenuItem : MonoBehaviour {
     var newSortingOrder = goals.AvatarSortingOrder += 1;
     var randomChoice = GameService.RandomNumber(0, socialPlatformService.AvailablePlayers.Count);
     var av = top == null ? socialPlatformService.AvailablePlayers.Values.ToList()[randomChoice].avatar : top;
-    var purchasable = (av.gender != Avatar.Gender.FEMALE)
+    var avatarPrefab = (av.gender != Avatar.Gender.FEMALE)
         ? malePrefab
         : femalePrefab;
     var lac = leaderboardService.CreateAvatar(
-        purchasable,
+        avatarPrefab,
         av,
         newSortingOrder,
         null);

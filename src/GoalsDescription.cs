@@ -198,7 +198,7 @@ public class PlayerGoalItemCurrencySpend : PlayerGoalItem
 			// Every spend of the goal's currency counts; there is no source filter for spending.
 			game.Spend
 				.TakeUntil(StopTracking)
-				.Where( spent => spent.c == cg.Currency )
+				.Where( spent => spent.currency == cg.Currency )
 				.Select( spent => spent.amount.ToLong() )
 				.Subscribe( val => ProgressCurrentAmount(val) )
 				.AddTo(g);
@@ -206,7 +206,7 @@ public class PlayerGoalItemCurrencySpend : PlayerGoalItem
 		else {
 			game.Spend
 				.TakeUntil(StopTracking)
-				.Where( spent => spent.c == cg.Currency )
+				.Where( spent => spent.currency == cg.Currency )
 				.Select( spent => spent.amount )
 				.Subscribe( val => ProgressCurrentAmount(val) )
 				.AddTo(g);

@@ -12,9 +12,9 @@ public static class GooglePlayServicesChecker
         AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
-        AndroidJavaClass cls_sampleActivity = new AndroidJavaClass("gpsplugin.selnevan.com.gpscheck.GPSChecker");
+        AndroidJavaClass gpsChecker = new AndroidJavaClass("gpsplugin.selnevan.com.gpscheck.GPSChecker");
         // Passes the current activity to the plugin's static checkPlayServices and returns its
         // result.
-        return cls_sampleActivity.CallStatic<bool>("checkPlayServices", currentActivity);
+        return gpsChecker.CallStatic<bool>("checkPlayServices", currentActivity);
     }
 }

@@ -92,7 +92,7 @@ public class MapManager : MonoBehaviour
 		IObservable<MapLocationItem> selectedLoc = map.SelectedLocation.Skip(1);
 		// Each selection's unlock stream is cut off by the next selection, so Available only ever
 		// follows the venue now shown.
-		IObservable<bool> pinchingSelectedLoc = selectedLoc.Where(sl => sl != MapLocationItem.EMPTY)
+		IObservable<bool> selectedLocUnlocked = selectedLoc.Where(sl => sl != MapLocationItem.EMPTY)
 			.SelectMany(sl => sl.Unlocked.TakeUntil(selectedLoc.Select(_ => true)));
 
 		selectedLoc.Select(sl => sl != MapLocationItem.EMPTY).SubscribeToActive(LocationInfo)
@@ -102,7 +102,7 @@ public class MapManager : MonoBehaviour
 		.Subscribe(_ => map.SelectedLocation.SetValueAndForceNotify(MapLocationItem.EMPTY))
 		.AddTo(this);
 
-		pinchingSelectedLoc.SubscribeToActive(Available)
+		selectedLocUnlocked.SubscribeToActive(Available)
 		.AddTo(this);
 		selectedLoc.Where(sl => sl != MapLocationItem.EMPTY).Select(sl => sl.LocalizedName).SubscribeToText(AvailTitleText)
 		.AddTo(this);

@@ -687,8 +687,8 @@ public class PlayerGoals : IInitializable
 				BigDouble goalMinFollowers = settings.GoalMinFollowers;
 				return BigDouble.Max(goalMinFollowers, cg.Amount * player.Followers.Value).RoundSmall(200);
 			case CurrencyType.Gem:
-				BigDouble gemsMultiplyer = (BigDouble)100;
-				return BigDouble.Max(gemsMultiplyer, cg.Amount * player.Gems.Value).RoundSmall(200);
+				BigDouble goalMinGems = (BigDouble)100;
+				return BigDouble.Max(goalMinGems, cg.Amount * player.Gems.Value).RoundSmall(200);
 			case CurrencyType.Like:
 				BigDouble goalMinClicks = (BigDouble)(settings.GoalMinCoins / settings.CoinsPerLike);
 				return BigDouble.Max(goalMinClicks, cg.Amount * player.PrestigeLikes.Value).RoundSmall(200);

@@ -35,11 +35,11 @@ public class ReviewPopupManager : MonoBehaviour {
             // Skip(1) drops the value present at subscription. The popup fires at the first-unlock
             // threshold and then every DelayInUnlocksForReview unlocks after it; for example, with
             // a first of 5 and a delay of 3, it fires at 5, 8 and 11.
-            var canShowPopup3 = game.Player.LifetimeAgentsUnlocked.Skip(1).Where(unlocked => unlocked >= game.settings.FirstUnlockNumberForReview).Select(unlocked => (unlocked - game.settings.FirstUnlockNumberForReview) % (game.settings.DelayInUnlocksForReview) == 0)
+            var canShowPopup = game.Player.LifetimeAgentsUnlocked.Skip(1).Where(unlocked => unlocked >= game.settings.FirstUnlockNumberForReview).Select(unlocked => (unlocked - game.settings.FirstUnlockNumberForReview) % (game.settings.DelayInUnlocksForReview) == 0)
             .ToSequentialReadOnlyReactiveProperty();
 
             // Shows the popup only when the unlock count matches and the review service is ready.
-            canShowPopup3.And(reviewService.ReadyForReview).Where(showPopup => showPopup).Subscribe(_ =>
+            canShowPopup.And(reviewService.ReadyForReview).Where(showPopup => showPopup).Subscribe(_ =>
             {
                 ShowPopup();
             }).AddTo(this);
@@ -51,7 +51,7 @@ public class ReviewPopupManager : MonoBehaviour {
                 .ToSequentialReadOnlyReactiveProperty();
 
             // A separate schedule triggers the native store review.
-            var canShowPopup2 = game.Player.LifetimeAgentsUnlocked.Skip(1).Where(unlocked => unlocked >= game.settings.FirstUnlockNumberForiOSNativeReview).Select(unlocked => (unlocked - game.settings.FirstUnlockNumberForiOSNativeReview) % game.settings.DelayInUnlocksForiOSNativeReview == 0)
+            var canShowNativeReview = game.Player.LifetimeAgentsUnlocked.Skip(1).Where(unlocked => unlocked >= game.settings.FirstUnlockNumberForiOSNativeReview).Select(unlocked => (unlocked - game.settings.FirstUnlockNumberForiOSNativeReview) % game.settings.DelayInUnlocksForiOSNativeReview == 0)
             .ToSequentialReadOnlyReactiveProperty();
 
             // The popup here needs an internet connection, since it leads to the Facebook page.
@@ -61,7 +61,7 @@ public class ReviewPopupManager : MonoBehaviour {
             })
 			.AddTo(this);
 
-            canShowPopup2.And(reviewService.ReadyForReview).Where(showNativeReview => showNativeReview).Subscribe(_ =>
+            canShowNativeReview.And(reviewService.ReadyForReview).Where(showNativeReview => showNativeReview).Subscribe(_ =>
             {
                 ReviewGame();
             })

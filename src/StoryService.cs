@@ -430,8 +430,8 @@ public class StoryService : IInitializable {
 						// The chain continues only while the next numbered id exists in
 						// IntroStories; the first missing number ends the whole intro and
 						// StoryEnded reports the main (first) sequence, not the last step.
-						var reallyDone = !string.IsNullOrEmpty(nextId) && IntroStories.ContainsKey(nextId);
-						if(reallyDone){
+						var hasNextStep = !string.IsNullOrEmpty(nextId) && IntroStories.ContainsKey(nextId);
+						if(hasNextStep){
 							startIntroStory(nextId, true);
 						} else {
 							StoryEnded.OnNext(m_currentStorySequenceMain);

@@ -227,11 +227,11 @@ public class TapInvestManager : MonoBehaviour {
 			.Select(l => {
 				// Slider shows progress from the previous owned milestone (or 0 if none) to the
 				// next one. With 10 and 25 at level 16 the slider is 6/15 = 0.4.
-				var low = tappingService.Milestones.milestoneLevels().next(l).level;
-				var high = tappingService.Milestones.milestoneLevels().owned(l).Count() <= 0
+				var nextLevel = tappingService.Milestones.milestoneLevels().next(l).level;
+				var previousLevel = tappingService.Milestones.milestoneLevels().owned(l).Count() <= 0
 					? 0
 					: tappingService.Milestones.milestoneLevels().previous(l).level;
-				return (float) (l - high) / (float) (low - high);
+				return (float) (l - previousLevel) / (float) (nextLevel - previousLevel);
 			})
 			.Subscribe(v => {
 				LevelSlider.value = v;

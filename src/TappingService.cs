@@ -110,10 +110,10 @@ public class TappingService : IInitializable
         ).ToReactiveProperty();
 
         // The next increment but we don't know the new current LPS
-        var nextInvestLevel = acquiredMultiplier(player.TapInvestmentLevel.Select(lvl => Milestones.milestoneLevels().owned(lvl + 1)).DistinctUntilChanged(aq => aq.Count()), BoosterType.profit);
+        var nextMilestoneMultiplier = acquiredMultiplier(player.TapInvestmentLevel.Select(lvl => Milestones.milestoneLevels().owned(lvl + 1)).DistinctUntilChanged(aq => aq.Count()), BoosterType.profit);
         // Same chain as CurrentLikesPerTap at one level higher, minus the current value, so this
         // is the gain from the next purchase.
-        NextLikesPerTapIncrease = player.TapInvestmentLevel.Select(l => l + 1).CombineLatest(nextInvestLevel, (l, m) =>
+        NextLikesPerTapIncrease = player.TapInvestmentLevel.Select(l => l + 1).CombineLatest(nextMilestoneMultiplier, (l, m) =>
         settings.TapBoostInitialProfit * l * m
         ).CombineLatest(upgrades.CurrentFollowersMultiplier, (a, b) => a * b
         ).CombineLatest(cloths.TotalLikeboostMultiplier, (a, b) => a * b

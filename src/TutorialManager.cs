@@ -473,7 +473,7 @@ public class TutorialManager : MonoBehaviour
         comment.TriggerCommentAudio(player.Avatar, "GibberishLong");
 
         game.Spend
-            .Where(spend => spend.c == CurrencyType.Gem)
+            .Where(spend => spend.currency == CurrencyType.Gem)
             .TakeUntil(stepNotThis)
             .Take(1)
             .Subscribe(_ => NextTutorialStep())

@@ -37,9 +37,9 @@ public class TutorialSetActive : MonoBehaviour
 			.Select(isOn => isOn ? Observable.Return(true).Delay(TimeSpan.FromSeconds(m_delay)) : Observable.Return(false)).Switch();
 		// Plain visibility without the delay; ANDing it with turnOn hides the object immediately
 		// when the step leaves the range, while showing it still waits m_delay seconds.
-		var tutorialStep = m_playerData.TutorialStep.Select(step => IsVisible(step));
+		var visible = m_playerData.TutorialStep.Select(step => IsVisible(step));
 
-		tutorialStep.CombineLatest(turnOn, (a, b) => a && b).DistinctUntilChanged().TakeUntilDestroy(gameObject).SubscribeToActive(gameObject)
+		visible.CombineLatest(turnOn, (a, b) => a && b).DistinctUntilChanged().TakeUntilDestroy(gameObject).SubscribeToActive(gameObject)
 			.AddTo(this);
 
 	}

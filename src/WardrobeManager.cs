@@ -449,11 +449,11 @@ public class WardrobeManager : MonoBehaviour {
 		}
 
 		GameObject iconParent = iconPanelsByType[itemData.type];
-		var newlyAddedItemsSorted = avatarAssetManager.GetPlayerEquippableItems(player.Avatar).Values.Where(i => i.type == itemData.type);
+		var itemsOfType = avatarAssetManager.GetPlayerEquippableItems(player.Avatar).Values.Where(i => i.type == itemData.type);
 		// The new item's index comes from the same ordering used for the full build, so the icon
 		// is inserted where a rebuild would place it. IndexOf gives -1 when the item is not in the
 		// player's catalogue.
-		var index = Array.IndexOf(SortItemsForWardrobe(newlyAddedItemsSorted), itemData);
+		var index = Array.IndexOf(SortItemsForWardrobe(itemsOfType), itemData);
 
 		// Outfits use the outfit icon prefab. Every other type uses the item prefab. Both are
 		// picked by gender.
