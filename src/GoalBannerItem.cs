@@ -51,7 +51,7 @@ public class GoalBannerItem : MonoBehaviour
             // start to listen for avatar server creation
             bindAvatarCreation();
         }
-        else if (player.TutorialStep.Value < 22)
+        else if (player.TutorialStep.Value < TutorialService.end)
         {
             setupAvatarController(socialPlatformService.GetSuperstarAvatar());
         }
