@@ -65,8 +65,7 @@ namespace PlayFab
                 try
                 {
                     var data = Dispatch(url.Substring(slash + 1), request, sessionTicket, store);
-                    var answer = new JsonObject { ["code"] = 200, ["status"] = "OK", ["data"] = data };
-                    return answer.ToJsonString();
+                    return new JsonObject { ["code"] = 200, ["status"] = "OK", ["data"] = data }.ToJsonString();
                 }
                 catch (ApiError e)
                 {

@@ -33,8 +33,7 @@ namespace UnityEngine
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
-            var root = go.transform.root.gameObject;
-            foreach (var t in root.transform.SelfAndDescendants()) t.gameObject.scene = Scene.DontDestroyOnLoad;
+            foreach (var t in go.transform.root.SelfAndDescendants()) t.gameObject.scene = Scene.DontDestroyOnLoad;
         }
 
         public static Object FindObjectOfType(Type type) =>

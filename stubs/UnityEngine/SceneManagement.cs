@@ -45,7 +45,7 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             PlayerLoop.AtEndOfFrame(() =>
             {
-                foreach (var go in GameObject.Live.Where(g => g.transform.parent == null && g.scene.buildIndex != -1).ToList())
+                foreach (var go in GameObject.Live.Where(g => g.transform.parent == null && g.scene.buildIndex != Scene.DontDestroyOnLoad.buildIndex).ToList())
                     go.DestroyNow();
                 active = entry.scene;
                 using (PlayerLoop.DeferAwake()) entry.build();

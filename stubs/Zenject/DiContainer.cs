@@ -63,7 +63,7 @@ namespace Zenject
             GameObject copy;
             source.SetActiveQuiet(false);
             source.componentAdded = null;
-            try { copy = (GameObject)Object.Instantiate(source); }
+            try { copy = Object.Instantiate(source); }
             finally
             {
                 source.SetActiveQuiet(wasActive);
