@@ -1,5 +1,5 @@
-// Stand-in for Firebase Analytics (Firebase.Analytics): every event and user property is recorded
-// and printed to standard error; nothing is sent.
+// Stand-in for Firebase Analytics (Firebase.Analytics): every event is recorded (Events) and printed to
+// standard error, the user id and user properties are printed only; nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for missing scene data (not a Unity API): serialized fields that no scene or prefab filled
-// get blank placeholders, as DESIGN.md says; strings, arrays, lists and serializable classes get the
+// get blank placeholders; strings, arrays, lists and serializable classes get the
 // empty values Unity's deserializer gives them.
 using System;
 using System.Collections;

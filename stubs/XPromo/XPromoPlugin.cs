@@ -1,6 +1,6 @@
-// Stand-in for the game's native cross-promotion bridge (XPromoPlugin): what it is asked is recorded in
-// Requests and printed to standard error; no other app of the maker is installed here, and the native
-// side reports no cross-promo actions.
+// Stand-in for the game's native cross-promotion bridge (XPromoPlugin): each URL or app it is asked to open
+// or check is recorded in Requests and printed to standard error; no other app of the maker is installed
+// here, and the native side reports no cross-promo actions.
 using System;
 using System.Collections.Generic;
 
