@@ -14,15 +14,10 @@ namespace UniRx
         bool HasValue { get; }
     }
 
-    public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
-    {
-        new T Value { get; set; }
-    }
-
     /// <summary>Subscribers get the current value (when there is one), then every change. Setting an equal
     /// value says nothing; SetValueAndForceNotify always tells. Made from a stream, it has no value until
     /// the stream gives one, follows the stream, and stays settable after the stream completes.</summary>
-    public class ReactiveProperty<T> : IReactiveProperty<T>
+    public class ReactiveProperty<T> : IReadOnlyReactiveProperty<T>
     {
         readonly System.Reactive.Subjects.Subject<T> changes = new System.Reactive.Subjects.Subject<T>();
         T value;

@@ -25,7 +25,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; set; }
     }
 
     public class Material : Object

@@ -13,13 +13,10 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectRef;
         public Transform transform => gameObjectRef?.transform;
         public override string name { get => gameObjectRef?.name; set => gameObjectRef.name = value; }
-        public string tag => gameObjectRef.tag;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
@@ -60,7 +57,6 @@ namespace UnityEngine
 
         public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -79,7 +75,6 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -105,7 +100,6 @@ namespace UnityEngine
 
         public Vector3 InverseTransformPoint(Vector3 point) => point - position;
 
-        public Vector3 TransformPoint(Vector3 point) => point + position;
 
         public Transform Find(string path)
         {
@@ -118,7 +112,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parentRef == null ? 0 : parentRef.children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {

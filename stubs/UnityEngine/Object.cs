@@ -22,11 +22,6 @@ namespace UnityEngine
             if (obj != null) PlayerLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj != null) obj.DestroyNow();
-        }
-
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)

@@ -19,7 +19,6 @@ namespace UnityEngine
             public MinMaxCurve(float constant) { constantMin = constant; constantMax = constant; }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
-            public float constant { get => constantMax; set { constantMin = value; constantMax = value; } }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

@@ -44,7 +44,6 @@ namespace UnityEngine.SocialPlatforms
         void Authenticate(Action<bool, string> callback);
         bool authenticated { get; }
         string id { get; }
-        string userName { get; }
     }
 
     public interface IAchievement
@@ -95,7 +94,6 @@ namespace UnityEngine.SocialPlatforms
         {
             public bool authenticated { get; set; }
             public string id => "local-player";
-            public string userName => "Local Player";
 
             public void Authenticate(Action<bool> callback) => Authenticate((ok, error) => callback?.Invoke(ok));
 

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime => (float)unscaledClock;
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

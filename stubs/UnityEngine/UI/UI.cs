@@ -17,7 +17,6 @@ namespace UnityEngine.UI
         static readonly Material defaultGraphicMaterial = new Material { name = "Default UI Material" };
 
         public virtual Material material { get => assigned ?? defaultGraphicMaterial; set => assigned = value; }
-        public bool raycastTarget { get; set; } = true;
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -30,18 +29,11 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
         public bool IsInteractable() => interactable && isActiveAndEnabled;
     }
 
@@ -97,7 +89,6 @@ namespace UnityEngine.UI
         internal readonly List<Toggle> toggles = new List<Toggle>();
         public bool allowSwitchOff { get; set; }
         public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
 
         public void SetAllTogglesOff()
         {
