@@ -24,7 +24,7 @@ public class AudioTests
             return true;
         }
 
-        public float[] Values(string name) => Heard.Where(e => e.GetName() == name).Select(e => ((AudioEvent)e).GetAudioFloatParameter()).ToArray();
+        public float[] Values(string name) => Heard.Where(e => e.GetName() == name).Select(e => e.GetAudioFloatParameter()).ToArray();
     }
 
     static string CurrentTrack() => TestGame.Shown("MusicController.currentMusicTrack.name");

@@ -20,7 +20,7 @@ public class GoalTests
 
     static PlayerData PlayerPastTheTutorial(string dir = null)
     {
-        dir = TestGame.Boot(dir);
+        TestGame.Boot(dir);
         if (TestGame.Player.TutorialStep.Value == 0)
         {
             TestGame.Do("tap HudManager.CloseMenus done");
@@ -63,7 +63,7 @@ public class GoalTests
         var goals = TestGame.Get<PlayerGoals>();
         var rewards = TestGame.Get<RewardService>();
         var banners = new List<string>();
-        ((System.IObservable<NotificationBanner>)TestGame.Get<UIState>().Notifications).Subscribe(new Collect(b => banners.Add(b.NotificationText)));
+        TestGame.Get<UIState>().Notifications.Subscribe(new Collect(b => banners.Add(b.NotificationText)));
 
         TestGame.Do("tap HudManager.OpenMenu Goals");
         Assert.Equal(new Dictionary<string, string> { ["Slot_1"] = "Get 100 likes", ["Slot_2"] = "Open the wardrobe", ["Slot_3"] = "Earn 5 coins" }, Cards());

@@ -216,7 +216,7 @@ public class StoryTests
     /// a session whose clock ran ahead of the wall clock leaves it.</summary>
     static void LastSaveStampedAhead(string dir, int seconds)
     {
-        var file = System.IO.Path.Combine(dir, "playfab_store.json");
+        var file = System.IO.Path.Combine(dir, PlayFab.PlayFabServer.StoreFileName);
         var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file));
         foreach (var account in store["Accounts"].AsObject())
         {
