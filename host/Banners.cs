@@ -1,5 +1,5 @@
-// The host's view of what the game puts on screen besides the scene: the menu that opens, the in-game
-// banners (UIState notifications) and the failed-ad popups, printed as they come.
+// The host's view of what the game puts on screen besides the scene: the menu and the tab that open, the
+// in-game banners (UIState notifications) and the failed-ad popups, printed as they come.
 using UniRx;
 using UnityEngine;
 using Zenject;

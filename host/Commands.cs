@@ -1,4 +1,4 @@
-// The host's input lines: tap, wait, away, show, popup, quit. Each returns what it prints.
+// The host's input lines: tap, wait, away, show, popup, back, quit. Each returns what it prints.
 using System;
 using System.Collections;
 using System.Globalization;
